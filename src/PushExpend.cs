@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class PushExpend : MonoBehaviour
+{
+    public float scale = 1.05f;
+
+    // Use this for initialization
+    void Start()
+    {
+        // Captured once at Start, so a scale set later by other code is overwritten on release.
+        Vector3 scale1 = transform.localScale;
+        EventTriggerListener.Get(this.gameObject).onDown += delegate(GameObject go)
+        {
+            // Scales from the captured size, not the current one, so repeated presses never grow
+            // the button further.
+            this.transform.localScale = scale1 * scale;
+        };
+        EventTriggerListener.Get(this.gameObject).onUp += delegate(GameObject go)
+        {
+            this.transform.localScale = scale1;
+        };
+    }
+	
+	// Update is called once per frame
+	void Update () 
+    {
+	
+	}
+}
