@@ -455,14 +455,14 @@ public class BulletAction : MonoBehaviour
         {
             if(caster.player.IsMainRole())
             {
-                KBEngine.Event.fireIn("generatWeather", Weather.enFirePillar, pos);
+                KBEngine.Event.fireIn("generatWeather", (uint)WeatherType.enFirePillar, pos);
             }
         }
         else if (caster.getSkillReleaseType((UInt32)skillData.triggerSkill) == SkillReleaseType.enWindPillarRelease)
         {
             if (caster.player.IsMainRole())
             {
-                KBEngine.Event.fireIn("generatWeather", Weather.enWindPillar, pos);
+                KBEngine.Event.fireIn("generatWeather", (uint)WeatherType.enWindPillar, pos);
             }
         }
         else if (caster.player.IsMainRole() || !caster.GetComponent<TankController>().isPlayer() )//只有自己施放的子弹，才能放
@@ -597,9 +597,9 @@ public class BulletAction : MonoBehaviour
         {
             return;
         }
-        // Only a targetPos skill fired by the local main role moves its shooter to the impact
+        // Only a teleport skill fired by the local main role moves its shooter to the impact
         // point.
-        if (caster.player.IsMainRole() && destroySkillData.releaseType == (UInt16)enSkillReleaseType.targetPos)
+        if (caster.player.IsMainRole() && destroySkillData.releaseType == (UInt16)SkillReleaseType.enTeleportExplodePos)
         {
             caster.player.transform.position = pos;
 

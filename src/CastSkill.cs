@@ -18,6 +18,7 @@ public class CastSkill : MonoBehaviour
      
     [HideInInspector]
     public int angleState;
+    public static class AngleState { public const int AngleState_Nothing = 0; }  //angleState 不调整
     [HideInInspector]
     public float gunAngle = 0;   //炮管角度
 
@@ -733,9 +734,9 @@ public class CastSkill : MonoBehaviour
     {
         
         SkillData sd = TableDataManager.instance.getSkillData(skillID);
-        // enBullection skills do not create a bullet. They change the tank's state, and only the
+        // enOnlyAddStateRelease skills do not create a bullet. They change the tank's state, and only the
         // main role's controller applies it.
-        if (sd.releaseType == (int)SkillReleaseType.enBullection)
+        if (sd.releaseType == (int)SkillReleaseType.enOnlyAddStateRelease)
         {
             if (player.IsMainRole())
             {
@@ -830,16 +831,16 @@ public class CastSkill : MonoBehaviour
         }
 
         BulletPath path = null;
-        if (skillData.releaseType == (int)SkillReleaseType.enOneBullection
-            || skillData.releaseType == (int)SkillReleaseType.enTwoBullection)
+        if (skillData.releaseType == (int)SkillReleaseType.enGunDirRelease
+            || skillData.releaseType == (int)SkillReleaseType.enTeleportExplodePos)
         {
             pathObj.transform.rotation = shootSpot.transform.rotation;
 
-            if (skillData.bulletTrackType == (int)BulletTrackType.enParabola)
+            if (skillData.bulletTrackType == (int)SkillTrackType.enParabolaTrack)
             {
                 path = pathObj.AddComponent<BulletParabolaPath>();
             }
-            else if (skillData.bulletTrackType == (int)BulletTrackType.enHarmonic)
+            else if (skillData.bulletTrackType == (int)SkillTrackType.enHarmonicTrack)
             {
                 path = pathObj.AddComponent<BulletParabolaPath>();
                 // The harmonic track combines two paths: a parabola on the parent and a harmonic
@@ -852,28 +853,28 @@ public class CastSkill : MonoBehaviour
                 }
                 
             }
-            else if (skillData.bulletTrackType == (int)BulletTrackType.enChange)
+            else if (skillData.bulletTrackType == (int)SkillTrackType.enChangeTrack)
             {
                 path = pathObj.AddComponent<BulletChangePath>();
             }
 
 
         }
-        else if (skillData.releaseType == (int)SkillReleaseType.enOneBullectionUp)
+        else if (skillData.releaseType == (int)SkillReleaseType.enAssignPosRelease)
         {
             // Euler treats releaseDir as angles in degrees here, not as a direction.
             pathObj.transform.rotation = Quaternion.Euler(releaseDir);
-            if (skillData.bulletTrackType == (int)BulletTrackType.enWindDir)
+            if (skillData.bulletTrackType == (int)SkillTrackType.enWindDirectionTrack)
             {
                 path = pathObj.AddComponent<BulletWindDirPath>();
             }
-            else if (skillData.bulletTrackType == (int)BulletTrackType.enVeticalDown)
+            else if (skillData.bulletTrackType == (int)SkillTrackType.enVerticalDownTrack)
             {
                 path = pathObj.AddComponent<BulletVerticalDownPath>();
                 ((BulletVerticalDownPath)path).playSatellite(skillData);
                 ((BulletVerticalDownPath)path).setBulletEffectActive(false);
             }
-            else if(skillData.bulletTrackType == (int)BulletTrackType.enFreeFall)
+            else if(skillData.bulletTrackType == (int)SkillTrackType.enFreeFallTrack)
             {
                 // The free-fall path is not assigned to path, so it never gets pushPathData.
                 pathObj.AddComponent<BulletFreeFallPath>();
@@ -887,15 +888,15 @@ public class CastSkill : MonoBehaviour
         }
 
         BulletAction ba = null;
-        if (skillData.triggerType == (int)SkillTriggerType.enImmediate)  //命中后立即爆炸
+        if (skillData.triggerType == (int)SkillTriggerType.enImmediatelyTrigger)  //命中后立即爆炸
         {
             ba = bullet.AddComponent<BulletImmediateExplode>();
         }
-        else if (skillData.triggerType == (int)SkillTriggerType.enDelayed)   //限时爆炸，在一定时间后爆炸
+        else if (skillData.triggerType == (int)SkillTriggerType.enTankTrigger)   //限时爆炸，在一定时间后爆炸
         {
             ba = bullet.AddComponent<BulletDelayExplode>();
         }
-        else if (skillData.triggerType == ((int)SkillTriggerType.enTerritory)) //生成区域触发
+        else if (skillData.triggerType == ((int)SkillTriggerType.enRegionTrigger)) //生成区域触发
         {
             ba = bullet.AddComponent<BulletRegionTrigger>();
         }

@@ -774,7 +774,7 @@ public class ChatManager : MonoBehaviour
 		Entity player = KBEngineApp.app.player();
 		if(player == null)
 			return;
-		playerDBID = player.playerDBID;
+		playerDBID = ((KBEngine.Player)player).playerDBID;
 		showID = (ulong)player.getDefinedProperty("showid");
 	}
 

@@ -88,7 +88,7 @@ public class FriendInfoItem : MonoBehaviour
 
     void updateName(string name)
     {
-        if (state == playerState.playerState_offline)
+        if (state == playerState.playerState_off)
         {
             // Offline friends show grey, all other states green.
             nameText.text = "<color=#9D9D9DFF>" + name + "</color>";

@@ -32,7 +32,7 @@ public class GuideBase : MonoBehaviour {
 		foreach(GuideQuitInfo info in quitInfos)
 		{
 			//处理退出此步引导事件 在这都注册一下
-			if(info.nextMode == GuideQuitMode.Delay)
+			if(info.nextMode == GuideQuitMode.Time)
 			{
 				//定时退出
 				float delay;
@@ -49,7 +49,7 @@ public class GuideBase : MonoBehaviour {
 			}
 
 			//处理退出触发器， 无参数时 沿用个下个引导步骤流程， 带参数时 在这里处理
-			if(info.quitMode == GuideQuitMode.Delay)
+			if(info.quitMode == GuideQuitMode.Time)
 			{
 				float quitDelay;
 				if(float.TryParse(info.quitParam, out quitDelay) && quitDelay != 0)

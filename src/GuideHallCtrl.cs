@@ -115,7 +115,7 @@ public class GuideHallCtrl : MonoBehaviour
 
         if(GlobalConfig.instance != null)
         {
-            if(GlobalConfig.instance.Language == LanguageType.CHI)
+            if(GlobalConfig.instance.Language == LanguageType.zh_CN)
             {
                 tableName = "练习房间";
             }

@@ -126,7 +126,7 @@ public class GuideHeadInfo : MonoBehaviour
         bool isChinese = false;
         if(GlobalConfig.instance != null)
         {
-            if (GlobalConfig.instance.Language == LanguageType.CHI)
+            if (GlobalConfig.instance.Language == LanguageType.zh_CN)
             {
                 isChinese = true;
             }

@@ -56,7 +56,7 @@ public class GuideSpawnTank : GuideBase
                 string newName = "NEW PLAYER";
                 if(GlobalConfig.instance != null)
                 {
-                    if(GlobalConfig.instance.Language == LanguageType.CHI)
+                    if(GlobalConfig.instance.Language == LanguageType.zh_CN)
                     {
                         newName = "新玩家";
                     }

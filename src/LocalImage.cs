@@ -20,7 +20,7 @@ public class LocalImage : MonoBehaviour
             return;
         }
         string fileName;
-        if((Language)GlobalConfig.instance.Language == Language.CN)
+        if((LanguageType)GlobalConfig.instance.Language == LanguageType.zh_CN)
         {
             fileName = imgCN;
         }

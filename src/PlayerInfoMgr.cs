@@ -180,7 +180,7 @@ public class PlayerInfoMgr : MonoBehaviour
 		
 		// The self entries are rebuilt from the local player entity on every refresh, and the
 		// casts assume level is stored as uint and score as int.
-		Player player = (Player)KBEngineApp.app.player();
+		KBEngine.Player player = (KBEngine.Player)KBEngineApp.app.player();
 		m_rankSelfPerson.dbid = player.playerDBID;
 		m_rankSelfPerson.name = (string)player.getDefinedProperty("name");
 		m_rankSelfPerson.level = (int)(uint)player.getDefinedProperty("level");

@@ -247,7 +247,7 @@ public class RankPanelCtrl : MonoBehaviour
             return;
 
         List<RankInfo> dataList = PlayerInfoMgr.Instance.getRankList(curRankType.Value);
-        ulong curDBID = KBEngine.KBEngineApp.app.player().playerDBID;
+        ulong curDBID = ((KBEngine.Player)KBEngine.KBEngineApp.app.player()).playerDBID;
 
         if (idx >= dataList.Count)
             return;

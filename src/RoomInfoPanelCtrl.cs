@@ -214,7 +214,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		// value. aiGuideTipComplete writes that key.
 		string str = (string)KBEngineApp.app.player().getDefinedProperty("userconfig");
 		var jsonData = JsonMapper.ToObject(str);
-		if(jsonData.Contains(aiGuidekey))
+		if(jsonData.ContainsKey(aiGuidekey))
 		{
 			return false;
 		}
@@ -378,7 +378,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 				GameStateManager.instance.showLoadingPanel();
 				return;
 			}
-			else if(room.state == TableState.Start)
+			else if(room.state == (int)roomState.roomState_Game)
 			{
 				Event.fireIn("watchBattle");
 				PlayerInfoMgr.Instance.playerEnterType = PlayerEnterGaming.PlayerEnterGaming_watch;
@@ -895,7 +895,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		var player = KBEngineApp.app.player();
 		if (player != null)
 		{
-			Player pl = (Player)player;
+			KBEngine.Player pl = (KBEngine.Player)player;
 			foreach(Dictionary<string,System.Object> tankInfo in pl.tanks.Values)
 			{
 				// The value is stored boxed as uint, so it is unboxed as uint before converting to
@@ -1066,7 +1066,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		int myid = KBEngineApp.app.entity_id;
 		bool enableReadyBtn;
 		string text;
-		if(roominfo.state == TableState.Start)
+		if(roominfo.state == (int)roomState.roomState_Game)
 		{
 			enableReadyBtn = true;
 			text = LocalUtil.getText("Room.Watch");

@@ -518,8 +518,3 @@ public class ScrollPanels : MonoBehaviour
 		return null;
 	}
 }
-
-public enum SwipeCompleteShowType
-{
-	OnlyCurrent, CurrentAndSides, All
-}

@@ -10,4 +10,5 @@ public enum enLoginType {
 	enLoginNone,
 	enQuickSDKLogin,			// 闪电快捷登陆
 	enNormalLogin,				// 游戏自有登陆
+	enIOSLogin,					// iOS登陆
 }

@@ -9,7 +9,7 @@ public struct roomListData
     {
         get
         {
-            return state == (int)GameStateSync.IN_GAMING;
+            return state == (int)roomState.roomState_Game;
         }
     }
 

@@ -13,6 +13,7 @@ namespace KBEngine
 		/// holding a reference from getTankDict gives the live contents, not a snapshot.
 		/// </summary>
 		public Dictionary<ulong, Dictionary<string, System.Object>> tanks = new Dictionary<ulong,Dictionary<string,System.Object>>();
+		public UInt64 playerDBID;	//玩家真实的dbid (onSelfDBID)
 
 		public Player():base()
 		{

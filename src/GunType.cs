@@ -1,0 +1,6 @@
+// 值为 CastSkill.gunType
+public enum GunType
+{
+    MainGun = 1,    //主炮
+    SubGun = 2,     //副炮
+}
