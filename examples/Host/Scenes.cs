@@ -1,0 +1,71 @@
+// The host's part of the Unity scenes: the objects each scene holds when the game loads it.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+static class Scenes
+{
+    /// <summary>The first scene: camera, the UI roots and the Global object with its GlobalConfig.</summary>
+    public static void BuildBoot(string serverIP, int serverPort, LanguageType language)
+    {
+        Camera();
+        var gui = Ui("gui_root", null);
+        gui.gameObject.AddComponent<Canvas>();
+        gui.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1280, 720);
+        gui.gameObject.AddComponent<GraphicRaycaster>();
+        gui.sizeDelta = new Vector2(1280, 720);
+        foreach (string layer in new[] { "base", "main", "tip", "cover" }) Stretch(Ui(layer, gui));
+        Stretch(Ui("guide_dialog", Stretch(Ui("guide_panel", gui))));
+
+        var global = new GameObject("Global");
+        global.SetActive(false);
+        GlobalConfig config = global.AddComponent<GlobalConfig>();
+        config.servers[config.debugServer].IP = serverIP;
+        config.servers[config.debugServer].port = serverPort;
+        config.Language = language;
+        global.AddComponent<Global>();
+        global.SetActive(true);
+    }
+
+    public static void Register()
+    {
+        SceneManager.RegisterBuilder("login", () => { Camera(); new GameObject("LoginInit").AddComponent<LoginInit>(); });
+        SceneManager.RegisterBuilder("start", () => { Camera(); new GameObject("StartInit").AddComponent<StartInit>(); });
+        SceneManager.RegisterBuilder("fail", () => Camera());
+        SceneManager.RegisterBuilder("game", () =>
+        {
+            Camera().gameObject.AddComponent<CameraController>();
+            var map = new GameObject("SmallMapCamera");
+            map.AddComponent<Camera>();
+            map.AddComponent<SmallMapCamera>();
+            var managers = new GameObject("GameManager");
+            managers.AddComponent<SkillCache>();
+            managers.AddComponent<PillarGenerator>();
+            Stretch(Ui("guide_Dialogue", null)).gameObject.AddComponent<Canvas>();
+            new GameObject("GameInit").AddComponent<GameInit>();
+        });
+    }
+
+    static Camera Camera()
+    {
+        var go = new GameObject("Main Camera");
+        go.tag = "MainCamera";
+        go.transform.position = new Vector3(0, 0, -10);
+        return go.AddComponent<Camera>();
+    }
+
+    static RectTransform Ui(string name, Transform parent)
+    {
+        var rt = new GameObject(name).AddComponent<RectTransform>();
+        if (parent != null) rt.SetParent(parent, false);
+        return rt;
+    }
+
+    static RectTransform Stretch(RectTransform rt)
+    {
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        rt.sizeDelta = Vector2.zero;
+        return rt;
+    }
+}

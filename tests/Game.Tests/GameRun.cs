@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Xunit;
+
+/// <summary>
+/// A run as a user makes it: the server stand-in (in this process, on a free loopback port) and one or
+/// more hosts (the game, each its own process, driven by its typed commands).
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+    public readonly Server.GameServer server;
+    readonly string dir = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
+    readonly List<GameHost> hosts = new List<GameHost>();
+
+    public GameRun()
+    {
+        Directory.CreateDirectory(dir);
+        server = new Server.GameServer(Path.Combine(dir, "server.json"), null);
+        server.Start(0);
+    }
+
+    /// <summary>Starts the game on a device; the same device keeps its saved data between starts.</summary>
+    public GameHost Host(string device, string lang = "en_US")
+    {
+        var host = new GameHost(device, Path.Combine(dir, device), server.Port, lang);
+        hosts.Add(host);
+        return host;
+    }
+
+    public void Dispose()
+    {
+        foreach (GameHost h in hosts) h.Dispose();
+        server.Stop();
+        try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+}
+
+public sealed class GameHost : IDisposable
+{
+    readonly Process process;
+
+    public GameHost(string device, string data, int port, string lang)
+    {
+        var psi = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+            StandardOutputEncoding = Encoding.UTF8,
+        };
+        foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--server", "127.0.0.1:" + port,
+            "--device", device, "--data", data, "--lang", lang, "--log" }) psi.ArgumentList.Add(a);
+        process = Process.Start(psi);
+    }
+
+    /// <summary>Runs one command and returns what the game printed meanwhile (its log included).</summary>
+    public string Do(string command)
+    {
+        process.StandardInput.WriteLine(command);
+        var sb = new StringBuilder();
+        string line;
+        while ((line = process.StandardOutput.ReadLine()) != null && line != "ok") sb.AppendLine(line);
+        Assert.True(line != null, "the host ended: " + sb);
+        Assert.DoesNotContain("[exception]", sb.ToString());
+        return sb.ToString();
+    }
+
+    public string Screen() { return Do("screen"); }
+    public string Wait(float seconds) { return Do("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+
+    /// <summary>Runs the game a second at a time until the screen shows the text.</summary>
+    public string WaitFor(string text, int seconds = 30)
+    {
+        for (int i = 0; i < seconds; i++)
+        {
+            Wait(1);
+            string screen = Screen();
+            if (screen.Contains(text)) return screen;
+        }
+        throw new Xunit.Sdk.XunitException("not on screen after " + seconds + " s: " + text + "\n" + Screen());
+    }
+
+    public bool Ended { get { return process.HasExited; } }
+
+    public void Dispose()
+    {
+        if (!process.HasExited) process.Kill(true);
+        process.Dispose();
+    }
+}
