@@ -218,6 +218,7 @@ namespace UnityEngine.UI
         public ContentType contentType;
         public int characterLimit;
         public Graphic placeholder;
+        public Text textComponent;
         [SerializeField] string m_Text = "";
         public bool isFocused { get; private set; }
         public string text
@@ -229,6 +230,7 @@ namespace UnityEngine.UI
                 if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == m_Text) return;
                 m_Text = v;
+                if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', v.Length) : v;
                 onValueChanged.Invoke(v);
             }
         }
