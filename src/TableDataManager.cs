@@ -37,16 +37,22 @@ public class TableDataManager : MonoBehaviour
         instance = this;
     }
 
+    // 所有文本同时请求, 不等前一张表读完; 登录界面预加载的面板要早早用到表
     public IEnumerator init()
     {
+        List<Coroutine> loads = new List<Coroutine>();
         foreach (KeyValuePair<string, Func<string, Dictionary<int, object>>> reader in readers)
         {
-            yield return StartCoroutine(loadText(reader.Key, t => tables[reader.Key] = reader.Value(t)));
+            loads.Add(StartCoroutine(loadText(reader.Key, t => tables[reader.Key] = reader.Value(t))));
         }
 
         string language = GlobalConfig.instance.Language.ToString();
-        yield return StartCoroutine(loadText("Language_" + language, t => LocalUtil.texts = JsonMapper.ToObject<Dictionary<string, string>>(t)));
-        yield return StartCoroutine(loadText("LanguageImg_" + language, t => LocalImgUtil.texts = JsonMapper.ToObject<Dictionary<string, string>>(t)));
+        loads.Add(StartCoroutine(loadText("Language_" + language, t => LocalUtil.texts = JsonMapper.ToObject<Dictionary<string, string>>(t))));
+        loads.Add(StartCoroutine(loadText("LanguageImg_" + language, t => LocalImgUtil.texts = JsonMapper.ToObject<Dictionary<string, string>>(t))));
+        foreach (Coroutine load in loads)
+        {
+            yield return load;
+        }
     }
 
     IEnumerator loadText(string name, Action<string> callback)

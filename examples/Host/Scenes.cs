@@ -5,18 +5,11 @@ using UnityEngine.UI;
 
 static class Scenes
 {
-    /// <summary>The first scene: camera, the UI roots and the Global object with its GlobalConfig.</summary>
+    /// <summary>The first scene: camera and the Global object with its GlobalConfig. Global keeps every
+    /// root object of this scene for good, so the UI roots belong to each later scene instead.</summary>
     public static void BuildBoot(string serverIP, int serverPort, LanguageType language)
     {
         Camera();
-        var gui = Ui("gui_root", null);
-        gui.gameObject.AddComponent<Canvas>();
-        gui.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1280, 720);
-        gui.gameObject.AddComponent<GraphicRaycaster>();
-        gui.sizeDelta = new Vector2(1280, 720);
-        foreach (string layer in new[] { "base", "main", "tip", "cover" }) Stretch(Ui(layer, gui));
-        Stretch(Ui("guide_dialog", Stretch(Ui("guide_panel", gui))));
-
         var global = new GameObject("Global");
         global.SetActive(false);
         GlobalConfig config = global.AddComponent<GlobalConfig>();
@@ -29,12 +22,13 @@ static class Scenes
 
     public static void Register()
     {
-        SceneManager.RegisterBuilder("login", () => { Camera(); new GameObject("LoginInit").AddComponent<LoginInit>(); });
-        SceneManager.RegisterBuilder("start", () => { Camera(); new GameObject("StartInit").AddComponent<StartInit>(); });
-        SceneManager.RegisterBuilder("fail", () => Camera());
+        SceneManager.RegisterBuilder("login", () => { Camera(); Gui(); new GameObject("LoginInit").AddComponent<LoginInit>(); });
+        SceneManager.RegisterBuilder("start", () => { Camera(); Gui(); new GameObject("StartInit").AddComponent<StartInit>(); });
+        SceneManager.RegisterBuilder("fail", () => { Camera(); Gui(); });
         SceneManager.RegisterBuilder("game", () =>
         {
             Camera().gameObject.AddComponent<CameraController>();
+            Gui();
             var map = new GameObject("SmallMapCamera");
             map.AddComponent<Camera>();
             map.AddComponent<SmallMapCamera>();
@@ -44,6 +38,18 @@ static class Scenes
             Stretch(Ui("guide_Dialogue", null)).gameObject.AddComponent<Canvas>();
             new GameObject("GameInit").AddComponent<GameInit>();
         });
+    }
+
+    /// <summary>The scene's UI roots: gui_root with its layers.</summary>
+    static void Gui()
+    {
+        var gui = Ui("gui_root", null);
+        gui.gameObject.AddComponent<Canvas>();
+        gui.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1280, 720);
+        gui.gameObject.AddComponent<GraphicRaycaster>();
+        gui.sizeDelta = new Vector2(1280, 720);
+        foreach (string layer in new[] { "base", "main", "tip", "cover" }) Stretch(Ui(layer, gui));
+        Stretch(Ui("guide_dialog", Stretch(Ui("guide_panel", gui))));
     }
 
     static Camera Camera()

@@ -31,11 +31,9 @@ namespace Server
             a.Call("onSelfDBID", a.dbid);
             a.Call("onSyncTime", (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             a.Call("onOnlineInfo", created ? 1 : 0, a.props["showid"]);
-            // Notices to every player who logs in, as the data file's "notice" text and "tip" message id.
+            // The notice to every player who logs in: the data file's "notice" text.
             if (server.saved.TryGetValue("notice", out object notice))
                 a.Call("onStrMsgInfo", notice);
-            if (server.saved.TryGetValue("tip", out object tip))
-                a.Call("onMsgTips", Codec.To(tip, typeof(uint)));
         }
 
         public void getDevicedInfo(Entity e, string deviceID, string deviceType)

@@ -154,12 +154,7 @@ namespace Server
         {
             bool created = !accounts.TryGetValue(name, out Account a);
             if (created)
-            {
-                a = new Account { accountName = name, password = password, dbid = accounts.Values.Select(x => x.dbid).DefaultIfEmpty(0UL).Max() + 1 };
-                accounts[name] = a;
-                foreach (Area area in areas)
-                    area.onNewAccount(a);
-            }
+                a = Create(name, password);
             else if (a.password != password)
             {
                 s.Send("out", "n", "onLoginFailed", "a", new object[] { ERR_NAME_PASSWORD });
@@ -177,6 +172,16 @@ namespace Server
             GiveClientTo(s, a);
             foreach (Area area in areas)
                 area.onLogin(a, created);
+        }
+
+        /// <summary>Makes a new account, as on its first login.</summary>
+        public Account Create(string name, string password)
+        {
+            Account a = new Account { accountName = name, password = password, dbid = accounts.Values.Select(x => x.dbid).DefaultIfEmpty(0UL).Max() + 1 };
+            accounts[name] = a;
+            foreach (Area area in areas)
+                area.onNewAccount(a);
+            return a;
         }
 
         void Moved(Session s, Entity e, V3 pos, V3 dir)

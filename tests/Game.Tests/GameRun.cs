@@ -22,6 +22,15 @@ public sealed class GameRun : IDisposable
         server.Start(0);
     }
 
+    /// <summary>A player who has played on this device before: his tourist account exists and has finished
+    /// the tutorial.</summary>
+    public Server.Account Returning(string device)
+    {
+        Server.Account a = server.Create(device, "TOURIST_PASSWORD_PLACEHOLDER");
+        a.props["hasFinishGuide"] = (byte)1;
+        return a;
+    }
+
     /// <summary>Starts the game on a device; the same device keeps its saved data between starts.</summary>
     public GameHost Host(string device, string lang = "en_US")
     {
@@ -64,7 +73,7 @@ public sealed class GameHost : IDisposable
         string line;
         while ((line = process.StandardOutput.ReadLine()) != null && line != "ok") sb.AppendLine(line);
         Assert.True(line != null, "the host ended: " + sb);
-        Assert.DoesNotContain("[exception]", sb.ToString());
+        Assert.False(sb.ToString().Contains("[exception]"), sb.ToString());
         return sb.ToString();
     }
 

@@ -143,6 +143,8 @@ namespace UnityEngine
                 if (!more) { stack.Pop(); continue; }
                 object cur = top.Current;
                 if (cur is IEnumerator) { stack.Push((IEnumerator)cur); continue; }
+                // As in Unity, where it is an IEnumerator: one that is already done does not wait a frame.
+                if (cur is CustomYieldInstruction && !((CustomYieldInstruction)cur).keepWaiting) continue;
                 waitFor = cur;
                 if (cur is WaitForSeconds) resumeAt = Time.time + ((WaitForSeconds)cur).seconds;
                 resumeFrame = Time.frameCount + 1;

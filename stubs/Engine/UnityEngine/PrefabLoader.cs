@@ -1,7 +1,7 @@
 // Stand-in for Unity's prefab assets: builds an inactive template from a placeholder prefab text file.
 //
 // Format: an indented tree, two spaces a level, of the objects the code looks up.
-//   Name [inactive] [layer=Terrian] [tag=Comburent]      an object (the first line is the root)
+//   Name [inactive] [layer=Terrian] [tag=Comburent]      an object (the first line is the root; "A b" for a name with a space)
 //   + Type field=value field=value ...                    a component of the object above it
 // Type is a script of the game or an engine type, by its class name. "+ RectTransform" makes the
 // object a UI object; "+ Transform localPosition=(1,2,0)" places it.
@@ -44,7 +44,7 @@ namespace UnityEngine
                         continue;
                     }
                     List<string> tokens = Tokens(body);
-                    var go = new GameObject(tokens[0]);
+                    var go = new GameObject(Unquote(tokens[0]));
                     foreach (string flag in tokens.Skip(1))
                     {
                         if (flag == "inactive") go.selfActive = false;

@@ -1,0 +1,94 @@
+using System.Threading;
+using Xunit;
+
+/// <summary>J1 log in, J2 session bookkeeping, J3 disconnect, kick and quit.</summary>
+public class LoginTests
+{
+    [Fact]
+    public void J1_returning_player_logs_in_with_account_and_as_tourist_and_a_wrong_password_offers_retry()
+    {
+        using var run = new GameRun();
+        Server.Account bob = run.server.Create("bob", "pw1");
+        bob.props["hasFinishGuide"] = (byte)1;
+        bob.props["money"] = 1200UL;
+        bob.props["cash"] = 35UL;
+        run.Returning("phone").props["name"] = "Guest";
+
+        GameHost wrong = run.Host("wrong");
+        wrong.WaitFor("Play as guest");
+        wrong.Do("click bt_accLogin");
+        wrong.Do("type panel/account bob");
+        wrong.Do("type panel/password nope");
+        wrong.Do("click panel/bt_register");
+        string box = wrong.WaitFor("Retry");
+        Assert.Contains("txt_desc \"Could not reach the server.\"", box);
+        wrong.Do("click bt_ensure");                              // retry sends the saved login again
+        wrong.Wait(2);
+        Assert.Contains("bt_cancle", wrong.Screen());
+        wrong.Do("click bt_cancle");
+        Assert.Contains("bt_touristLogin", wrong.Screen());
+
+        GameHost h = run.Host("bob-phone");
+        h.WaitFor("Play as guest");
+        h.Do("click bt_accLogin");
+        h.Do("type panel/account bob");
+        h.Do("type panel/password pw1");
+        h.Do("type panel/name Bobby");
+        h.Do("click panel/bt_register");
+        string hall = h.WaitFor("txt_name \"Bobby\"");            // the typed name is set on entering the hall
+        Assert.Contains("Text \"1200\"", hall);
+        Assert.Contains("Text \"35\"", hall);
+        Assert.Contains("txt_level \"1\"", hall);
+        Assert.Equal("Bobby", (string)bob.props["name"]);
+
+        GameHost tourist = run.Host("phone");
+        tourist.WaitFor("Play as guest");
+        tourist.Do("click bt_touristLogin");
+        tourist.WaitFor("txt_name \"Guest\"");
+    }
+
+    [Fact]
+    public void J2_the_device_id_is_sent_after_login()
+    {
+        using var run = new GameRun();
+        Server.Account a = run.Returning("tablet");
+        GameHost h = run.Host("tablet");
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        h.WaitFor("MainPanel");
+        Assert.Equal("tablet", a.data["deviceID"]);
+    }
+
+    [Fact]
+    public void J3_a_second_login_kicks_the_first_a_lost_server_leads_back_to_login_and_escape_quits()
+    {
+        using var run = new GameRun();
+        run.server.Create("amy", "pw").props["hasFinishGuide"] = (byte)1;
+        GameHost first = LogIn(run, "amy-phone"), second = LogIn(run, "amy-tablet");
+        first.WaitFor("Play as guest");                          // kicked: straight back to login
+        Assert.DoesNotContain("MainPanel", first.Screen());
+
+        run.server.Stop();
+        second.WaitFor("Connection lost");
+        second.Do("click bt_ok");
+        second.WaitFor("Play as guest");
+
+        second.Do("key Escape");
+        second.WaitFor("Quit the game?");
+        second.Do("click bt_ensure");
+        for (int i = 0; i < 50 && !second.Ended; i++) Thread.Sleep(100);
+        Assert.True(second.Ended);
+    }
+
+    static GameHost LogIn(GameRun run, string device)
+    {
+        GameHost h = run.Host(device);
+        h.WaitFor("Play as guest");
+        h.Do("click bt_accLogin");
+        h.Do("type panel/account amy");
+        h.Do("type panel/password pw");
+        h.Do("click panel/bt_register");
+        h.WaitFor("MainPanel");
+        return h;
+    }
+}
