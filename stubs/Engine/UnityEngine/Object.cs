@@ -125,8 +125,6 @@ namespace UnityEngine
             // As Unity's RequireComponent on them: UI graphics and canvases make the object a UI object.
             if (!(trans is RectTransform) && (typeof(UI.Graphic).IsAssignableFrom(type) || type == typeof(Canvas)))
                 AttachComponent(typeof(RectTransform));
-            // Graphics and canvases require a RectTransform, as Unity's RequireComponent gives them.
-            if (typeof(UI.Graphic).IsAssignableFrom(type) || type == typeof(Canvas)) AttachComponent(typeof(RectTransform));
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
