@@ -254,7 +254,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
             var go = new GameObject(src.name, false);
-            go.selfActive = src.selfActive;
+            go.selfActive = false;   // no messages while the copy is half made (a disabled component's enabled is set below)
             go.layer = src.layer;
             go.tag = src.tag;
             map[src] = go;
@@ -270,6 +270,7 @@ namespace UnityEngine
                 GameObject cc = CopyTree(child.gameObject, map);
                 cc.trans.AttachTo(go.trans);
             }
+            go.selfActive = src.selfActive;
             return go;
         }
 

@@ -29,6 +29,7 @@ namespace UnityEngine
             var stack = new List<GameObject>();
             var pending = new List<Pending>();
             GameObject root = null;
+            bool outer = EngineLoop.buildingAsset;   // a prefab named in a field loads inside this one
             EngineLoop.buildingAsset = true;
             try
             {
@@ -57,7 +58,7 @@ namespace UnityEngine
                     stack.Add(go);
                 }
             }
-            finally { EngineLoop.buildingAsset = false; }
+            finally { EngineLoop.buildingAsset = outer; }
             root.name = Path.GetFileNameWithoutExtension(file);
             foreach (Pending p in pending) p.field.SetValue(p.target, Reference(root, p.path, p.field.FieldType));
             return root;
