@@ -31,6 +31,7 @@ Commands: click|press|release <path>, type <path> <text>, swipe <dx> [dy], key <
         Application.dataPath = Path.GetDirectoryName(assets);
         Application.streamingAssetsPath = assets;
         Application.persistentDataPath = Path.GetFullPath(Get(opt, "data", Path.Combine("hostdata", device)));
+        Directory.CreateDirectory(Application.persistentDataPath);
         SystemInfo.deviceUniqueIdentifier = device;
         Debug.Output = opt.ContainsKey("log") ? Console.Out : TextWriter.Null;
         EngineLoop.BeforeUpdate += () => { while (input.Count > 0) input.Dequeue()(); };
@@ -134,6 +135,8 @@ Commands: click|press|release <path>, type <path> <text>, swipe <dx> [dy], key <
         sb.Append(' ', depth * 2).Append(t.name);
         Text text = t.GetComponent<Text>();
         if (text != null && text.enabled && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        Image image = t.GetComponent<Image>();
+        if (image != null && image.sprite != null) sb.Append(" <").Append(image.sprite.name).Append('>');
         InputField field = t.GetComponent<InputField>();
         if (field != null) sb.Append(" [input \"").Append(field.text).Append("\"]");
         Toggle toggle = t.GetComponent<Toggle>();

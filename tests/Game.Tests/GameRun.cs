@@ -34,10 +34,13 @@ public sealed class GameRun : IDisposable
     /// <summary>Starts the game on a device; the same device keeps its saved data between starts.</summary>
     public GameHost Host(string device, string lang = "en_US")
     {
-        var host = new GameHost(device, Path.Combine(dir, device), server.Port, lang);
+        var host = new GameHost(device, DataOf(device), server.Port, lang);
         hosts.Add(host);
         return host;
     }
+
+    /// <summary>The device's persistent data folder.</summary>
+    public string DataOf(string device) { return Path.Combine(dir, device); }
 
     public void Dispose()
     {
@@ -90,6 +93,17 @@ public sealed class GameHost : IDisposable
             if (screen.Contains(text)) return screen;
         }
         throw new Xunit.Sdk.XunitException("not on screen after " + seconds + " s: " + text + "\n" + Screen());
+    }
+
+    /// <summary>Logs in through the login screen's account panel.</summary>
+    public void LogIn(string account, string password, string name = null)
+    {
+        WaitFor("bt_accLogin");
+        Do("click bt_accLogin");
+        Do("type panel/account " + account);
+        Do("type panel/password " + password);
+        if (name != null) Do("type panel/name " + name);
+        Do("click panel/bt_register");
     }
 
     public bool Ended { get { return process.HasExited; } }

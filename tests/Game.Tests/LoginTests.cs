@@ -15,11 +15,7 @@ public class LoginTests
         run.Returning("phone").props["name"] = "Guest";
 
         GameHost wrong = run.Host("wrong");
-        wrong.WaitFor("Play as guest");
-        wrong.Do("click bt_accLogin");
-        wrong.Do("type panel/account bob");
-        wrong.Do("type panel/password nope");
-        wrong.Do("click panel/bt_register");
+        wrong.LogIn("bob", "nope");
         string box = wrong.WaitFor("Retry");
         Assert.Contains("txt_desc \"Could not reach the server.\"", box);
         wrong.Do("click bt_ensure");                              // retry sends the saved login again
@@ -29,12 +25,7 @@ public class LoginTests
         Assert.Contains("bt_touristLogin", wrong.Screen());
 
         GameHost h = run.Host("bob-phone");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_accLogin");
-        h.Do("type panel/account bob");
-        h.Do("type panel/password pw1");
-        h.Do("type panel/name Bobby");
-        h.Do("click panel/bt_register");
+        h.LogIn("bob", "pw1", "Bobby");
         string hall = h.WaitFor("txt_name \"Bobby\"");            // the typed name is set on entering the hall
         Assert.Contains("Text \"1200\"", hall);
         Assert.Contains("Text \"35\"", hall);
@@ -83,11 +74,7 @@ public class LoginTests
     static GameHost LogIn(GameRun run, string device)
     {
         GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Do("click bt_accLogin");
-        h.Do("type panel/account amy");
-        h.Do("type panel/password pw");
-        h.Do("click panel/bt_register");
+        h.LogIn("amy", "pw");
         h.WaitFor("MainPanel");
         return h;
     }
