@@ -149,7 +149,8 @@ namespace UnityEngine.UI
         public Sprite highlightedSprite, pressedSprite, disabledSprite;
     }
 
-    public class Selectable : MonoBehaviour, ISelectHandler, IDeselectHandler
+    /// <summary>As Unity's, it takes the press, so a button inside another pressable object gets its own click.</summary>
+    public class Selectable : MonoBehaviour, ISelectHandler, IDeselectHandler, IPointerDownHandler, IPointerUpHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         public bool interactable = true;
@@ -160,6 +161,8 @@ namespace UnityEngine.UI
         protected bool IsInteractable() { return interactable && isActiveAndEnabled; }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler

@@ -1,0 +1,121 @@
+using Xunit;
+
+/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall. Each list
+/// shows one cell at a time, its first.</summary>
+public class ShopTests
+{
+    /// <summary>Logs in to the hall and opens the shop with one of its buttons.</summary>
+    static GameHost Shop(GameRun run, string device, string button = "bt_shop")
+    {
+        GameHost h = run.Host(device);
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        h.WaitFor("bar_diamond");
+        h.Do("click " + button);
+        h.Wait(1);
+        return h;
+    }
+
+    [Fact]
+    public void J21_buys_a_tank_with_diamonds_hides_owned_ones_and_refuses_one_too_dear()
+    {
+        using var run = new GameRun();
+        Server.Account a = run.Returning("dev1");
+        a.props["cash"] = 250UL;
+        GameHost h = Shop(run, "dev1");
+        h.Do("click shop_tank_cell(Clone)");                          // Thunder, 100 diamonds
+        h.Wait(1);
+        string detail = h.Screen();
+        Assert.Contains("slider0 [0.83]", detail);                    // hp 1000 of 1200
+        Assert.Contains("txt_price \"<color=#FFFFFFFF>100</color>\"", detail);
+        h.Do("click shop_tank_attr/img_bg/bt_ok");
+        h.Wait(1);
+        Assert.Equal(150UL, a.props["cash"]);
+        Assert.DoesNotContain("img_price_bg", h.Screen());            // owned: no price
+        h.Do("click toggle_hide");                                    // Hornet, 200, is first now
+        h.Wait(1);
+        Assert.Contains("txt_price \"<color=#FF0000FF>200</color>\"", h.Screen());
+        h.Do("click shop_tank_cell(Clone)");
+        h.Wait(1);
+        h.Do("click shop_tank_attr/img_bg/bt_ok");
+        h.Wait(1);
+        Assert.Contains("Not enough diamonds", h.Screen());
+        Assert.Equal(150UL, a.props["cash"]);
+    }
+
+    [Fact]
+    public void J22_buys_items_pays_a_gold_shortfall_in_diamonds_refuses_a_full_pack_and_sells()
+    {
+        using var run = new GameRun();
+        Server.Account a = run.Returning("dev1");
+        a.props["money"] = 1000UL;
+        a.props["cash"] = 30UL;
+        GameHost h = Shop(run, "dev1");
+        h.Do("click bt_type_item");
+        h.Wait(1);
+        h.Do("click shop_item_cell(Clone)/bt_info");
+        h.Wait(1);
+        Assert.Contains("txt_desc \"Fire twice this turn.\"", h.Screen());
+        h.Do("click shop_item_detail");
+        for (int i = 0; i < 3; i++)
+        {
+            h.Do("click shop_item_cell(Clone)");                      // Double Shot, 300 gold
+            h.Wait(1);
+        }
+        Assert.Equal(100UL, a.props["money"]);
+        h.Do("click shop_item_cell(Clone)");                          // 200 gold short: 24 diamonds
+        string box = h.Screen();
+        Assert.Contains("You need 200 more gold. Pay with diamonds?", box);
+        Assert.Contains("Text \"24\"", box);
+        h.Do("click MsgboxPanel/img_bg/bt_ok");
+        h.Wait(1);
+        Assert.Equal(0UL, a.props["money"]);
+        Assert.Equal(6UL, a.props["cash"]);
+        h.Do("click shop_item_cell(Clone)");
+        Assert.Contains("You can carry at most 4 items.", h.Screen());
+        h.Do("click MsgboxPanel/img_bg/bt_ok");
+        h.Do("click item_0");                                         // sold back for its price
+        h.Wait(1);
+        Assert.Equal(300UL, a.props["money"]);
+        Assert.Equal("{\"2\":{\"item\":1},\"3\":{\"item\":1},\"4\":{\"item\":1}}", a.props["package"]);
+        Assert.Contains("item_0\n            item_1\n              icon_item\n", h.Screen());   // slot 0 empty
+    }
+
+    [Fact]
+    public void J23_buys_a_gold_pack_with_diamonds_after_confirming()
+    {
+        using var run = new GameRun();
+        Server.Account a = run.Returning("dev1");
+        a.props["cash"] = 200UL;
+        GameHost h = Shop(run, "dev1", "bar_gold/btn_add");          // the hall's + opens the gold tab
+        h.Do("click shop_gold_cell(Clone)");                          // 1000 gold for 120 diamonds
+        h.Wait(1);
+        Assert.Contains("txt_price \"<color=#FFFFFFFF>120</color>\"", h.Screen());
+        h.Do("click EnsureBuyPanel/img_bg/bt_ok");
+        h.Wait(1);
+        Assert.Equal(80UL, a.props["cash"]);
+        Assert.Equal(1000UL, a.props["money"]);
+    }
+
+    [Fact]
+    public void J24_auto_buy_toggle_is_kept_for_the_player_on_the_device()
+    {
+        using var run = new GameRun();
+        Server.Account a = run.Returning("dev1");
+        a.props["package"] = "{\"1\":{\"item\":2}}";
+        GameHost h = Shop(run, "dev1");
+        h.Do("click bt_type_item");
+        h.Wait(1);
+        Assert.Contains("toggle_autobuy [off]", h.Screen());
+        h.Do("click toggle_autobuy");
+        h.Do("click bt_autobuy");                                     // explained once, kept on the server
+        h.Wait(1);
+        Assert.Contains("Used items are bought again after each battle.", h.Screen());
+        Assert.Equal("{\"autobuy\":1}", a.props["userconfig"]);
+        h.Do("quit");
+        h = Shop(run, "dev1");
+        h.Do("click bt_type_item");
+        h.Wait(1);
+        Assert.Contains("toggle_autobuy [on]", h.Screen());
+    }
+}
