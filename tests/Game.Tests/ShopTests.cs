@@ -78,7 +78,7 @@ public class ShopTests
         h.Wait(1);
         Assert.Equal(300UL, a.props["money"]);
         Assert.Equal("{\"2\":{\"item\":1},\"3\":{\"item\":1},\"4\":{\"item\":1}}", a.props["package"]);
-        Assert.Contains("item_0\n            item_1\n              icon_item\n", h.Screen());   // slot 0 empty
+        Assert.Equal(3, h.Screen().Split("icon_item <item_double>").Length - 1);   // three slots show it
     }
 
     [Fact]
