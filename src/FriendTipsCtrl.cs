@@ -37,6 +37,7 @@ public class FriendTipsCtrl : MonoBehaviour
     //好友面板关闭后刷新红点
     public void onRefresFriendInfoList()
     {
+        if (ChatManager.instance == null) return;   //登录界面预加载主界面时还没有 ChatManager
         bool hasApply = ChatManager.instance.getFriendInfo().Exists(a => a.isApply);
         newFlag.SetActive(hasApply || ChatManager.instance.getUnviewMsg(EnumChatType.EnumChatType_p2p).Count > 0);
     }

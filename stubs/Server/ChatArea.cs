@@ -1,0 +1,22 @@
+// Stands in for the game server's chat: a line to a friend, to the hall, to the room.
+using System.Linq;
+
+namespace Server
+{
+    public class ChatArea : Area
+    {
+        // The client's EnumChatType.
+        const uint P2P = 0, Hall = 1;
+
+        /// <summary>A line on a channel: to the player with database id playerID (private), or to every
+        /// other player online (hall). The client shows its own line itself.</summary>
+        public void sendChat(Entity e, ulong playerID, uint chatType, int entityID, string sender, string content, string audio)
+        {
+            Account a = e.account;
+            var to = server.accounts.Values.Where(x => x != a && x.client != null
+                && (chatType == P2P ? x.dbid == playerID : chatType == Hall));
+            foreach (Account x in to.ToList())
+                x.client.controlled.Call("onReciveChat", chatType, (uint)e.id, a.dbid, sender, content, audio);
+        }
+    }
+}

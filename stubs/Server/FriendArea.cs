@@ -1,0 +1,133 @@
+// Stands in for the game server's friends: requests and friendships (kept in the accounts' data),
+// the friend list with online state and score, and the notices to online friends.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LitJson;
+
+namespace Server
+{
+    public class FriendArea : Area
+    {
+        /// <summary>The onMsgTips message (Msg.N) for a code that is no player's.</summary>
+        public const uint MsgNoSuchPlayer = 6;
+        // The client's playerState: a player online is in the hall (the simplest state; rooms and
+        // battles don't report theirs).
+        const uint Offline = 0, Online = 1;
+
+        public override void onLogin(Account a, bool created)
+        {
+            SendList(a);
+            Notify(a, "onNotifyFriendOnOff", a.dbid, Online);
+        }
+
+        public override void onLogout(Account a)
+        {
+            Notify(a, "onNotifyFriendOnOff", a.dbid, Offline);
+        }
+
+        /// <summary>A request to the player with this code (trans 1: the shown id the player typed)
+        /// or this database id (trans 0: a row of a battle's result).</summary>
+        public void addFriend(Entity e, ulong friendID, uint trans)
+        {
+            Account a = e.account;
+            Account to = server.accounts.Values.FirstOrDefault(x => trans == 1 ? Convert.ToUInt64(x.props["showid"]) == friendID : x.dbid == friendID);
+            if (to == null)
+            {
+                Send(a, "onMsgTips", MsgNoSuchPlayer);
+                return;
+            }
+            if (to == a || Friends(to).Contains(a.dbid))
+                return;
+            Requests(to)[a.dbid.ToString()] = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            SendList(to);
+        }
+
+        /// <summary>isAgree 1 makes the two friends; either way the request is gone.</summary>
+        public void replyAddFriend(Entity e, ulong friendID, uint isAgree)
+        {
+            Account a = e.account;
+            if (!Requests(a).Remove(friendID.ToString()))
+                return;
+            Account from = server.accounts.Values.FirstOrDefault(x => x.dbid == friendID);
+            if (isAgree == 1 && from != null && !Friends(a).Contains(from.dbid))
+            {
+                Friends(a).Add(from.dbid);
+                Friends(from).Add(a.dbid);
+                SendList(from);
+            }
+            SendList(a);
+        }
+
+        public void delFriend(Entity e, ulong friendID)
+        {
+            Account a = e.account;
+            Friends(a).Remove(friendID);
+            SendList(a);
+            Account other = server.accounts.Values.FirstOrDefault(x => x.dbid == friendID);
+            if (other != null && Friends(other).Remove(a.dbid))
+                SendList(other);
+        }
+
+        /// <summary>The friend list (requests first) and the friends' online state and score.</summary>
+        void SendList(Account a)
+        {
+            var values = new List<object>();
+            foreach (KeyValuePair<string, object> r in Requests(a))
+                values.Add(Row(ulong.Parse(r.Key), 1u, (uint)r.Value));
+            foreach (ulong id in Friends(a))
+                values.Add(Row(id, 0u, 0u));
+            Send(a, "onFriendInfoList", new Dictionary<string, object> { { "values", values } });
+            if (Friends(a).Count == 0)
+                return;
+            JsonData states = new JsonData();
+            foreach (Account f in Friends(a).Cast<ulong>().Select(ById))
+            {
+                JsonData s = new JsonData();
+                s["state"] = (int)(f.client == null ? Offline : Online);
+                s["score"] = (int)f.props["score"];
+                states[f.dbid.ToString()] = s;
+            }
+            Send(a, "onFriendOnlineScoreState", states.ToJson());
+        }
+
+        Dictionary<string, object> Row(ulong id, uint isApply, uint applyTime)
+        {
+            // The client reads the id as uint.
+            return new Dictionary<string, object> { { "friendID", (uint)id }, { "isApply", isApply },
+                { "applyTime", applyTime }, { "friendName", (string)ById(id).props["name"] } };
+        }
+
+        /// <summary>Calls a client method on the account's online friends.</summary>
+        void Notify(Account a, string method, params object[] args)
+        {
+            foreach (ulong id in Friends(a))
+                Send(ById(id), method, args);
+        }
+
+        Account ById(ulong dbid) { return server.accounts.Values.First(x => x.dbid == dbid); }
+
+        /// <summary>Calls a client method of the entity the account's client plays as (its Player, or its Tank in battle).</summary>
+        static void Send(Account a, string method, params object[] args)
+        {
+            if (a.client != null && a.client.controlled != null)
+                a.client.controlled.Call(method, args);
+        }
+
+        /// <summary>The friends' database ids.</summary>
+        static List<object> Friends(Account a)
+        {
+            if (!a.data.ContainsKey("friends"))
+                a.data["friends"] = new List<object>();
+            return (List<object>)a.data["friends"];
+        }
+
+        /// <summary>Requests to this player: the asker's database id to the time asked (uint seconds).</summary>
+        static Dictionary<string, object> Requests(Account a)
+        {
+            if (!a.data.ContainsKey("requests"))
+                a.data["requests"] = new Dictionary<string, object>();
+            return (Dictionary<string, object>)a.data["requests"];
+        }
+    }
+}

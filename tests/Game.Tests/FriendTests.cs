@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using Xunit;
+
+/// <summary>J16 room invites, J17 friends, J18 text chat, J19 battle chat: two or more players on one server.
+/// Players get the database ids 1, 2, ... in the order made, so their codes are 100000001, 100000002, ...</summary>
+public class FriendTests
+{
+    static Server.Account Player(GameRun run, string device, string name, int score = 0)
+    {
+        Server.Account a = run.Returning(device);
+        a.props["name"] = name;
+        a.props["score"] = score;
+        return a;
+    }
+
+    static GameHost LogIn(GameRun run, string device)
+    {
+        GameHost h = run.Host(device);
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        h.WaitFor("MainPanel");
+        return h;
+    }
+
+    static void AddByCode(GameHost h, string code)
+    {
+        h.Do("click bt_add_friend");
+        h.Wait(0.5f);
+        h.Do("type input_friend_name_field " + code);
+        h.Do("click AddFriendPanel/img_bg/bt_ok");
+    }
+
+    [Fact]
+    public void J17_add_by_code_reject_accept_see_online_state_and_score_and_delete()
+    {
+        using var run = new GameRun();
+        Player(run, "ann", "Ann");
+        Player(run, "ben", "Ben", 2500);
+        GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben");
+        ann.Do("click bt_friend");
+        ann.Wait(1);
+
+        AddByCode(ann, "12345");                                   // the panel refuses a wrong length and one's own code
+        ann.WaitFor("Please enter a 9-digit ID.");
+        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        AddByCode(ann, "100000001");
+        ann.WaitFor("You cannot add yourself.");
+        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        ann.Do("click AddFriendPanel/img_bg/bt_cancel");
+        AddByCode(ann, "100000099");                               // the server refuses an unknown code
+        ann.WaitFor("No player has this ID.");
+        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+
+        AddByCode(ann, "100000002");
+        ben.Wait(1);
+        ben.Do("click bt_friend");
+        Assert.Contains("txt_name \"Ann\"", ben.WaitFor("Friend requests (1)"));
+        ben.Do("click bt_refuse");
+        ben.Wait(1);
+        Assert.DoesNotContain("friend_inviteitem", ben.Screen());
+
+        AddByCode(ann, "100000002");
+        ben.WaitFor("friend_inviteitem");
+        ben.Do("click bt_agree");
+        string list = ben.WaitFor("Friends (1/1)");
+        Assert.Contains("Text \"<color=#8CFF4AFF>Ann</color>\"", list);
+        Assert.Contains("txt_state \"In hall\"", list);
+        Assert.DoesNotContain("friend_inviteitem", list);
+        list = ann.WaitFor("Friends (1/1)");
+        Assert.Contains("txt_state \"In hall\"", list);
+        Assert.Contains("img_rank <score_3>", list);               // Ben's score 2500 is in the third band
+
+        ben.Do("quit");                                            // Ben goes offline
+        list = ann.WaitFor("Friends (0/1)");
+        Assert.Contains("txt_state \"Offline\"", list);
+
+        ann.Do("click bt_del_friend");                             // delete mode, the row's delete, the confirm box
+        ann.Do("click friend_infoitem/bt_del");
+        ann.WaitFor("Remove Ben from your friends?");
+        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        ann.WaitFor("Friends (0/0)");
+        Assert.Empty((System.Collections.IList)run.server.accounts["ben"].data["friends"]);
+    }
+}
