@@ -401,5 +401,7 @@ public class ScrollListMgr : MonoBehaviour
 	{
 		if (cellsUsed == null) return;
 		updateCellLists();
+		foreach (ScrollListCell cell in cellsUsed)
+			onDataSourceAdapterHandler(cell, cell.idx);
 	}
 }

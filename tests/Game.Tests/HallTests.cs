@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+/// <summary>The hall's jobs (issue 6): main panel, rank, daily tasks, win streak, level, feedback, gift codes.</summary>
+public class HallTests
+{
+    /// <summary>A returning player in the hall, after closing the daily task reminder if it shows.</summary>
+    static GameHost Hall(GameRun run, string device)
+    {
+        GameHost h = run.Host(device);
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        if (h.WaitFor("bar_diamond").Contains("DailytaskTipsPanel"))
+            h.Do("click DailytaskTipsPanel");
+        return h;
+    }
+
+    /// <summary>Asserts that the object at the path (its names in the screen's tree, in order) shows the text.</summary>
+    static void Shows(string screen, string path, string text)
+    {
+        string line = Line(screen, path);
+        Assert.True(line == path.Split('/').Last() + " " + text, path + " is not " + text + " but " + line + " on:\n" + screen);
+    }
+
+    static string Line(string screen, string path)
+    {
+        string[] lines = screen.Split('\n');
+        string[] names = path.Split('/');
+        int at = 0;
+        for (int i = 0; i < lines.Length; i++)
+            if (lines[i].Trim().Split(' ')[0] == names[at] && ++at == names.Length)
+                return lines[i].Trim();
+        return null;
+    }
+
+    [Fact]
+    public void J25_rank_lists_players_by_score_and_asks_at_most_once_a_minute()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.props["name"] = "Ann";
+        a.props["score"] = 1500;
+        var bob = run.server.Create("bob", "pw");
+        bob.props["name"] = "Bob";
+        bob.props["score"] = 2500;
+        var cat = run.server.Create("cat", "pw");
+        cat.props["name"] = "Cat";
+        cat.props["score"] = 500;
+        a.data["friends"] = new List<object> { cat.dbid };
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bt_leaderboard");
+        h.Wait(1);
+        Assert.Equal(new[] { "Bob", "Ann", "Cat" }, Names(h.Screen()));
+        h.Do("click bt_page2");
+        h.Wait(1);
+        Assert.Equal(new[] { "Ann", "Cat" }, Names(h.Screen()));
+
+        bob.props["score"] = 100;
+        h.Do("click bt_page1");
+        h.Wait(1);
+        Assert.Equal(new[] { "Bob", "Ann", "Cat" }, Names(h.Screen()));
+        h.Wait(60);
+        h.Do("click bt_page2");
+        h.Do("click bt_page1");
+        h.Wait(1);
+        Assert.Equal(new[] { "Ann", "Cat", "Bob" }, Names(h.Screen()));
+    }
+
+    static string[] Names(string screen)
+    {
+        return screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("txt_name \"")).Select(l => l.Substring(10, l.Length - 11)).ToArray();
+    }
+
+    [Fact]
+    public void J27_three_wins_open_the_chest_once()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.props["questconfig"] = "{\"changedailyquesttime\":\"\",\"continuewintimes\":3,\"continuewinrewards\":0}";
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bar_taskreward");
+        Assert.Contains("DailyTaskChestTips", h.Wait(0.5f) + h.Screen());
+        h.Wait(4);
+        string s = h.Screen();
+        Shows(s, "bar_diamond/Text", "\"10\"");
+        Assert.DoesNotContain("DailyTaskChestTips", s);
+        Assert.Equal(10UL, a.props["cash"]);
+
+        h.Do("click bar_taskreward");
+        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"Win 3 battles in a row to open the chest.\"");
+    }
+
+    [Fact]
+    public void J28_level_upgrade_shows_the_rewards_and_pays_them()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.props["exp"] = 150u;
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bg_player_exp");
+        string s = h.Screen();
+        Shows(s, "LevelUpgradePanel/bg/expText", "\"150/100\"");
+        Shows(s, "LevelUpgradePanel/bg/reward0/num0", "\"10\"");
+        Shows(s, "LevelUpgradePanel/bg/reward1/num1", "\"200\"");
+        h.Do("click bg/upgrade");
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "bg_player_exp/txt_level", "\"2\"");
+        Shows(s, "bar_gold/Text", "\"200\"");
+        Shows(s, "bar_diamond/Text", "\"10\"");
+        Shows(s, "LevelUpgradePanel/bg/expText", "\"50/200\"");
+    }
+
+    [Fact]
+    public void Level_with_a_task_reward_asks_first_when_three_tasks_are_held()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.props["level"] = 2u;
+        a.props["exp"] = 200u;
+        a.data["tasks"] = "1:1:0;2:2:0;3:3:0;";
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bg_player_exp");
+        h.Do("click bg/upgrade");
+        string s = h.Wait(0.5f) + h.Screen();
+        Assert.Equal(2u, a.props["level"]);
+        Assert.Contains("Tasks full", s);
+        h.Do("click bt_ensure");
+        h.Wait(1);
+        Assert.Equal(3u, a.props["level"]);
+        Assert.Equal("1:1:0;2:2:0;3:3:0;", a.data["tasks"]);
+    }
+
+    [Fact]
+    public void J30_feedback_needs_content_and_reaches_the_server()
+    {
+        using var run = new GameRun();
+        run.Returning("dev1");
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bt_set");
+        h.Wait(0.5f);
+        Assert.Contains("https://www.facebook.com/sample-game-page/", h.Do("click FacebookBtn"));
+        h.Do("click SendBtn");
+        Assert.Contains("Please write your feedback first.", h.Wait(0.5f) + h.Screen());
+        h.Do("click bt_ok");
+        h.Do("type EmailInputField ann@example.com");
+        h.Do("type ContentInputField More maps please");
+        h.Do("click SendBtn");
+        Assert.Contains("Thank you for your feedback!", h.Wait(0.5f) + h.Screen());
+        var fb = (Dictionary<string, object>)((List<object>)run.server.saved["feedback"]).Single();
+        Assert.Equal("More maps please", fb["content"]);
+        Assert.Equal("ann@example.com", fb["email"]);
+        h.Do("click bt_ok");
+        Assert.DoesNotContain("FeedbackPanel", h.Wait(0.5f) + h.Screen());
+    }
+
+    [Fact]
+    public void J31_a_gift_code_pays_once()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        GameHost h = Hall(run, "dev1");
+        h.Do("click GiftBagButton");
+        h.Wait(0.2f);
+        h.Do("type input_code WELCOME2026");
+        h.Do("click GiftBagPanel/img_bg/bt_ok");
+        string s = h.Wait(1) + h.Screen();
+        Shows(s, "GiftBagSuccessPanel/img_bg/txt_name", "\"Welcome pack\"");
+        Shows(s, "bar_diamond/Text", "\"50\"");
+        Shows(s, "bar_gold/Text", "\"1000\"");
+        h.Do("click GiftBagSuccessPanel");
+
+        h.Do("click GiftBagButton");
+        h.Wait(0.2f);
+        h.Do("type input_code WELCOME2026");
+        h.Do("click GiftBagPanel/img_bg/bt_ok");
+        Assert.Contains("Invalid gift code.", h.Wait(1) + h.Screen());
+        Assert.Equal(50UL, a.props["cash"]);
+    }
+}
