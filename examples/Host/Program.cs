@@ -108,15 +108,21 @@ Commands: click|press|release <path>, type <path> <text>, swipe <dx> [dy], key <
         EngineLoop.Step();
     }
 
-    /// <summary>The active object whose path ends with the given names.</summary>
+    /// <summary>The active object whose path ends with the given names; "path#2" is the second of several, in screen order.</summary>
     static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#'), nth = hash > 0 ? int.Parse(path.Substring(hash + 1)) : 0;
+        if (hash > 0) path = path.Substring(0, hash);
         var found = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>()
             .Where(go => PathOf(go.transform).EndsWith("/" + path) || PathOf(go.transform) == path).ToList();
         if (found.Count == 0) throw new Exception("no active object " + path);
+        if (nth > 0) return found.OrderBy(go => Order(go.transform)).ElementAtOrDefault(nth - 1) ?? throw new Exception("no " + path + "#" + nth);
         if (found.Count > 1) throw new Exception(path + " is ambiguous: " + string.Join(", ", found.Select(go => PathOf(go.transform))));
         return found[0];
     }
+
+    /// <summary>Sibling indexes from the root, so objects sort as the screen lists them.</summary>
+    static string Order(Transform t) { return (t.parent == null ? "" : Order(t.parent)) + t.GetSiblingIndex().ToString("D4"); }
 
     static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
