@@ -20,7 +20,8 @@ public class GuideTests
         h.WaitFor("guide_power_mark");
         h.Do("press bt_power");
         h.Wait(1.5f);
-        h.Do("release bt_power");
+        h.Do("release bt_power");                // the power snaps to the mark: a hit
+        h.WaitFor("-300</color>");
         h.WaitFor("Victory");
         Assert.Contains("\"+100\"", h.WaitFor("BalancePanel"));
         h.Do("click BalancePanel/bt_close");
@@ -52,5 +53,22 @@ public class GuideTests
         Assert.DoesNotContain("GuideModifyName", hall);
         Assert.DoesNotContain("Practice Room", hall);
         Assert.Equal((byte)1, a.props["hasFinishGuide"]);
+    }
+
+    [Fact]
+    public void TakenNameKeepsTheNewPlayerOnTheNamingStep()
+    {
+        using var run = new GameRun();
+        run.Returning("old").props["name"] = "Rookie";
+        GameHost h = run.Host("dev1");
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        h.WaitFor("GuideModifyName");
+        h.Do("type GuideModifyName/bg/InputField Rookie");
+        h.Do("click GuideModifyName/bg/ok");
+        string screen = h.WaitFor("This name is already taken.");
+        Assert.Contains("GuideModifyName", screen);
+        Assert.DoesNotContain("Tap the Practice Room", screen);
+        Assert.Equal("", run.server.accounts["dev1"].props["name"]);
     }
 }
