@@ -1,14 +1,14 @@
 using Xunit;
 
-/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall. Each list
-/// shows one cell at a time, its first.</summary>
+/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall. The tank
+/// and item lists show one cell at a time, their first.</summary>
 public class ShopTests
 {
     /// <summary>Logs in to the hall and opens the shop with one of its buttons.</summary>
-    static GameHost Shop(GameRun run, string device, string button = "bt_shop")
+    static GameHost Shop(GameRun run, string device, string button = "bt_shop", string lang = "en_US")
     {
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
+        GameHost h = run.Host(device, lang);
+        h.WaitFor("bt_touristLogin");
         h.Do("click bt_touristLogin");
         h.WaitFor("bar_diamond");
         h.Do("click " + button);
@@ -88,13 +88,26 @@ public class ShopTests
         Server.Account a = run.Returning("dev1");
         a.props["cash"] = 200UL;
         GameHost h = Shop(run, "dev1", "bar_gold/btn_add");          // the hall's + opens the gold tab
-        h.Do("click shop_gold_cell(Clone)");                          // 1000 gold for 120 diamonds
+        h.Do("click shop_gold_cell(Clone)#1");                        // 1000 gold for 120 diamonds
         h.Wait(1);
         Assert.Contains("txt_price \"<color=#FFFFFFFF>120</color>\"", h.Screen());
         h.Do("click EnsureBuyPanel/img_bg/bt_ok");
         h.Wait(1);
         Assert.Equal(80UL, a.props["cash"]);
         Assert.Equal(1000UL, a.props["money"]);
+
+        string packs = h.Screen();                                    // the yuan pack is for zh_CN only
+        Assert.Contains("60 Diamonds", packs);
+        Assert.DoesNotContain("60钻石", packs);
+        string pay = h.Do("click shop_gold_cell(Clone)#3") + h.Wait(2); // real money: the billing answers unpaid
+        Assert.Contains("[quicksdk] pay 4 0.99", pay);
+        Assert.Contains("cancelled", pay);
+        Assert.Equal(80UL, a.props["cash"]);
+
+        run.Returning("dev2");
+        string cn = Shop(run, "dev2", "bar_gold/btn_add", "zh_CN").Screen();
+        Assert.Contains("60钻石", cn);
+        Assert.DoesNotContain("60 Diamonds", cn);
     }
 
     [Fact]

@@ -122,6 +122,7 @@ namespace UnityEngine
             var go = obj as GameObject;
             if (go == null) { obj.destroyed = true; return; }
             var all = go.GetComponentsInChildren<MonoBehaviour>(true);
+            go.leaving = true;
             foreach (MonoBehaviour mb in all)
                 if (mb.enabledState) { mb.enabledState = false; Messages.Send(mb, "OnDisable"); }
             foreach (MonoBehaviour mb in all)
@@ -162,7 +163,8 @@ namespace UnityEngine
                     mb.awoken = true;
                     Messages.Send(mb, "Awake");
                 }
-                bool shouldRun = active && mb.enabled && mb.awoken && !mb.destroyed;
+                // Awake may deactivate the object; then there is no OnEnable, as in Unity.
+                bool shouldRun = active && go.activeInHierarchy && mb.enabled && mb.awoken && !mb.destroyed;
                 if (shouldRun && !mb.enabledState) { mb.enabledState = true; Messages.Send(mb, "OnEnable"); }
                 else if (!shouldRun && mb.enabledState) { mb.enabledState = false; Messages.Send(mb, "OnDisable"); }
             }

@@ -70,6 +70,8 @@ namespace UnityEngine
         /// <summary>A template loaded from a prefab: outside the scene, never messaged.</summary>
         [NonSerialized] internal bool isAsset;
         [NonSerialized] internal bool keepOnLoad;
+        /// <summary>Being destroyed: as in Unity, inactive in the hierarchy while its scripts get OnDisable.</summary>
+        [NonSerialized] internal bool leaving;
         public int layer;
         public string tag = "Untagged";
 
@@ -94,7 +96,7 @@ namespace UnityEngine
         public bool activeSelf { get { return selfActive; } }
         public bool activeInHierarchy
         {
-            get { return !isAsset && selfActive && (trans.parent == null || trans.parent.gameObject.activeInHierarchy); }
+            get { return !isAsset && !leaving && selfActive && (trans.parent == null || trans.parent.gameObject.activeInHierarchy); }
         }
 
         public void SetActive(bool value)
