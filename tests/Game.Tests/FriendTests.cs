@@ -81,4 +81,45 @@ public class FriendTests
         ann.WaitFor("Friends (0/0)");
         Assert.Empty((System.Collections.IList)run.server.accounts["ben"].data["friends"]);
     }
+
+    [Fact]
+    public void J18_hall_chat_with_cooldown_and_dirty_words_private_chat_with_tip_and_offline_notice()
+    {
+        using var run = new GameRun();
+        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
+        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
+        Player(run, "carl", "Carl");
+        GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben"), carl = LogIn(run, "carl");
+
+        ann.Do("type bg_chat/input_chat hello you idiot");          // the hall: every other player, dirty words as *
+        Assert.Contains("Name \"<color=#8BD6FE>[You]：</color>\"", ann.Screen());
+        Assert.Contains("hello you *", ann.Screen());
+        Assert.Contains("hello you *", ben.WaitFor("[Ann]"));
+        Assert.Contains("hello you *", carl.WaitFor("[Ann]"));
+        ann.Do("type bg_chat/input_chat too soon");                  // within 3 seconds: not sent
+        ann.Wait(1);
+        Assert.Contains("[input \"too soon\"]", ann.Screen());
+        Assert.DoesNotContain("too soon", ben.Screen());
+        ann.Wait(2);
+        ann.Do("type bg_chat/input_chat now");
+        ben.WaitFor("now</color>");
+
+        ann.Do("click bt_friend");                                  // private: the friend's row opens the chat
+        ann.Wait(1);
+        ann.Do("click friend_infoitem");
+        ann.WaitFor("Chat with Ben");
+        ann.Do("type FriendChatPanel/input_chat hi Ben");
+        Assert.Contains("txt_msg \"Ann: hi Ben\"", ben.WaitFor("bg_msg"));   // Ben's friend tip
+        Assert.Contains("img_new", ben.Screen());
+        Assert.DoesNotContain("hi Ben", carl.Screen());
+        ben.Do("click bt_friend");                                  // the unread line opens its chat
+        Assert.Contains("<color=#8CFF4AFF>hi Ben</color>", ben.WaitFor("Chat with Ann"));
+        ben.Do("type FriendChatPanel/input_chat hi Ann");
+        ann.WaitFor("<color=#8CFF4AFF>hi Ann</color>");
+
+        ben.Do("quit");                                             // to an offline friend: the local notice only
+        ann.WaitFor("Friends (0/1)");
+        ann.Do("type FriendChatPanel/input_chat still there?");
+        Assert.Contains("<color=#EA5D4AFF>Ben is offline.</color>", ann.Screen());
+    }
 }
