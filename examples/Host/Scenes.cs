@@ -25,9 +25,9 @@ static class Scenes
         SceneManager.RegisterBuilder("login", () => { Camera(); Gui(); new GameObject("LoginInit").AddComponent<LoginInit>(); });
         SceneManager.RegisterBuilder("start", () => { Camera(); Gui(); new GameObject("StartInit").AddComponent<StartInit>(); });
         SceneManager.RegisterBuilder("fail", () => { Camera(); Gui(); });
+        // The battle camera (CameraController) comes with the map prefab, which holds the SceneInfo it reads.
         SceneManager.RegisterBuilder("game", () =>
         {
-            Camera().gameObject.AddComponent<CameraController>();
             Gui();
             var map = new GameObject("SmallMapCamera");
             map.AddComponent<Camera>();

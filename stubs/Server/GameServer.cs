@@ -66,6 +66,19 @@ namespace Server
 
         public T Area<T>() where T : Area { return areas.OfType<T>().First(); }
 
+        /// <summary>Runs the action after the delay, in turn with the clients' calls (KBEngine's addTimer).</summary>
+        public void AddTimer(float seconds, Action action)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(seconds)).ContinueWith(_ =>
+            {
+                lock (sync)
+                {
+                    try { action(); }
+                    catch (Exception ex) { Console.WriteLine("server: timer: " + ex); }
+                }
+            });
+        }
+
         public void Start(int port)
         {
             listener = new TcpListener(IPAddress.Loopback, port);

@@ -281,6 +281,7 @@ namespace Server
             foreach (Member m in t.players.Values)
                 m.account.Call("onGameReady");
             Refresh(t);
+            server.Area<BattleArea>().Begin(t);
         }
 
         /// <summary>The battle is over: the table waits again, nobody ready; the players, back in the
