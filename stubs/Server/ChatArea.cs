@@ -6,15 +6,16 @@ namespace Server
     public class ChatArea : Area
     {
         // The client's EnumChatType.
-        const uint P2P = 0, Hall = 1;
+        const uint P2P = 0, Hall = 1, Room = 2;
 
-        /// <summary>A line on a channel: to the player with database id playerID (private), or to every
-        /// other player online (hall). The client shows its own line itself.</summary>
+        /// <summary>A line on a channel: to the player with database id playerID (private), to every other
+        /// player online (hall), or to the others at the sender's table (room). The client shows its own line itself.</summary>
         public void sendChat(Entity e, ulong playerID, uint chatType, int entityID, string sender, string content, string audio)
         {
             Account a = e.account;
+            Table t = server.Area<RoomArea>().TableOf(a.id);
             var to = server.accounts.Values.Where(x => x != a && x.client != null
-                && (chatType == P2P ? x.dbid == playerID : chatType == Hall));
+                && (chatType == P2P ? x.dbid == playerID : chatType == Hall || chatType == Room && t != null && t.players.ContainsKey(x.id)));
             foreach (Account x in to.ToList())
                 x.client.controlled.Call("onReciveChat", chatType, (uint)e.id, a.dbid, sender, content, audio);
         }

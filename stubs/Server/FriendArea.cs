@@ -1,5 +1,5 @@
 // Stands in for the game server's friends: requests and friendships (kept in the accounts' data),
-// the friend list with online state and score, and the notices to online friends.
+// the friend list with online state and score, the notices to online friends, and invitations to a room.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,6 +67,42 @@ namespace Server
             Account other = server.accounts.Values.FirstOrDefault(x => x.dbid == friendID);
             if (other != null && Friends(other).Remove(a.dbid))
                 SendList(other);
+        }
+
+        /// <summary>Invites an online friend who is at no table to the inviter's table: he holds an open seat,
+        /// shown as waiting, until he answers.</summary>
+        public void inviteFriendJoin(Entity e, ulong playerID)
+        {
+            Account a = e.account;
+            RoomArea rooms = server.Area<RoomArea>();
+            Table t = rooms.TableOf(a.id);
+            Account to = server.accounts.Values.FirstOrDefault(x => x.dbid == playerID && x.client != null);
+            if (t == null || to == null || !Friends(a).Contains(playerID) || rooms.TableOf(to.id) != null || !t.seats.Contains(Table.Open))
+                return;
+            int pos = t.seats.IndexOf(Table.Open);
+            t.seats[pos] = Table.Waiting;
+            t.invites.Add(new Dictionary<string, object> { { "id", to.id }, { "pos", pos },
+                { "time", (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds() }, { "dbid", (long)to.dbid } });
+            rooms.Refresh(t);
+            Send(to, "onInvitePlayer", a.dbid, (uint)t.id);
+        }
+
+        /// <summary>The invited friend's answer: the waiting seat opens again, and on reply 1 he sits down in it.</summary>
+        public void replyInviteFriendJoin(Entity e, ulong playerID, uint roomID, int reply)
+        {
+            Account a = e.account;
+            RoomArea rooms = server.Area<RoomArea>();
+            if (!rooms.tables.TryGetValue((int)roomID, out Table t))
+                return;
+            Dictionary<string, object> invite = t.invites.FirstOrDefault(i => (long)i["dbid"] == (long)a.dbid);
+            if (invite == null)
+                return;
+            t.invites.Remove(invite);
+            t.seats[(int)invite["pos"]] = Table.Open;
+            if (reply == 1)
+                rooms.joinTable(a, t.id, t.password);
+            else
+                rooms.Refresh(t);
         }
 
         /// <summary>The friend list (requests first) and the friends' online state and score.</summary>

@@ -17,17 +17,17 @@ public class FriendTests
     {
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Go("click bt_touristLogin");
         h.WaitFor("MainPanel");
         return h;
     }
 
     static void AddByCode(GameHost h, string code)
     {
-        h.Do("click bt_add_friend");
+        h.Go("click bt_add_friend");
         h.Wait(0.5f);
-        h.Do("type input_friend_name_field " + code);
-        h.Do("click AddFriendPanel/img_bg/bt_ok");
+        h.Go("type input_friend_name_field " + code);
+        h.Go("click AddFriendPanel/img_bg/bt_ok");
     }
 
     [Fact]
@@ -37,31 +37,31 @@ public class FriendTests
         Player(run, "ann", "Ann");
         Player(run, "ben", "Ben", 2500);
         GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben");
-        ann.Do("click bt_friend");
+        ann.Go("click bt_friend");
         ann.Wait(1);
 
         AddByCode(ann, "12345");                                   // the panel refuses a wrong length and one's own code
         ann.WaitFor("Please enter a 9-digit ID.");
-        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
         AddByCode(ann, "100000001");
         ann.WaitFor("You cannot add yourself.");
-        ann.Do("click MsgboxPanel/img_bg/bt_ok");
-        ann.Do("click AddFriendPanel/img_bg/bt_cancel");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("click AddFriendPanel/img_bg/bt_cancel");
         AddByCode(ann, "100000099");                               // the server refuses an unknown code
         ann.WaitFor("No player has this ID.");
-        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
 
         AddByCode(ann, "100000002");
         ben.Wait(1);
-        ben.Do("click bt_friend");
+        ben.Go("click bt_friend");
         Assert.Contains("txt_name \"Ann\"", ben.WaitFor("Friend requests (1)"));
-        ben.Do("click bt_refuse");
+        ben.Go("click bt_refuse");
         ben.Wait(1);
         Assert.DoesNotContain("friend_inviteitem", ben.Screen());
 
         AddByCode(ann, "100000002");
         ben.WaitFor("friend_inviteitem");
-        ben.Do("click bt_agree");
+        ben.Go("click bt_agree");
         string list = ben.WaitFor("Friends (1/1)");
         Assert.Contains("Text \"<color=#8CFF4AFF>Ann</color>\"", list);
         Assert.Contains("txt_state \"In hall\"", list);
@@ -74,10 +74,10 @@ public class FriendTests
         list = ann.WaitFor("Friends (0/1)");
         Assert.Contains("txt_state \"Offline\"", list);
 
-        ann.Do("click bt_del_friend");                             // delete mode, the row's delete, the confirm box
-        ann.Do("click friend_infoitem/bt_del");
+        ann.Go("click bt_del_friend");                             // delete mode, the row's delete, the confirm box
+        ann.Go("click friend_infoitem/bt_del");
         ann.WaitFor("Remove Ben from your friends?");
-        ann.Do("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
         ann.WaitFor("Friends (0/0)");
         Assert.Empty((System.Collections.IList)run.server.accounts["ben"].data["friends"]);
     }
@@ -91,35 +91,69 @@ public class FriendTests
         Player(run, "carl", "Carl");
         GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben"), carl = LogIn(run, "carl");
 
-        ann.Do("type bg_chat/input_chat hello you idiot");          // the hall: every other player, dirty words as *
+        ann.Go("type bg_chat/input_chat hello you idiot");          // the hall: every other player, dirty words as *
         Assert.Contains("Name \"<color=#8BD6FE>[You]：</color>\"", ann.Screen());
         Assert.Contains("hello you *", ann.Screen());
         Assert.Contains("hello you *", ben.WaitFor("[Ann]"));
         Assert.Contains("hello you *", carl.WaitFor("[Ann]"));
-        ann.Do("type bg_chat/input_chat too soon");                  // within 3 seconds: not sent
+        ann.Go("type bg_chat/input_chat too soon");                  // within 3 seconds: not sent
         ann.Wait(1);
         Assert.Contains("[input \"too soon\"]", ann.Screen());
         Assert.DoesNotContain("too soon", ben.Screen());
         ann.Wait(2);
-        ann.Do("type bg_chat/input_chat now");
+        ann.Go("type bg_chat/input_chat now");
         ben.WaitFor("now</color>");
 
-        ann.Do("click bt_friend");                                  // private: the friend's row opens the chat
+        ann.Go("click bt_friend");                                  // private: the friend's row opens the chat
         ann.Wait(1);
-        ann.Do("click friend_infoitem");
+        ann.Go("click friend_infoitem");
         ann.WaitFor("Chat with Ben");
-        ann.Do("type FriendChatPanel/input_chat hi Ben");
+        ann.Go("type FriendChatPanel/input_chat hi Ben");
         Assert.Contains("txt_msg \"Ann: hi Ben\"", ben.WaitFor("bg_msg"));   // Ben's friend tip
         Assert.Contains("img_new", ben.Screen());
         Assert.DoesNotContain("hi Ben", carl.Screen());
-        ben.Do("click bt_friend");                                  // the unread line opens its chat
+        ben.Go("click bt_friend");                                  // the unread line opens its chat
         Assert.Contains("<color=#8CFF4AFF>hi Ben</color>", ben.WaitFor("Chat with Ann"));
-        ben.Do("type FriendChatPanel/input_chat hi Ann");
+        ben.Go("type FriendChatPanel/input_chat hi Ann");
         ann.WaitFor("<color=#8CFF4AFF>hi Ann</color>");
 
         ben.Do("quit");                                             // to an offline friend: the local notice only
         ann.WaitFor("Friends (0/1)");
-        ann.Do("type FriendChatPanel/input_chat still there?");
+        ann.Go("type FriendChatPanel/input_chat still there?");
         Assert.Contains("<color=#EA5D4AFF>Ben is offline.</color>", ann.Screen());
+    }
+
+    [Fact]
+    public void J16_invite_a_friend_to_the_room_who_rejects_then_accepts_and_J18_room_chat()
+    {
+        using var run = new GameRun();
+        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
+        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
+        Player(run, "carl", "Carl");
+        GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben"), carl = LogIn(run, "carl");
+        ann.Go("click bt_createroom");
+        ann.Wait(0.5f);
+        ann.Go("type room_name Alpha");
+        ann.Go("click bt_create");
+        ann.WaitFor("bt_ready");
+        carl.Go("click bt_quickenter");
+        carl.WaitFor("bt_ready");
+
+        ann.Go("type room_chat/input_chat hi room");                // the room: only the others at the table
+        Assert.Contains("hi room", carl.WaitFor("[Ann]"));
+        Assert.DoesNotContain("hi room", ben.Screen());
+
+        ann.Go("click bt_inviteFriend");                             // the friend panel shows the invite on a friend in the hall
+        ann.Wait(1);
+        ann.Go("click friend_infoitem/bt_view");
+        ben.WaitFor("Ann invites you to a battle.");
+        ben.Go("click MsgboxPanel/img_bg/bt_cancle");
+        ann.Wait(1);
+        Assert.Empty(run.server.Area<Server.RoomArea>().TableOf(run.server.accounts["ann"].id).invites);
+        ann.Go("click friend_infoitem/bt_view");
+        ben.WaitFor("Ann invites you to a battle.");
+        ben.Go("click MsgboxPanel/img_bg/bt_ensure");
+        Assert.Contains("txt_roomname \"Alpha\"", ben.WaitFor("bt_ready"));
+        Assert.Equal(3, run.server.Area<Server.RoomArea>().TableOf(run.server.accounts["ben"].id).players.Count);
     }
 }

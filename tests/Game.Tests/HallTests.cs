@@ -23,14 +23,28 @@ public class HallTests
         Assert.True(line == path.Split('/').Last() + " " + text, path + " is not " + text + " but " + line + " on:\n" + screen);
     }
 
+    /// <summary>The line of the object at the path: each name somewhere below the one before it.</summary>
     static string Line(string screen, string path)
     {
         string[] lines = screen.Split('\n');
-        string[] names = path.Split('/');
-        int at = 0;
-        for (int i = 0; i < lines.Length; i++)
-            if (lines[i].Trim().Split(' ')[0] == names[at] && ++at == names.Length)
+        return Find(lines, 0, lines.Length, path.Split('/'), 0);
+    }
+
+    static string Find(string[] lines, int from, int to, string[] names, int k)
+    {
+        for (int i = from; i < to; i++)
+        {
+            if (lines[i].Trim().Split(' ')[0] != names[k])
+                continue;
+            if (k == names.Length - 1)
                 return lines[i].Trim();
+            int depth = lines[i].Length - lines[i].TrimStart().Length, end = i + 1;
+            while (end < to && lines[end].Length - lines[end].TrimStart().Length > depth)
+                end++;
+            string found = Find(lines, i + 1, end, names, k + 1);
+            if (found != null)
+                return found;
+        }
         return null;
     }
 
@@ -129,6 +143,31 @@ public class HallTests
         h.Wait(1);
         Assert.Equal(3u, a.props["level"]);
         Assert.Equal("1:1:0;2:2:0;3:3:0;", a.data["tasks"]);
+    }
+
+    [Fact]
+    public void J29_naming_refuses_an_empty_name_a_colon_and_a_dirty_word()
+    {
+        // A name another player has: GuideTests.TakenNameKeepsTheNewPlayerOnTheNamingStep.
+        using var run = new GameRun();
+        GameHost h = run.Host("dev1");
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        h.WaitFor("GuideModifyName");
+        foreach (string[] bad in new[] { new[] { "", "The name cannot be empty." }, new[] { "a:b", "not allowed" },
+            new[] { "you idiot", "not allowed" } })
+        {
+            h.Do("type GuideModifyName/bg/InputField " + bad[0]);
+            h.Do("click GuideModifyName/bg/ok");
+            Assert.Contains(bad[1], h.Wait(0.5f) + h.Screen());
+            h.Do("click bt_ok");
+        }
+        h.Do("type GuideModifyName/bg/InputField Rookie");
+        h.Do("click GuideModifyName/bg/ok");
+        string s = h.Wait(1) + h.Screen();
+        Assert.DoesNotContain("GuideModifyName", s);
+        Shows(s, "bg_player_exp/txt_name", "\"Rookie\"");
+        Assert.Equal("Rookie", run.server.accounts["dev1"].props["name"]);
     }
 
     [Fact]
