@@ -22,6 +22,15 @@ public class FriendTests
         return h;
     }
 
+    /// <summary>Ann and Ben, friends, and Carl, in the hall.</summary>
+    static (GameHost, GameHost, GameHost) FriendsAndCarl(GameRun run)
+    {
+        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
+        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
+        Player(run, "carl", "Carl");
+        return (LogIn(run, "ann"), LogIn(run, "ben"), LogIn(run, "carl"));
+    }
+
     static void AddByCode(GameHost h, string code)
     {
         h.Go("click bt_add_friend");
@@ -86,10 +95,7 @@ public class FriendTests
     public void J18_hall_chat_with_cooldown_and_dirty_words_private_chat_with_tip_and_offline_notice()
     {
         using var run = new GameRun();
-        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
-        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
-        Player(run, "carl", "Carl");
-        GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben"), carl = LogIn(run, "carl");
+        var (ann, ben, carl) = FriendsAndCarl(run);
 
         ann.Go("type bg_chat/input_chat hello you idiot");          // the hall: every other player, dirty words as *
         Assert.Contains("Name \"<color=#8BD6FE>[You]：</color>\"", ann.Screen());
@@ -127,10 +133,7 @@ public class FriendTests
     public void J16_invite_a_friend_to_the_room_who_rejects_then_accepts_and_J18_room_chat()
     {
         using var run = new GameRun();
-        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
-        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
-        Player(run, "carl", "Carl");
-        GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben"), carl = LogIn(run, "carl");
+        var (ann, ben, carl) = FriendsAndCarl(run);
         ann.Go("click bt_createroom");
         ann.Wait(0.5f);
         ann.Go("type room_name Alpha");
