@@ -49,6 +49,51 @@ public class HallTests
     }
 
     [Fact]
+    public void J4_main_panel_shows_the_player_moves_between_pages_and_explains_counters()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.props["name"] = "Ann";
+        a.props["money"] = 1200UL;
+        a.props["cash"] = 30UL;
+        a.props["score"] = 50;
+        GameHost h = Hall(run, "dev1");
+        string s = h.Screen();
+        Shows(s, "bg_player_exp/txt_name", "\"Ann\"");
+        Shows(s, "bg_player_exp/txt_level", "\"1\"");
+        Shows(s, "bar_gold/Text", "\"1200\"");
+        Shows(s, "bar_diamond/Text", "\"30\"");
+        Shows(s, "bar_score/Text", "\"50\"");
+        h.Do("click bar_score");
+        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"Win battles to raise your score.\"");
+        h.Do("click MainBtnTipPanel");
+        Assert.DoesNotContain("MainBtnTipPanel", h.Wait(0.2f) + h.Screen());
+
+        // The gold "+" opens the shop on its gold tab.
+        h.Do("click bar_gold/btn_add");
+        s = h.Wait(1) + h.Screen();
+        Assert.Contains("bt_shop <btn_select>", s);
+        Assert.Contains("bg_storeGold", s);
+        // The rank page hides the counters.
+        h.Do("click bt_leaderboard");
+        Assert.DoesNotContain("bar_gold", h.Wait(1) + h.Screen());
+        h.Do("click bt_hall");
+        Assert.Contains("bt_hall <btn_select>", h.Wait(1) + h.Screen());
+
+        // In a room, the player is ready on the hall page and free on the others.
+        h.Do("click bt_quickenter");
+        h.WaitFor("bt_ready");
+        Server.Member me = run.server.Area<Server.RoomArea>().TableOf(a.id).players[a.id];
+        Assert.Equal(2, me.state);
+        h.Do("click bt_daily");
+        h.Wait(1);
+        Assert.Equal(5, me.state);
+        h.Do("click bt_hall");
+        h.Wait(1);
+        Assert.Equal(2, me.state);
+    }
+
+    [Fact]
     public void J25_rank_lists_players_by_score_and_asks_at_most_once_a_minute()
     {
         using var run = new GameRun();
@@ -84,6 +129,30 @@ public class HallTests
     static string[] Names(string screen)
     {
         return screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("txt_name \"")).Select(l => l.Substring(10, l.Length - 11)).ToArray();
+    }
+
+    [Fact]
+    public void J26_daily_tasks_pay_a_finished_task_and_swap_once_a_day()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.data["tasks"] = ((string)a.data["tasks"]).Replace("1:1:0", "1:1:3");
+        GameHost h = Hall(run, "dev1");
+        h.Do("click bt_daily");
+        string s = h.Wait(1) + h.Screen();
+        Shows(s, "DailyTaskPanel/DailyTaskItem0/txt_progress", "\"Done\"");
+        Shows(s, "DailyTaskPanel/DailyTaskItem1/txt_tank", "\"Victor\"");
+        Assert.Null(Line(s, "DailyTaskPanel/DailyTaskItem0/bt_change"));
+        h.Do("click DailyTaskItem0");
+        h.Wait(4);
+        s = h.Screen();
+        Shows(s, "bar_diamond/Text", "\"10\"");
+        Assert.Null(Line(s, "DailyTaskPanel/DailyTaskItem0"));
+
+        h.Do("click DailyTaskItem1/bt_change");
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "DailyTaskPanel/DailyTaskItem1/txt_tank", "\"Thunder\"");
+        Assert.Null(Line(s, "DailyTaskItem1/bt_change"));
     }
 
     [Fact]
