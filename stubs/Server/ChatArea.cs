@@ -1,4 +1,4 @@
-// Stands in for the game server's chat: a line to a friend, to the hall, to the room.
+// Stands in for the game server's chat: a line to a friend, to the hall, to the room, and in a battle.
 using System.Linq;
 
 namespace Server
@@ -18,6 +18,14 @@ namespace Server
                 && (chatType == P2P ? x.dbid == playerID : chatType == Hall || chatType == Room && t != null && t.players.ContainsKey(x.id)));
             foreach (Account x in to.ToList())
                 x.client.controlled.Call("onReciveChat", chatType, (uint)e.id, a.dbid, sender, content, audio);
+        }
+
+        /// <summary>A line in a battle to every player's tank in it, or, on channel 1 (the client's team
+        /// channel), to the tanks of the sender's camp; the sender's client drops its own line.</summary>
+        public void sendChatInGame(BattleArea.Tank e, ulong senddbid, int id, uint chatType, string sender, string content, string audio)
+        {
+            foreach (BattleArea.Tank t in e.battle.tanks.Where(t => !t.ai && (chatType != 1 || (byte)t.props["camp"] == (byte)e.props["camp"])))
+                t.Call("onRecvChatInGame", senddbid, (uint)id, chatType, sender, content, audio);
         }
     }
 }

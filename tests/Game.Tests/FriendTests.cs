@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>J16 room invites, J17 friends, J18 text chat, J19 battle chat: two or more players on one server.
@@ -29,6 +30,15 @@ public class FriendTests
         Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
         Player(run, "carl", "Carl");
         return (LogIn(run, "ann"), LogIn(run, "ben"), LogIn(run, "carl"));
+    }
+
+    static void Room(GameHost owner)
+    {
+        owner.Go("click bt_createroom");
+        owner.Wait(0.5f);
+        owner.Go("type room_name Alpha");
+        owner.Go("click bt_create");
+        owner.WaitFor("bt_ready");
     }
 
     static void AddByCode(GameHost h, string code)
@@ -134,11 +144,7 @@ public class FriendTests
     {
         using var run = new GameRun();
         var (ann, ben, carl) = FriendsAndCarl(run);
-        ann.Go("click bt_createroom");
-        ann.Wait(0.5f);
-        ann.Go("type room_name Alpha");
-        ann.Go("click bt_create");
-        ann.WaitFor("bt_ready");
+        Room(ann);
         carl.Go("click bt_quickenter");
         carl.WaitFor("bt_ready");
 
@@ -158,5 +164,43 @@ public class FriendTests
         ben.Go("click MsgboxPanel/img_bg/bt_ensure");
         Assert.Contains("txt_roomname \"Alpha\"", ben.WaitFor("bt_ready"));
         Assert.Equal(3, run.server.Area<Server.RoomArea>().TableOf(run.server.accounts["ben"].id).players.Count);
+    }
+
+    [Fact]
+    public void J19_battle_chat_to_the_team_and_to_all_and_J17_add_from_the_result_rows()
+    {
+        using var run = new GameRun();
+        var (ann, ben, carl) = FriendsAndCarl(run);
+        Room(ann);
+        ben.Go("click bt_quickenter");
+        carl.Go("click bt_quickenter");
+        carl.WaitFor("bt_ready");
+        Server.Table t = run.server.Area<Server.RoomArea>().TableOf(run.server.accounts["ann"].id);
+        t.sceneid = 1;
+        foreach (Server.Member m in t.players.Values) { m.tankID = 1; m.camp = m.account.accountName == "carl" ? 2 : 1; }
+        ben.Go("click bt_ready");
+        carl.Go("click bt_ready");
+        carl.WaitFor("Cancel");
+        ann.Wait(1);
+        ann.Go("click bt_ready");
+        Assert.Contains("Text \"Team\"", ann.WaitFor("bt_channeltype"));      // Ann has a teammate, Carl none
+        Assert.Contains("Text \"All\"", carl.WaitFor("bt_channeltype"));
+        ben.WaitFor("bt_channeltype");
+
+        ann.Go("type GameChatPanel/input_chat go left");             // the team channel: Ben, not Carl
+        ben.WaitFor("go left");
+        Assert.DoesNotContain("go left", carl.Screen());
+        Assert.Single(Regex.Matches(ann.Screen(), "go left"));   // no echo of one's own line
+        carl.Go("type GameChatPanel/input_chat good luck");          // all: both of the other camp
+        ann.WaitFor("good luck");
+        ben.WaitFor("good luck");
+
+        for (int i = 0; i < 30 && Regex.IsMatch(carl.Screen(), @"bt_quit[^\n]*\[disabled\]"); i++)
+            foreach (GameHost h in new[] { ann, ben, carl }) h.Wait(1);             // till the introduction is over
+        carl.Go("press bt_quit");                                    // Carl gives up; Ann adds him from his result row
+        ann.WaitFor("BalanceInfo", 60);
+        ann.Go("click btn_add_friend");
+        ann.WaitFor("Friend request sent.");
+        Assert.True(((Dictionary<string, object>)run.server.accounts["carl"].data["requests"]).ContainsKey("1"));
     }
 }
