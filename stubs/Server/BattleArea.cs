@@ -130,7 +130,7 @@ namespace Server
             do b.turn = (b.turn + 1) % b.tanks.Count; while (b.tanks[b.turn].dead);
             int turns = ++b.turns;
             Tank t = b.tanks[b.turn];
-            float wind = b.practice ? 0f : (float)Math.Round((b.random.NextDouble() * 2 - 1) * MaxWind, 1);
+            float wind = (float)Math.Round((b.random.NextDouble() * 2 - 1) * MaxWind, 1);
             foreach (Tank x in b.tanks)
                 x.Set("wind", wind);
             t.Set("isInTurn", (byte)1);

@@ -7,7 +7,7 @@ public class BattleTests
 {
     /// <summary>A returning player with tank 1 (Thunder) alone in his room, who starts a practice battle; on
     /// the Grassland map he is on the left at x -6.5 and the AI tank on the right at x 6.5.</summary>
-    static GameHost Practice(GameRun run, string device = "ann")
+    static GameHost Practice(GameRun run, string device = "ann", int tankID = 1)
     {
         GameHost h = Hall(run, device);
         h.Go("click bt_createroom");
@@ -16,7 +16,7 @@ public class BattleTests
         h.Go("click bt_create");
         h.WaitFor("bt_ready");
         Member m = TableOf(run, device).players.Values.Single();
-        m.tankID = 1;
+        m.tankID = tankID;
         TableOf(run, device).sceneid = 1;
         h.Go("click bt_ready");
         h.WaitFor("bt_ensure");
@@ -69,20 +69,22 @@ public class BattleTests
 
     static BattleArea.Tank Ai(GameRun run)
     {
-        return run.server.entities.Values.OfType<BattleArea.Tank>().First(t => t.ai);
+        return run.server.entities.Values.OfType<BattleArea.Tank>().Last(t => t.ai);
     }
 
     /// <summary>Waits for this host's turn, once its controls are given (the countdown runs); the other host
     /// of a duel plays on meanwhile.</summary>
     static string MyTurn(GameHost h, GameHost other = null, int seconds = 30)
     {
+        string seen = "";
         for (int i = 0; i < seconds; i++)
         {
             if (other != null)
                 other.Wait(1);
-            string screen = h.Wait(1) + h.Screen();
+            seen += h.Wait(1);
+            string screen = h.Screen();
             if (screen.Contains("txt_countdown \"1"))
-                return screen;
+                return seen + screen;
         }
         throw new Xunit.Sdk.XunitException("not this host's turn after " + seconds + " s\n" + h.Screen());
     }
@@ -179,5 +181,87 @@ public class BattleTests
         Assert.Contains("turn_end_failed \"Defeat\"", ann.WaitFor("Defeat"));
         Assert.Contains("turn_end_succeed \"Victory\"", bob.Wait(1) + bob.Screen());
         Assert.True((bool)TankOf(run, "ann").dead);
+    }
+
+    [Fact]
+    public void J41_the_ai_tank_moves_towards_its_target_aims_and_fires_on_its_turn()
+    {
+        using var run = new GameRun();
+        GameHost h = Practice(run);
+        MyTurn(h);
+        h.Go("click bt_next_turn");
+        string log = "";
+        for (int i = 0; i < 60 && !log.Contains("onAiFireNotice: "); i++)
+            log += h.Wait(1);
+        Assert.Contains("onAiFireNotice: " + Ai(run).id + " 101", log);              // the main gun, aimed by the client
+        Assert.True(Ai(run).position.x < 6f);                                         // it came nearer
+        MyTurn(h, null, 60);
+    }
+
+    [Fact]
+    public void J42_giving_up_loses_the_battle_shows_the_result_and_leads_back_to_the_hall()
+    {
+        using var run = new GameRun();
+        GameHost h = Practice(run);
+        Account a = run.server.accounts["ann"];
+        a.props["score"] = 100;
+        MyTurn(h);
+        h.Go("press bt_quit");
+        Assert.Contains("turn_end_failed \"Defeat\"", h.WaitFor("Defeat"));
+        string result = h.WaitFor("BalanceInfo");
+        Assert.Contains("txt_name \"ann\"", result);
+        Assert.Contains("txt_delta_score \"10\"", result);
+        Assert.Contains("txt_delta_exp \"+10\"", result);
+        Assert.Contains("txt_delta_coins \"+50\"", result);
+        Assert.Contains("txt_delta_coins \"+100\"", result);                          // the AI tank won
+        h.Go("click bt_close");
+        h.WaitFor("bt_ready");                                                        // back in the hall, in the room
+        Assert.Equal((90, 10u, 50UL), ((int)a.props["score"], (uint)a.props["exp"], (ulong)a.props["money"]));
+    }
+
+    [Fact]
+    public void J35_the_gun_keeps_its_limits_the_power_charges_and_the_other_host_sees_the_shot()
+    {
+        using var run = new GameRun();
+        var (ann, bob) = Duel(run);
+        MyTurn(ann, bob);
+        ann.Go("click bt_maingun");                                                   // the vice gun: three small shells
+        Fire(ann, 1.6f);
+        string aim = MyTurn(bob, ann);                                                // once the shells are gone
+        Assert.Contains("tank" + TankOf(run, "ann").id + "收到事件触发消息", aim);    // Bob's client fired Ann's shot too
+        Assert.Contains("txt_angle \"40°\"", aim);                                   // midway between 10 and 70
+        bob.Go("press bt_up");
+        bob.Wait(1);
+        bob.Go("release bt_up");
+        Assert.Contains("txt_angle \"70°\"", bob.Screen());
+        bob.Go("press bt_down");
+        bob.Wait(2);
+        bob.Go("release bt_down");
+        Assert.Contains("txt_angle \"10°\"", bob.Screen());
+    }
+
+    [Fact]
+    public void J37_the_wind_changes_each_turn_an_ai_room_ignores_it_and_a_wave_shot_flies_its_own_track()
+    {
+        using var run = new GameRun();
+        var (ann, bob) = Duel(run);
+        Gauge(MyTurn(ann, bob), TankOf(run, "ann"));
+        ann.Go("click bt_next_turn");
+        Gauge(MyTurn(bob, ann), TankOf(run, "bob"));
+
+        GameHost h = Practice(run, "cat", 2);                                        // Hornet: a wave shot
+        Gauge(MyTurn(h), TankOf(run, "cat"));
+        Fire(h, 1.6f);                                                                // as if there were no wind
+        Assert.Contains("txt_hurt \"<color=#FF4A4AFF>-250</color>\"", h.WaitFor("txt_hurt"));
+    }
+
+    /// <summary>The wind gauge shows the tank's wind: its right bar for a wind to the right, its left bar (from -1)
+    /// for one to the left.</summary>
+    static void Gauge(string screen, BattleArea.Tank tank)
+    {
+        float wind = (float)tank.props["wind"];
+        string gauge = wind >= 0 ? "sl_wind_r [" + (wind / 2.5f).ToString("0.00") : "sl_wind_l [" + (-wind / 2.5f - 1).ToString("0.00");
+        screen = screen.Substring(screen.LastIndexOf("> screen"));
+        Assert.True(screen.Contains(gauge), "wind " + wind + "\n" + screen);
     }
 }
