@@ -30,10 +30,10 @@ namespace Server
 
         // Rules the client leaves open, kept simple: turns go round the tanks in the order they joined; the AI
         // tank of a practice room drives the player's own tank model and on its turn moves towards its target for
-        // a second (as far as its move budget lets the client move it), then fires;
-        // a hit takes the skill's whole hurtParam[0]; the wind is new each turn, within ±2.5 (the client's
-        // gauge); a turn lasts 20 s in a fast room, 30 s in a slow one; a random tank (tankID 0) is one of the
-        // table's; a win gives 10 score, 20 exp and 100 gold, a loss takes 10 score and gives 10 exp and 50 gold.
+        // a second (as far as its move budget lets the client move it), then fires; a hit takes the skill's
+        // whole hurtParam[0]; the wind is new each turn, within ±2.5 (the client's gauge); a turn lasts 20 s in
+        // a fast room, 30 s in a slow one; a random tank (tankID 0) is any of TankDataInfoTable's; a win gives
+        // 10 score, 20 exp and 100 gold, a loss takes 10 score and gives 10 exp and 50 gold.
         const float AiMoveSeconds = 1f, MaxWind = 2.5f;
         const int WinScore = 10, WinExp = 20, WinGold = 100, LoseScore = -10, LoseExp = 10, LoseGold = 50;
 
@@ -59,6 +59,7 @@ namespace Server
                 t.CallAll("onTankAttributeList", (uint)t.id, Attributes((uint)t.props["tankIDC"]));
             List<JsonData> scenes = Rows("ScenesTable").ToList();
             JsonData scene = table.sceneid == 0 ? scenes[b.random.Next(scenes.Count)] : scenes.First(r => (int)r["sceneID"] == table.sceneid);
+            server.Area<WatchArea>().Begun(b, (string)scene["resourceAddr"]);
             foreach (Tank t in Humans(b))
             {
                 t.Call("onIntoRoom", (string)scene["resourceAddr"], b.tanks.Count, table.roundSpeed == 1 ? 20 : 30);
@@ -102,6 +103,8 @@ namespace Server
 
         public void sceneHaveLoaded(Tank t)
         {
+            if (!t.battle.tanks.Contains(t))     // a watcher (WatchArea)
+                return;
             t.loaded = true;
             if (Humans(t.battle).Any(x => !x.loaded))
                 return;
@@ -133,6 +136,7 @@ namespace Server
             float wind = (float)Math.Round((b.random.NextDouble() * 2 - 1) * MaxWind, 1);
             foreach (Tank x in b.tanks)
                 x.Set("wind", wind);
+            server.Area<SkillArea>().NewTurn(b);
             t.Set("isInTurn", (byte)1);
             if (!t.ai)
                 return;
@@ -192,6 +196,7 @@ namespace Server
         public void bulletDestroy(Tank t, uint skillID, ulong ssid, V3 pos, V3 dir, float power)
         {
             t.CallAll("onBulletDestroy", t.id, skillID, ssid, pos, dir, power);
+            server.Area<WatchArea>().Crater(t.battle, skillID, pos, dir, power);
         }
 
         /// <summary>From the shooter's client: the tanks in the explosion's range, with their distances.</summary>
@@ -228,7 +233,7 @@ namespace Server
             List<byte> camps = b.tanks.Where(x => !x.dead).Select(x => (byte)x.props["camp"]).Distinct().ToList();
             if (camps.Count <= 1)
                 End(b, camps.Count == 1 ? camps[0] : (byte)0);
-            else if (b.tanks[b.turn] == t)
+            else if (b.turn >= 0 && b.tanks[b.turn] == t)
                 NextTurn(b);
         }
 
@@ -259,11 +264,12 @@ namespace Server
                 t.Call("onBalanceResult", (byte)((byte)t.props["camp"] == winner ? 1 : 0), result);
         }
 
-        /// <summary>The player leaves the battle (after the result, or a watcher at any time) for the hall.</summary>
+        /// <summary>The player leaves the battle for the hall: after the result (before it, leaving loses). The
+        /// last one out hands the table back to its room.</summary>
         public void exitGame(Tank t)
         {
             Battle b = t.battle;
-            if (t.left)
+            if (t.left || server.Area<WatchArea>().Leave(t))
                 return;
             Die(t);
             t.Call("onExitGame", (uint)t.id);
