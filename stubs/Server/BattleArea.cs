@@ -252,6 +252,7 @@ namespace Server
                     score = Math.Max(0, (int)a.props["score"] + deltaScore);
                     deltaScore = score - (int)a.props["score"];
                     a.props["score"] = score;
+                    server.Area<FriendArea>().ScoreChanged(a);
                     a.props["exp"] = (uint)a.props["exp"] + (uint)deltaExp;
                     a.props["money"] = (ulong)a.props["money"] + (ulong)deltaCoins;
                 }

@@ -134,6 +134,12 @@ namespace Server
                 { "applyTime", applyTime }, { "friendName", (string)ById(id).props["name"] } };
         }
 
+        /// <summary>Tells the account's online friends his new score.</summary>
+        internal void ScoreChanged(Account a)
+        {
+            Notify(a, "onNotifyFriendScore", a.dbid, (int)a.props["score"]);
+        }
+
         /// <summary>Calls a client method on the account's online friends.</summary>
         void Notify(Account a, string method, params object[] args)
         {

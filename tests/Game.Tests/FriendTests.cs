@@ -54,7 +54,7 @@ public class FriendTests
     {
         using var run = new GameRun();
         Player(run, "ann", "Ann");
-        Player(run, "ben", "Ben", 2500);
+        Player(run, "ben", "Ben", 2000);
         GameHost ann = LogIn(run, "ann"), ben = LogIn(run, "ben");
         ann.Go("click bt_friend");
         ann.Wait(1);
@@ -87,7 +87,15 @@ public class FriendTests
         Assert.DoesNotContain("friend_inviteitem", list);
         list = ann.WaitFor("Friends (1/1)");
         Assert.Contains("txt_state \"In hall\"", list);
-        Assert.Contains("img_rank <score_3>", list);               // Ben's score 2500 is in the third band
+        Assert.Contains("img_rank <score_3>", list);               // Ben's score 2000 is in the third band
+
+        Room(ben);                                                 // Ben loses a practice battle: 1990, the second band
+        ben.Go("click bt_ready");
+        ben.WaitFor("bt_ensure");
+        ben.Go("click bt_ensure");
+        ben.WaitFor("Your turn");
+        ben.Go("press bt_quit");
+        ann.WaitFor("img_rank <score_2>");
 
         ben.Do("quit");                                            // Ben goes offline
         list = ann.WaitFor("Friends (0/1)");
