@@ -948,7 +948,7 @@ public class CastSkill : MonoBehaviour
         {
             return false;
         }
-        if (obj.tag == "PoisonCloud ")
+        if (obj.tag == "PoisonCloud")
         {
             return true;
         }

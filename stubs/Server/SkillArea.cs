@@ -12,16 +12,20 @@ namespace Server
 {
     public class SkillArea : Area
     {
-        // Rules the client leaves open, kept simple: a state lasts until the turn ends; a battle has at
-        // most one pillar of each kind, which stands for the turn it was raised in and the next one; the
-        // wind pillar first throws bullets the way the wind blows, the other way in its second turn.
-        // Snow and fog are the tanks' enableSnow / enableFog properties; the stand-in never sets them.
+        // Rules the client leaves open, kept simple: an item's state lasts until the end of its tank's turn,
+        // any other state (a bullet through a fire pillar) until the end of its tank's next turn, as it is for
+        // the next shot; a battle has at most one pillar of each kind, which stands for the turn it rose in
+        // and the two after; the wind pillar first throws bullets the way the wind blows, then turns about
+        // each turn. Snow and fog are the tanks' enableSnow / enableFog properties; the stand-in never sets them.
         const uint Fire = 1, Wind = 2, Done = 0, Refused = 1;
-        const int PillarTurns = 2;
+        const int PillarTurns = 3;
 
         class Pillar { public V3 pos; public int turnsLeft; public bool forward; }
+        class State { public uint id; public int turnsLeft; }
 
-        readonly Dictionary<Tank, List<uint>> states = new Dictionary<Tank, List<uint>>();
+        readonly Dictionary<Tank, List<State>> states = new Dictionary<Tank, List<State>>();
+        /// <summary>The tank whose turn it is, by battle: its turn ends as the next begins.</summary>
+        readonly Dictionary<Battle, Tank> inTurn = new Dictionary<Battle, Tank>();
         readonly Dictionary<Battle, Dictionary<uint, Pillar>> pillars = new Dictionary<Battle, Dictionary<uint, Pillar>>();
 
         /// <summary>A skill that only adds states (SkillDataBaseTable status), or a bullet in a fire pillar.</summary>
@@ -31,12 +35,14 @@ namespace Server
             if (skill == null || !skill.Keys.Contains("status") || t.dead)
                 return;
             if (!states.ContainsKey(t))
-                states[t] = new List<uint>();
+                states[t] = new List<State>();
+            bool item = Rows("ItemDataTable").Any(r => (int)r["skillID"] == skillID);
+            int turns = (inTurn.TryGetValue(t.battle, out Tank now) && now == t ? 1 : 0) + (item ? 0 : 1);
             foreach (JsonData s in skill["status"])
             {
-                uint stateID = (uint)(int)s;
-                states[t].Add(stateID);
-                t.CallAll("onAddState", (uint)t.id, stateID);
+                State state = new State { id = (uint)(int)s, turnsLeft = System.Math.Max(1, turns) };
+                states[t].Add(state);
+                t.CallAll("onAddState", (uint)t.id, state.id);
             }
         }
 
@@ -72,15 +78,18 @@ namespace Server
                     x.Call("onGeneratorWindPillar", (byte)1, p.pos, (byte)(p.forward ? 1 : 0));
         }
 
-        /// <summary>From BattleArea as a new turn begins: the states go, the pillars age.</summary>
+        /// <summary>From BattleArea as a new turn begins: the last tank's states age, and the pillars.</summary>
         internal void NewTurn(Battle b)
         {
-            foreach (Tank t in b.tanks.Where(x => states.ContainsKey(x)))
-            {
-                foreach (uint stateID in states[t])
-                    t.CallAll("onRemoveState", (uint)t.id, stateID);
-                states.Remove(t);
-            }
+            if (inTurn.TryGetValue(b, out Tank ended) && states.ContainsKey(ended))
+                foreach (State state in states[ended].Where(x => --x.turnsLeft == 0).ToList())
+                {
+                    states[ended].Remove(state);
+                    ended.CallAll("onRemoveState", (uint)ended.id, state.id);
+                }
+            inTurn[b] = b.tanks[b.turn];
+            foreach (Tank w in Viewed(b).Where(x => !b.tanks.Contains(x)))
+                w.Set("wind", inTurn[b].props["wind"]);                   // a watcher's own entity shows the wind too
             if (!pillars.TryGetValue(b, out Dictionary<uint, Pillar> raised))
                 return;
             foreach (KeyValuePair<uint, Pillar> kv in raised.ToList())
@@ -107,10 +116,13 @@ namespace Server
 
         JsonData Row(string table, string key, uint id)
         {
+            return Rows(table).FirstOrDefault(r => (int)r[key] == id);
+        }
+
+        IEnumerable<JsonData> Rows(string table)
+        {
             foreach (JsonData row in JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab", "Art", "datas", table + ".txt"))))
-                if ((int)row[key] == id)
-                    return row;
-            return null;
+                yield return row;
         }
     }
 }

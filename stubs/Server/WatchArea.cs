@@ -12,7 +12,7 @@ namespace Server
     public class WatchArea : Area
     {
         /// <summary>Each battle's craters, as onBulletInfos lists them: "skill:x:y:z:dx:dy:dz:power".</summary>
-        readonly Dictionary<Battle, List<string>> craters = new Dictionary<Battle, List<string>>();
+        public readonly Dictionary<Battle, List<string>> craters = new Dictionary<Battle, List<string>>();
         readonly Dictionary<Battle, string> maps = new Dictionary<Battle, string>();
 
         /// <summary>From BattleArea.Begin: the battle's map (ScenesTable resourceAddr).</summary>

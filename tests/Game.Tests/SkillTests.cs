@@ -1,0 +1,213 @@
+using System.Collections.Generic;
+using System.Linq;
+using Server;
+using Xunit;
+
+/// <summary>J36 skills, J39 items, J40 weather and pillars, J15 watching a battle.</summary>
+public class SkillTests
+{
+    /// <summary>A player in the hall with the pack given (slot -> item id), before he logs in.</summary>
+    static GameHost Hall(GameRun run, string device, string pack = "{}")
+    {
+        Account a = run.Returning(device);
+        a.props["name"] = device;
+        a.props["package"] = pack;
+        GameHost h = run.Host(device);
+        h.WaitFor("Play as guest");
+        h.Go("click bt_touristLogin");
+        h.WaitFor("bt_quickenter");
+        return h;
+    }
+
+    /// <summary>The player's room "Alpha" on Grassland, he in the tank given.</summary>
+    static GameHost Room(GameRun run, string device, int tankID, string pack = "{}")
+    {
+        GameHost h = Hall(run, device, pack);
+        h.Go("click bt_createroom");
+        h.Wait(0.5f);
+        h.Go("type room_name Alpha");
+        h.Go("click bt_create");
+        h.WaitFor("bt_ready");
+        TableOf(run, device).sceneid = 1;
+        TableOf(run, device).players.Values.Single().tankID = tankID;
+        return h;
+    }
+
+    /// <summary>A practice battle: the player on the left at x -6.5, the AI tank (his model) on the right.</summary>
+    static GameHost Practice(GameRun run, int tankID, string pack = "{}", int itemOnOff = 1, string device = "ann")
+    {
+        GameHost h = Room(run, device, tankID, pack);
+        TableOf(run, device).itemOnOff = itemOnOff;
+        h.Go("click bt_ready");
+        h.WaitFor("bt_ensure");
+        h.Go("click bt_ensure");
+        return h;
+    }
+
+    /// <summary>Ann (left) and Bob (right), both in Thunder; Ann plays first.</summary>
+    static (GameHost, GameHost) Duel(GameRun run)
+    {
+        GameHost ann = Room(run, "ann", 1), bob = Hall(run, "bob");
+        bob.Go("click bt_quickenter");
+        bob.WaitFor("bt_ready");
+        TableOf(run, "bob").players[run.server.accounts["bob"].id].tankID = 1;
+        bob.Go("click bt_ready");
+        bob.WaitFor("Cancel");
+        ann.Wait(1);
+        ann.Go("click bt_ready");
+        return (ann, bob);
+    }
+
+    /// <summary>The last crater of the player's battle, as the server keeps it for watchers: "skill:x:y:z:dx:dy:dz:power".</summary>
+    static string Last(GameRun run, string device)
+    {
+        return run.server.Area<WatchArea>().craters.TryGetValue(Tank(run, device).battle, out var list) ? list.Last() : "0:0";
+    }
+
+    static float LastCraterX(GameRun run, string device)
+    {
+        return float.Parse(Last(run, device).Split(':')[1], System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    static Table TableOf(GameRun run, string device) => run.server.Area<RoomArea>().TableOf(run.server.accounts[device].id);
+    static IEnumerable<BattleArea.Tank> Tanks(GameRun run) => run.server.entities.Values.OfType<BattleArea.Tank>();
+    static BattleArea.Tank Tank(GameRun run, string device) => Tanks(run).First(t => t.account == run.server.accounts[device]);
+    static BattleArea.Tank Ai(GameRun run) => Tanks(run).Last(t => t.ai);
+
+    /// <summary>Until the player's turn countdown runs (his controls given).</summary>
+    static string MyTurn(GameHost h) => h.WaitFor("txt_countdown \"1", 60);
+
+    static void Both(GameHost a, GameHost b)
+    {
+        a.Wait(1);
+        b.Wait(1);
+    }
+
+    static string Fire(GameHost h, float seconds)
+    {
+        h.Go("press bt_power");
+        string log = h.Wait(seconds);
+        return log + h.Go("release bt_power");
+    }
+
+    [Fact]
+    public void J39_an_item_fires_its_skill_and_its_slot_empties_unless_items_are_off()
+    {
+        using var run = new GameRun();
+        GameHost h = Practice(run, 2, "{\"1\":{\"item\":3},\"2\":{\"item\":4}}");  // Hornet; Stealth, Air Strike
+        Assert.Contains("icon_item <item_stealth>", MyTurn(h));
+        h.Go("press bt_down");                                                        // the gun flat: a full-power shot lands mid-map
+        h.Wait(1.5f);
+        h.Go("release bt_down");
+        string fired = "castSkillItem: skillTrigger false " + Tank(run, "ann").id + " 503";   // the item's skill: a state
+        Assert.Contains(fired, h.Go("click bt_useitem0") + h.Wait(1));
+        Assert.Contains("target pos", h.Go("click bt_useitem1") + h.Wait(3));         // the marker, then a row of bombs falls
+        Assert.StartsWith("504:", Last(run, "ann"));
+        Assert.DoesNotContain("icon_item <", h.Screen());
+        Assert.Equal("{}", run.server.accounts["ann"].props["package"]);
+
+        GameHost off = Practice(run, 1, "{\"1\":{\"item\":3}}", 0, "bob");       // a room with items switched off
+        MyTurn(off);
+        Assert.DoesNotContain("castSkillItem", off.Go("click bt_useitem0") + off.Wait(1));
+        Assert.Equal("{\"1\":{\"item\":3}}", run.server.accounts["bob"].props["package"]);
+    }
+
+    [Fact]
+    public void J36_a_trigger_skill_fires_its_follow_up_a_state_doubles_the_shot_a_teleport_moves_the_tank()
+    {
+        using var run = new GameRun();
+        GameHost h = Practice(run, 4, "{\"1\":{\"item\":1}}");                  // Falcon; Double Shot
+        MyTurn(h);
+        h.Go("click bt_useitem0");
+        string log = Fire(h, 1.6f);
+        for (int i = 0; i < 8 && (float)Ai(run).props["hp"] > 100; i++)
+            log += h.Wait(1);
+        Assert.Equal(100f, Ai(run).props["hp"]);                                      // 900 less the marker's 100 and the laser's 300, twice
+        Assert.Contains("tank:" + Tank(run, "ann").id + "释放技能结束", log);         // the double shot's second shot
+
+        GameHost bob = Practice(run, 2, "{\"1\":{\"item\":2}}", 1, "bob");          // Hornet; Teleport
+        MyTurn(bob);
+        bob.Go("press bt_down");
+        bob.Wait(1.5f);
+        bob.Go("release bt_down");
+        System.Console.WriteLine(bob.Screen());
+        bob.Go("click bt_useitem0");                                                  // fired flat at full power, it lands mid-map
+        bob.Wait(3);
+        Assert.InRange(Tank(run, "bob").position.x, 0f, 3f);
+    }
+
+    [Fact]
+    public void J40_wind_snow_and_the_fire_and_wind_pillars_act_on_bullets()
+    {
+        using var run = new GameRun();
+        var (ann, bob) = Duel(run);
+        for (int i = 0; i < 30 && !ann.Screen().Contains("txt_countdown \"1"); i++)
+            Both(ann, bob);
+        foreach (BattleArea.Tank t in Tank(run, "ann").battle.tanks)
+            t.Set("wind", -2.5f);                                                     // a head wind, full to the left
+        ann.Wait(0.5f);
+        Assert.Contains("sl_wind_l [0.00]", ann.Screen());
+        Fire(ann, 1.6f);                                                              // the shot that hits without wind
+        for (int i = 0; i < 10 && Last(run, "ann") == "0:0"; i++)
+            Both(ann, bob);
+        Assert.InRange(LastCraterX(run, "ann"), 0f, 4f);                             // falls short of Bob at 6.5
+        Assert.Equal(1000f, Tank(run, "bob").props["hp"]);
+
+        GameHost cat = Practice(run, 3, device: "cat");                               // Mammoth: its heavy shell raises a fire pillar
+        MyTurn(cat);
+        Fire(cat, 1.6f);
+        MyTurn(cat);
+        Fire(cat, 1.6f);                                                              // the same shot, through the pillar: blessed
+        MyTurn(cat);
+        Fire(cat, 0.2f);                                                              // the bar starts at half; the shot is a cannon
+        for (int i = 0; i < 5 && !Last(run, "cat").StartsWith("101:"); i++)
+            cat.Wait(1);
+        Assert.StartsWith("101:", Last(run, "cat"));
+        Assert.InRange(float.Parse(Last(run, "cat").Split(':')[7], System.Globalization.CultureInfo.InvariantCulture), 9f, 11f);
+
+        GameHost dan = Practice(run, 2, device: "dan");                               // Hornet: its missile raises a wind pillar
+        MyTurn(dan);
+        Tank(run, "dan").Set("wind", -1f);                                            // it throws to the left, then turns about each turn
+        dan.Go("click bt_maingun");
+        Fire(dan, 1.6f);
+        MyTurn(dan);
+        dan.Go("click bt_maingun");
+        Fire(dan, 1.6f);                                                              // the wave shot, aimed as the missile
+        float pillar = LastCraterX(run, "dan");
+        for (int i = 0; i < 8 && LastCraterX(run, "dan") == pillar; i++)
+            dan.Wait(1);
+        Assert.StartsWith("201:", Last(run, "dan"));
+        Assert.True(LastCraterX(run, "dan") < pillar - 3);                           // caught, spun up and thrown back to the left
+
+        GameHost eve = Practice(run, 4, device: "eve");                               // Falcon: its cloud shell lets out a poison cloud
+        MyTurn(eve);
+        Tank(run, "eve").Set("enableSnow", (byte)1);
+        eve.Go("click bt_maingun");
+        Assert.Contains("castSkillItem: Comburent or PoisonCloud " + Tank(run, "eve").id + " 404", Fire(eve, 1.6f) + eve.Wait(3));
+    }
+
+    [Fact]
+    public void J15_a_started_room_is_watched_the_watcher_sees_the_craters_and_is_counted_then_leaves()
+    {
+        using var run = new GameRun();
+        GameHost ann = Practice(run, 1);
+        MyTurn(ann);
+        Fire(ann, 1.6f);
+        ann.Wait(3);
+        GameHost cat = Hall(run, "cat");
+        cat.Go("click bt_search");
+        cat.Go("type input_field " + TableOf(run, "ann").id);
+        cat.Go("click RoomInputPanel(Clone)/img_bg/bt_ok");
+        Assert.Contains("bt_ready\n              Text \"Watch\"", cat.WaitFor("Watch"));
+        Assert.StartsWith("101:", Last(run, "ann"));                                 // a crater, replayed to the watcher as he comes
+        cat.Go("click bt_ready");
+        Assert.Contains("txt_num \"1\"", cat.WaitFor("bg_watch_title"));            // no controls, one watcher
+        Assert.DoesNotContain("bg_power", cat.Screen());
+        Assert.Contains("bg_watch\n        txt_num \"1\"", ann.Wait(1) + ann.Screen());
+        cat.Wait(4);                                                                  // the watcher may leave once his scene is set up
+        cat.Go("press bt_quit");
+        cat.WaitFor("Watch");                                                         // back in the room, the battle still on
+        Assert.DoesNotContain("bg_watch", ann.Wait(1) + ann.Screen());
+        Assert.Equal(Table.StateGame, TableOf(run, "ann").state);
+    }
+}
