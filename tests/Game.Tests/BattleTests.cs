@@ -53,7 +53,7 @@ public class BattleTests
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
         h.Go("click bt_touristLogin");
-        h.WaitFor("bt_quickenter");
+        h.CloseReminder();
         return h;
     }
 

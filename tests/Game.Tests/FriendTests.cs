@@ -19,7 +19,7 @@ public class FriendTests
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
         h.Go("click bt_touristLogin");
-        h.WaitFor("MainPanel");
+        h.CloseReminder();
         return h;
     }
 

@@ -106,6 +106,13 @@ public sealed class GameHost : IDisposable
         Do("click panel/bt_register");
     }
 
+    /// <summary>Closes the daily-task reminder that greets a player in the hall after he logs in.</summary>
+    public void CloseReminder()
+    {
+        WaitFor("DailytaskTipsPanel");
+        Do("click DailytaskTipsPanel");
+    }
+
     public bool Ended { get { return process.HasExited; } }
 
     public void Dispose()

@@ -75,7 +75,7 @@ public class LoginTests
     {
         GameHost h = run.Host(device);
         h.LogIn("amy", "pw");
-        h.WaitFor("MainPanel");
+        h.CloseReminder();
         return h;
     }
 }

@@ -20,7 +20,7 @@ public class RoomTests
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
         h.Go("click bt_touristLogin");
-        h.WaitFor("bt_quickenter");
+        h.CloseReminder();
         return h;
     }
 

@@ -10,7 +10,7 @@ public class ShopTests
         GameHost h = run.Host(device, lang);
         h.WaitFor("bt_touristLogin");
         h.Do("click bt_touristLogin");
-        h.WaitFor("bar_diamond");
+        h.CloseReminder();
         h.Do("click " + button);
         h.Wait(1);
         return h;
@@ -64,7 +64,7 @@ public class ShopTests
         }
         Assert.Equal(100UL, a.props["money"]);
         h.Do("click shop_item_cell(Clone)");                          // 200 gold short: 24 diamonds
-        string box = h.Screen();
+        string box = h.WaitFor("Pay with diamonds?");
         Assert.Contains("You need 200 more gold. Pay with diamonds?", box);
         Assert.Contains("Text \"24\"", box);
         h.Do("click MsgboxPanel/img_bg/bt_ok");
@@ -72,7 +72,7 @@ public class ShopTests
         Assert.Equal(0UL, a.props["money"]);
         Assert.Equal(6UL, a.props["cash"]);
         h.Do("click shop_item_cell(Clone)");
-        Assert.Contains("You can carry at most 4 items.", h.Screen());
+        h.WaitFor("You can carry at most 4 items.");
         h.Do("click MsgboxPanel/img_bg/bt_ok");
         h.Do("click item_0");                                         // sold back for its price
         h.Wait(1);

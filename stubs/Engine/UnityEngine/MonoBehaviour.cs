@@ -143,8 +143,8 @@ namespace UnityEngine
                 if (!more) { stack.Pop(); continue; }
                 object cur = top.Current;
                 if (cur is IEnumerator) { stack.Push((IEnumerator)cur); continue; }
-                // As in Unity, where it is an IEnumerator: one that is already done does not wait a frame.
-                if (cur is CustomYieldInstruction && !((CustomYieldInstruction)cur).keepWaiting) continue;
+                // A local file is read when its WWW is made: nothing to wait for.
+                if (cur is WWW) continue;
                 waitFor = cur;
                 if (cur is WaitForSeconds) resumeAt = Time.time + ((WaitForSeconds)cur).seconds;
                 resumeFrame = Time.frameCount + 1;
