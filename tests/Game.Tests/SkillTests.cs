@@ -15,7 +15,7 @@ public class SkillTests
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
         h.Go("click bt_touristLogin");
-        h.WaitFor("bt_quickenter");
+        h.CloseReminder();
         return h;
     }
 
@@ -44,10 +44,10 @@ public class SkillTests
         return h;
     }
 
-    /// <summary>Ann (left) and Bob (right), both in Thunder; Ann plays first.</summary>
-    static (GameHost, GameHost) Duel(GameRun run)
+    /// <summary>Ann (left, in the tank given) and Bob (right, in Thunder), until Ann's first turn.</summary>
+    static (GameHost, GameHost) Duel(GameRun run, int annTank = 1, string annPack = "{}")
     {
-        GameHost ann = Room(run, "ann", 1), bob = Hall(run, "bob");
+        GameHost ann = Room(run, "ann", annTank, annPack), bob = Hall(run, "bob");
         bob.Go("click bt_quickenter");
         bob.WaitFor("bt_ready");
         TableOf(run, "bob").players[run.server.accounts["bob"].id].tankID = 1;
@@ -55,7 +55,20 @@ public class SkillTests
         bob.WaitFor("Cancel");
         ann.Wait(1);
         ann.Go("click bt_ready");
+        Turn(ann, bob);
         return (ann, bob);
+    }
+
+    /// <summary>Runs both hosts of a duel until the first one's turn countdown runs; what it printed meanwhile.</summary>
+    static string Turn(GameHost h, GameHost other)
+    {
+        string seen = "";
+        for (int i = 0; i < 60 && !h.Screen().Contains("txt_countdown \"1"); i++)
+        {
+            other.Wait(1);
+            seen += h.Wait(1);
+        }
+        return seen;
     }
 
     /// <summary>The last crater of the player's battle, as the server keeps it for watchers: "skill:x:y:z:dx:dy:dz:power".</summary>
@@ -76,12 +89,6 @@ public class SkillTests
 
     /// <summary>Until the player's turn countdown runs (his controls given).</summary>
     static string MyTurn(GameHost h) => h.WaitFor("txt_countdown \"1", 60);
-
-    static void Both(GameHost a, GameHost b)
-    {
-        a.Wait(1);
-        b.Wait(1);
-    }
 
     static string Fire(GameHost h, float seconds)
     {
@@ -113,27 +120,35 @@ public class SkillTests
     }
 
     [Fact]
-    public void J36_a_trigger_skill_fires_its_follow_up_a_state_doubles_the_shot_a_teleport_moves_the_tank()
+    public void J36_a_trigger_skill_fires_its_follow_up_states_double_the_shot_and_freeze_a_teleport_moves_the_tank()
     {
         using var run = new GameRun();
-        GameHost h = Practice(run, 4, "{\"1\":{\"item\":1}}");                  // Falcon; Double Shot
-        MyTurn(h);
-        h.Go("click bt_useitem0");
-        string log = Fire(h, 1.6f);
-        for (int i = 0; i < 8 && (float)Ai(run).props["hp"] > 100; i++)
-            log += h.Wait(1);
-        Assert.Equal(100f, Ai(run).props["hp"]);                                      // 900 less the marker's 100 and the laser's 300, twice
-        Assert.Contains("tank:" + Tank(run, "ann").id + "释放技能结束", log);         // the double shot's second shot
+        var (ann, bob) = Duel(run, 4, "{\"1\":{\"item\":1}}");                  // Ann in Falcon, with a Double Shot
+        ann.Go("click bt_useitem0");
+        string log = Fire(ann, 1.6f);
+        for (int i = 0; i < 10 && (float)Tank(run, "bob").props["hp"] > 200; i++)
+            log += ann.Wait(1) + bob.Wait(1);
+        Assert.Equal(200f, Tank(run, "bob").props["hp"]);                             // 1000 less the marker's 100 and its laser's 300, twice
+        Assert.Contains("tank:" + Tank(run, "ann").id + "释放技能结束", log);         // the first shot done, the second one follows
+        Turn(bob, ann);                                                               // Bob, frozen by the laser: no gun, no move
+        bob.Go("press bt_up");
+        bob.Wait(1);
+        bob.Go("release bt_up");
+        Assert.Contains("txt_angle \"40°\"", bob.Screen());
+        float x = Tank(run, "bob").position.x;
+        bob.Go("press bt_left");
+        bob.Wait(1);
+        bob.Go("release bt_left");
+        Assert.Equal(x, Tank(run, "bob").position.x);
 
-        GameHost bob = Practice(run, 2, "{\"1\":{\"item\":2}}", 1, "bob");          // Hornet; Teleport
-        MyTurn(bob);
-        bob.Go("press bt_down");
-        bob.Wait(1.5f);
-        bob.Go("release bt_down");
-        System.Console.WriteLine(bob.Screen());
-        bob.Go("click bt_useitem0");                                                  // fired flat at full power, it lands mid-map
-        bob.Wait(3);
-        Assert.InRange(Tank(run, "bob").position.x, 0f, 3f);
+        GameHost cat = Practice(run, 2, "{\"1\":{\"item\":2}}", 1, "cat");          // Hornet; Teleport
+        MyTurn(cat);
+        cat.Go("press bt_down");
+        cat.Wait(1.5f);
+        cat.Go("release bt_down");
+        cat.Go("click bt_useitem0");                                                  // fired flat at full power, it lands mid-map
+        cat.Wait(3);
+        Assert.InRange(Tank(run, "cat").position.x, 0f, 3f);
     }
 
     [Fact]
@@ -141,15 +156,12 @@ public class SkillTests
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);
-        for (int i = 0; i < 30 && !ann.Screen().Contains("txt_countdown \"1"); i++)
-            Both(ann, bob);
         foreach (BattleArea.Tank t in Tank(run, "ann").battle.tanks)
             t.Set("wind", -2.5f);                                                     // a head wind, full to the left
         ann.Wait(0.5f);
         Assert.Contains("sl_wind_l [0.00]", ann.Screen());
         Fire(ann, 1.6f);                                                              // the shot that hits without wind
-        for (int i = 0; i < 10 && Last(run, "ann") == "0:0"; i++)
-            Both(ann, bob);
+        Turn(bob, ann);                                                               // the shot is gone
         Assert.InRange(LastCraterX(run, "ann"), 0f, 4f);                             // falls short of Bob at 6.5
         Assert.Equal(1000f, Tank(run, "bob").props["hp"]);
 
