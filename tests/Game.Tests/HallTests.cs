@@ -5,14 +5,13 @@ using Xunit;
 /// <summary>The hall's jobs (issue 6): main panel, rank, daily tasks, win streak, level, feedback, gift codes.</summary>
 public class HallTests
 {
-    /// <summary>A returning player in the hall, after closing the daily task reminder if it shows.</summary>
+    /// <summary>A returning player in the hall, the daily task reminder closed.</summary>
     static GameHost Hall(GameRun run, string device)
     {
         GameHost h = run.Host(device);
         h.WaitFor("Play as guest");
         h.Do("click bt_touristLogin");
-        if (h.WaitFor("bar_diamond").Contains("DailytaskTipsPanel"))
-            h.Do("click DailytaskTipsPanel");
+        h.CloseReminder();
         return h;
     }
 
@@ -74,10 +73,10 @@ public class HallTests
         s = h.Wait(1) + h.Screen();
         Assert.Contains("bt_shop <btn_select>", s);
         Assert.Contains("bg_storeGold", s);
-        // The rank page hides the counters.
+        // The rank page hides the counters; a swipe to the left comes back to the hall.
         h.Do("click bt_leaderboard");
         Assert.DoesNotContain("bar_gold", h.Wait(1) + h.Screen());
-        h.Do("click bt_hall");
+        h.Do("swipe -600");
         Assert.Contains("bt_hall <btn_select>", h.Wait(1) + h.Screen());
 
         // In a room, the player is ready on the hall page and free on the others.
@@ -85,7 +84,7 @@ public class HallTests
         h.WaitFor("bt_ready");
         Server.Member me = run.server.Area<Server.RoomArea>().TableOf(a.id).players[a.id];
         Assert.Equal(2, me.state);
-        h.Do("click bt_daily");
+        h.Do("swipe 600");
         h.Wait(1);
         Assert.Equal(5, me.state);
         h.Do("click bt_hall");
@@ -132,14 +131,21 @@ public class HallTests
     }
 
     [Fact]
-    public void J26_daily_tasks_pay_a_finished_task_and_swap_once_a_day()
+    public void J26_daily_tasks_remind_pay_a_finished_task_and_swap_once_a_day()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
         a.data["tasks"] = ((string)a.data["tasks"]).Replace("1:1:0", "1:1:3");
-        GameHost h = Hall(run, "dev1");
+        GameHost h = run.Host("dev1");
+        h.WaitFor("Play as guest");
+        h.Do("click bt_touristLogin");
+        string s = h.WaitFor("DailytaskTipsPanel");
+        Shows(s, "DailytaskTipsPanel/DailyTaskItem0/txt_tank", "\"Warm-up\"");
+        Shows(s, "DailytaskTipsPanel/DailyTaskItem1/txt_progress", "\"0/2\"");
+        h.Do("click DailytaskTipsPanel");
+
         h.Do("click bt_daily");
-        string s = h.Wait(1) + h.Screen();
+        s = h.Wait(1) + h.Screen();
         Shows(s, "DailyTaskPanel/DailyTaskItem0/txt_progress", "\"Done\"");
         Shows(s, "DailyTaskPanel/DailyTaskItem1/txt_tank", "\"Victor\"");
         Assert.Null(Line(s, "DailyTaskPanel/DailyTaskItem0/bt_change"));
