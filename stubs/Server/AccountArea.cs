@@ -18,7 +18,7 @@ namespace Server
             a.props["money"] = 0UL;
             a.props["cash"] = 0UL;
             a.props["showid"] = 100000000UL + a.dbid; // the shown id (the code friends add by): nine digits, simply from the database id
-            a.props["package"] = "{}";
+            a.props["package"] = "{\"1\":{\"item\":0},\"2\":{\"item\":0},\"3\":{\"item\":0},\"4\":{\"item\":0}}"; // four empty slots
             a.props["userconfig"] = "{}";
             a.props["roomconfig"] = "{}";
             a.props["questconfig"] = "";

@@ -43,13 +43,13 @@ namespace Server
         public void sellItem(Account a, string slot)
         {
             Dictionary<string, Dictionary<string, int>> pack = Pack(a);
-            JsonData row = pack.ContainsKey(slot) ? Row("ItemDataTable", "itemID", pack[slot]["item"]) : null;
+            JsonData row = pack.ContainsKey(slot) && pack[slot]["item"] != 0 ? Row("ItemDataTable", "itemID", pack[slot]["item"]) : null;
             if (row == null)
             {
                 Answer(a, OperChange, Invalid);
                 return;
             }
-            pack.Remove(slot);
+            pack[slot]["item"] = 0;
             a.Set("package", JsonMapper.ToJson(pack));
             // Selling gives back the item's gold price: the simplest rule, the client shows none.
             SetMoney(a, "money", (ulong)a.props["money"] + (ulong)(int)row["itemPrice"]);
@@ -95,7 +95,7 @@ namespace Server
         {
             JsonData row = Row("ItemDataTable", "itemID", (int)itemID);
             Dictionary<string, Dictionary<string, int>> pack = Pack(a);
-            string slot = Enumerable.Range(1, Slots).Select(s => s.ToString()).FirstOrDefault(s => !pack.ContainsKey(s));
+            string slot = Enumerable.Range(1, Slots).Select(s => s.ToString()).FirstOrDefault(s => !pack.ContainsKey(s) || pack[s]["item"] == 0);
             if (row == null)
                 return Invalid;
             if (slot == null)
@@ -154,7 +154,8 @@ namespace Server
             a.Call("onPackOperRst", op, result);
         }
 
-        /// <summary>The `package` property: 1-based slot -> {"item": itemID}.</summary>
+        /// <summary>The `package` property: 1-based slot -> {"item": itemID}; an empty slot holds item 0, as the
+        /// client counts four slots (its auto-buy record keeps one id a slot).</summary>
         static Dictionary<string, Dictionary<string, int>> Pack(Account a)
         {
             return JsonMapper.ToObject<Dictionary<string, Dictionary<string, int>>>((string)a.props["package"]);

@@ -52,11 +52,13 @@ namespace Server
         {
             Account a = t.account;
             Dictionary<string, Dictionary<string, int>> pack = JsonMapper.ToObject<Dictionary<string, Dictionary<string, int>>>((string)a.props["package"]);
-            if (t.battle.table.itemOnOff != 1 || !pack.Remove(itemPos))
+            if (t.battle.table.itemOnOff != 1 || !pack.ContainsKey(itemPos) || pack[itemPos]["item"] == 0)
             {
                 t.Call("onUseItemRst", itemPos, (int)Refused);
                 return;
             }
+            // The slot stays, empty (item 0), as the client keeps it: the auto-buy after the battle compares slot by slot.
+            pack[itemPos]["item"] = 0;
             a.Set("package", JsonMapper.ToJson(pack));
             t.Call("onUseItemRst", itemPos, (int)Done);
         }

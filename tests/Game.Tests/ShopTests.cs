@@ -77,7 +77,7 @@ public class ShopTests
         h.Do("click item_0");                                         // sold back for its price
         h.Wait(1);
         Assert.Equal(300UL, a.props["money"]);
-        Assert.Equal("{\"2\":{\"item\":1},\"3\":{\"item\":1},\"4\":{\"item\":1}}", a.props["package"]);
+        Assert.Equal("{\"1\":{\"item\":0},\"2\":{\"item\":1},\"3\":{\"item\":1},\"4\":{\"item\":1}}", a.props["package"]);
         Assert.Equal(3, h.Screen().Split("icon_item <item_double>").Length - 1);   // three slots show it
     }
 
@@ -111,11 +111,12 @@ public class ShopTests
     }
 
     [Fact]
-    public void J24_auto_buy_toggle_is_kept_for_the_player_on_the_device()
+    public void J24_auto_buy_is_kept_on_the_device_and_buys_again_what_a_battle_used()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
-        a.props["package"] = "{\"1\":{\"item\":2}}";
+        a.props["package"] = "{\"1\":{\"item\":3},\"2\":{\"item\":0},\"3\":{\"item\":0},\"4\":{\"item\":0}}";
+        a.props["money"] = 1000UL;
         GameHost h = Shop(run, "dev1");
         h.Do("click bt_type_item");
         h.Wait(1);
@@ -130,5 +131,26 @@ public class ShopTests
         h.Do("click bt_type_item");
         h.Wait(1);
         Assert.Contains("toggle_autobuy [on]", h.Screen());
+
+        h.Do("click bt_hall");                                        // a practice battle that uses the item
+        h.Wait(1);
+        h.Go("click bt_createroom");
+        h.Wait(0.5f);
+        h.Go("click bt_create");
+        h.WaitFor("bt_ready");
+        h.Go("click bt_ready");
+        h.WaitFor("bt_ensure");
+        h.Go("click bt_ensure");
+        h.WaitFor("txt_countdown \"1");
+        h.Go("click bt_useitem0");
+        h.Wait(1);
+        Assert.StartsWith("{\"1\":{\"item\":0}", (string)a.props["package"]);
+        h.Go("press bt_quit");
+        h.WaitFor("BalanceInfo");
+        h.Go("click bt_close");
+        h.WaitFor("bt_ready");
+        h.Wait(2);
+        Assert.StartsWith("{\"1\":{\"item\":3}", (string)a.props["package"]);  // bought again: 1000 + 50 - 300
+        Assert.Equal(750UL, a.props["money"]);
     }
 }

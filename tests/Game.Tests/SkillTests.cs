@@ -111,7 +111,7 @@ public class SkillTests
         Assert.Contains("target pos", h.Go("click bt_useitem1") + h.Wait(3));         // the marker, then a row of bombs falls
         Assert.StartsWith("504:", Last(run, "ann"));
         Assert.DoesNotContain("icon_item <", h.Screen());
-        Assert.Equal("{}", run.server.accounts["ann"].props["package"]);
+        Assert.Equal("{\"1\":{\"item\":0},\"2\":{\"item\":0}}", run.server.accounts["ann"].props["package"]);
 
         GameHost off = Practice(run, 1, "{\"1\":{\"item\":3}}", 0, "bob");       // a room with items switched off
         MyTurn(off);
