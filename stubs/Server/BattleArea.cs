@@ -213,6 +213,7 @@ namespace Server
                 v.Set("hp", hp);
                 v.CallAll("onSubHp", v.id, (byte)1, hp);
                 v.CallAll("onRefresHurtFlutter", (byte)1, hurt, (byte)0, (uint)attackPlayerID, (uint)v.id);
+                server.Area<SkillArea>().Hurt(v, skillID);
                 if (hp <= 0)
                     Die(v);
             }

@@ -13,10 +13,11 @@ namespace Server
     public class SkillArea : Area
     {
         // Rules the client leaves open, kept simple: an item's state lasts until the end of its tank's turn,
-        // any other state (a bullet through a fire pillar) until the end of its tank's next turn, as it is for
-        // the next shot; a battle has at most one pillar of each kind, which stands for the turn it rose in
-        // and the two after; the wind pillar first throws bullets the way the wind blows, then turns about
-        // each turn. Snow and fog are the tanks' enableSnow / enableFog properties; the stand-in never sets them.
+        // any other state (a bullet through a fire pillar, a hit by a skill with states) until the end of its
+        // tank's next turn, as it is for the next shot; a battle has at most one pillar of each kind, which
+        // stands for the turn it rose in and the two after; the wind pillar first throws bullets the way the
+        // wind blows, then turns about each turn. Snow and fog are the tanks' enableSnow / enableFog
+        // properties; the stand-in never sets them.
         const uint Fire = 1, Wind = 2, Done = 0, Refused = 1;
         const int PillarTurns = 3;
 
@@ -30,6 +31,19 @@ namespace Server
 
         /// <summary>A skill that only adds states (SkillDataBaseTable status), or a bullet in a fire pillar.</summary>
         public void skillStateTrigger(Tank t, uint skillID)
+        {
+            AddStates(t, skillID);
+        }
+
+        /// <summary>From BattleArea.calHurt: a hit by a skill with states (the laser's frost) gives them to
+        /// the tank hit.</summary>
+        internal void Hurt(Tank v, uint skillID)
+        {
+            if ((float)v.props["hp"] > 0)
+                AddStates(v, skillID);
+        }
+
+        void AddStates(Tank t, uint skillID)
         {
             JsonData skill = Row("SkillDataBaseTable", "skillID", skillID);
             if (skill == null || !skill.Keys.Contains("status") || t.dead)

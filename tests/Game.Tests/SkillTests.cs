@@ -59,15 +59,12 @@ public class SkillTests
         return (ann, bob);
     }
 
-    /// <summary>Runs both hosts of a duel until the first one's turn countdown runs; what it printed meanwhile.</summary>
+    /// <summary>Runs both hosts of a duel until the first one's turn countdown runs; what they printed meanwhile.</summary>
     static string Turn(GameHost h, GameHost other)
     {
         string seen = "";
         for (int i = 0; i < 60 && !h.Screen().Contains("txt_countdown \"1"); i++)
-        {
-            other.Wait(1);
-            seen += h.Wait(1);
-        }
+            seen += Second(other, h);
         return seen;
     }
 
@@ -89,6 +86,16 @@ public class SkillTests
 
     /// <summary>Until the player's turn countdown runs (his controls given).</summary>
     static string MyTurn(GameHost h) => h.WaitFor("txt_countdown \"1", 60);
+
+    /// <summary>One second of both hosts of a duel.</summary>
+    static string Second(GameHost a, GameHost b) => a.Wait(1) + b.Wait(1);
+
+    /// <summary>The wind of the player's battle, for this turn.</summary>
+    static void Calm(GameRun run, string device, float wind = 0)
+    {
+        foreach (BattleArea.Tank t in Tank(run, device).battle.tanks)
+            t.Set("wind", wind);
+    }
 
     static string Fire(GameHost h, float seconds)
     {
@@ -123,14 +130,22 @@ public class SkillTests
     public void J36_a_trigger_skill_fires_its_follow_up_states_double_the_shot_and_freeze_a_teleport_moves_the_tank()
     {
         using var run = new GameRun();
-        var (ann, bob) = Duel(run, 4, "{\"1\":{\"item\":1}}");                  // Ann in Falcon, with a Double Shot
-        ann.Go("click bt_useitem0");
-        string log = Fire(ann, 1.6f);
-        for (int i = 0; i < 10 && (float)Tank(run, "bob").props["hp"] > 200; i++)
-            log += ann.Wait(1) + bob.Wait(1);
-        Assert.Equal(200f, Tank(run, "bob").props["hp"]);                             // 1000 less the marker's 100 and its laser's 300, twice
-        Assert.Contains("tank:" + Tank(run, "ann").id + "释放技能结束", log);         // the first shot done, the second one follows
-        Turn(bob, ann);                                                               // Bob, frozen by the laser: no gun, no move
+        GameHost dan = Practice(run, 4, "{\"1\":{\"item\":1}}", 1, "dan");       // Falcon, with a Double Shot (no wind in practice)
+        MyTurn(dan);
+        dan.Go("click bt_useitem0");
+        string log = Fire(dan, 1.6f);
+        for (int i = 0; i < 8 && (float)Ai(run).props["hp"] > 100; i++)
+            log += dan.Wait(1);
+        Assert.Equal(100f, Ai(run).props["hp"]);                                      // 900 less the marker's 100 and its laser's 300, twice
+        Assert.Contains("tank:" + Tank(run, "dan").id + "释放技能结束", log);         // the first shot done, a second one follows
+
+        var (ann, bob) = Duel(run, 4);                                                // Ann in Falcon too
+        Calm(run, "ann");
+        Fire(ann, 1.6f);
+        Turn(bob, ann);
+        for (int i = 0; i < 6 && (float)Tank(run, "bob").props["hp"] > 600; i++)
+            Second(ann, bob);                                                         // the laser comes down a while after the marker
+        Assert.Equal(600f, Tank(run, "bob").props["hp"]);                             // Bob, hit by the laser, is frozen: no gun, no move
         bob.Go("press bt_up");
         bob.Wait(1);
         bob.Go("release bt_up");
@@ -156,8 +171,7 @@ public class SkillTests
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);
-        foreach (BattleArea.Tank t in Tank(run, "ann").battle.tanks)
-            t.Set("wind", -2.5f);                                                     // a head wind, full to the left
+        Calm(run, "ann", -2.5f);                                                      // a head wind, full to the left
         ann.Wait(0.5f);
         Assert.Contains("sl_wind_l [0.00]", ann.Screen());
         Fire(ann, 1.6f);                                                              // the shot that hits without wind
