@@ -5,6 +5,9 @@ using System.IO;
 using System.Text;
 using Xunit;
 
+// The games of one test run on real-time server timers; run the tests one at a time, so a busy machine does not skew them.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// A run as a user makes it: the server stand-in (in this process, on a free loopback port) and one or
 /// more hosts (the game, each its own process, driven by its typed commands).
