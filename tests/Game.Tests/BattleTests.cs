@@ -50,11 +50,7 @@ public class BattleTests
     {
         Account a = run.Returning(device);
         a.props["name"] = device;
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Go("click bt_touristLogin");
-        h.CloseReminder();
-        return h;
+        return run.InHall(device);
     }
 
     static Table TableOf(GameRun run, string device)

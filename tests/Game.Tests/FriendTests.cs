@@ -16,11 +16,7 @@ public class FriendTests
 
     static GameHost LogIn(GameRun run, string device)
     {
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Go("click bt_touristLogin");
-        h.CloseReminder();
-        return h;
+        return run.InHall(device);
     }
 
     /// <summary>Ann and Ben, friends, and Carl, in the hall.</summary>

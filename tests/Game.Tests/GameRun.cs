@@ -34,6 +34,15 @@ public sealed class GameRun : IDisposable
         return a;
     }
 
+    /// <summary>Starts the game on the device, logs in as its tourist and closes the daily-task reminder.</summary>
+    public GameHost InHall(string device, string lang = "en_US")
+    {
+        GameHost h = Host(device, lang);
+        h.Tourist();
+        h.CloseReminder();
+        return h;
+    }
+
     /// <summary>Starts the game on a device; the same device keeps its saved data between starts.</summary>
     public GameHost Host(string device, string lang = "en_US")
     {
@@ -107,6 +116,13 @@ public sealed class GameHost : IDisposable
         Do("type panel/password " + password);
         if (name != null) Do("type panel/name " + name);
         Do("click panel/bt_register");
+    }
+
+    /// <summary>Logs in with the login screen's tourist button, once it shows.</summary>
+    public void Tourist()
+    {
+        WaitFor("bt_touristLogin");
+        Assert.DoesNotContain("error: ", Do("click bt_touristLogin"));
     }
 
     /// <summary>Closes the daily-task reminder that greets a player in the hall after he logs in.</summary>

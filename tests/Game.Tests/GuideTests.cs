@@ -8,8 +8,7 @@ public class GuideTests
     {
         using var run = new GameRun();
         GameHost h = run.Host("dev1");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         h.WaitFor("GuideModifyName");
         h.Do("type GuideModifyName/bg/InputField Rookie");
         h.Do("click GuideModifyName/bg/ok");
@@ -34,8 +33,7 @@ public class GuideTests
         h.Do("quit");
 
         GameHost again = run.Host("dev1");
-        again.WaitFor("Play as guest");
-        again.Do("click bt_touristLogin");
+        again.Tourist();
         string hall = again.WaitFor("GiftBagButton");
         Assert.DoesNotContain("GuideModifyName", hall);
     }
@@ -47,8 +45,7 @@ public class GuideTests
         Server.Account a = run.server.Create("dev1", "TOURIST_PASSWORD_PLACEHOLDER");
         a.props["curGuideSection"] = 1;
         GameHost h = run.Host("dev1");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         string hall = h.WaitFor("GiftBagButton");
         Assert.DoesNotContain("GuideModifyName", hall);
         Assert.DoesNotContain("Practice Room", hall);
@@ -61,8 +58,7 @@ public class GuideTests
         using var run = new GameRun();
         run.Returning("old").props["name"] = "Rookie";
         GameHost h = run.Host("dev1");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         h.WaitFor("GuideModifyName");
         h.Do("type GuideModifyName/bg/InputField Rookie");
         h.Do("click GuideModifyName/bg/ok");

@@ -8,11 +8,7 @@ public class HallTests
     /// <summary>A returning player in the hall, the daily task reminder closed.</summary>
     static GameHost Hall(GameRun run, string device)
     {
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
-        h.CloseReminder();
-        return h;
+        return run.InHall(device);
     }
 
     /// <summary>Asserts that the object at the path (its names in the screen's tree, in order) shows the text.</summary>
@@ -137,8 +133,7 @@ public class HallTests
         var a = run.Returning("dev1");
         a.data["tasks"] = ((string)a.data["tasks"]).Replace("1:1:0", "1:1:3");
         GameHost h = run.Host("dev1");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         string s = h.WaitFor("DailytaskTipsPanel");
         Shows(s, "DailytaskTipsPanel/DailyTaskItem0/txt_tank", "\"Warm-up\"");
         Shows(s, "DailytaskTipsPanel/DailyTaskItem1/txt_progress", "\"0/2\"");
@@ -226,8 +221,7 @@ public class HallTests
         // A name another player has: GuideTests.TakenNameKeepsTheNewPlayerOnTheNamingStep.
         using var run = new GameRun();
         GameHost h = run.Host("dev1");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         h.WaitFor("GuideModifyName");
         foreach (string[] bad in new[] { new[] { "", "The name cannot be empty." }, new[] { "a:b", "not allowed" },
             new[] { "you idiot", "not allowed" } })

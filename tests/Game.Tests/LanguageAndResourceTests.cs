@@ -30,8 +30,7 @@ public class LanguageAndResourceTests
         using var run = new GameRun();
         run.Returning("pad");
         GameHost h = run.Host("pad");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         h.WaitFor("MainPanel");
         h.Wait(365);                                              // re-ranked every 3 minutes, saved every 6
         h.Do("quit");

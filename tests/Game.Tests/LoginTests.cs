@@ -33,8 +33,7 @@ public class LoginTests
         Assert.Equal("Bobby", (string)bob.props["name"]);
 
         GameHost tourist = run.Host("phone");
-        tourist.WaitFor("Play as guest");
-        tourist.Do("click bt_touristLogin");
+        tourist.Tourist();
         tourist.WaitFor("txt_name \"Guest\"");
     }
 
@@ -44,8 +43,7 @@ public class LoginTests
         using var run = new GameRun();
         Server.Account a = run.Returning("tablet");
         GameHost h = run.Host("tablet");
-        h.WaitFor("Play as guest");
-        h.Do("click bt_touristLogin");
+        h.Tourist();
         h.WaitFor("MainPanel");
         Assert.Equal("tablet", a.data["deviceID"]);
     }

@@ -17,11 +17,7 @@ public class RoomTests
         a.props["name"] = name;
         a.props["score"] = score;
         if (tanks != null) a.data["tanks"] = tanks;                   // kept as the shop keeps them
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Go("click bt_touristLogin");
-        h.CloseReminder();
-        return h;
+        return run.InHall(device);
     }
 
     static void Create(GameHost h, string name, string pwd = "")

@@ -7,10 +7,7 @@ public class ShopTests
     /// <summary>Logs in to the hall and opens the shop with one of its buttons.</summary>
     static GameHost Shop(GameRun run, string device, string button = "bt_shop", string lang = "en_US")
     {
-        GameHost h = run.Host(device, lang);
-        h.WaitFor("bt_touristLogin");
-        h.Do("click bt_touristLogin");
-        h.CloseReminder();
+        GameHost h = run.InHall(device, lang);
         h.Do("click " + button);
         h.Wait(1);
         return h;

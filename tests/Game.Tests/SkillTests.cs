@@ -12,11 +12,7 @@ public class SkillTests
         Account a = run.Returning(device);
         a.props["name"] = device;
         a.props["package"] = pack;
-        GameHost h = run.Host(device);
-        h.WaitFor("Play as guest");
-        h.Go("click bt_touristLogin");
-        h.CloseReminder();
-        return h;
+        return run.InHall(device);
     }
 
     /// <summary>The player's room "Alpha" on Grassland, he in the tank given.</summary>
