@@ -3,7 +3,6 @@
 // of a practice room, the result with its score, exp and gold, and the way back to the hall.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using LitJson;
 
@@ -290,13 +289,6 @@ namespace Server
             foreach (Session s in t.viewers)
                 if (t.account == null || s != t.account.client)
                     s.Send("call", "id", t.id, "m", method, "a", args);
-        }
-
-        IEnumerable<JsonData> Rows(string table)
-        {
-            JsonData rows = JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab", "Art", "datas", table + ".txt")));
-            for (int i = 0; i < rows.Count; i++)
-                yield return rows[i];
         }
 
         static float Number(JsonData v) { return v.IsDouble ? (float)(double)v : (int)v; }

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using LitJson;
 
 namespace Server
 {
@@ -24,6 +25,12 @@ namespace Server
         public virtual void onLogin(Account a, bool created) { }
         /// <summary>Before the account's session is dropped.</summary>
         public virtual void onLogout(Account a) { }
+
+        /// <summary>The rows of one of the game's tables.</summary>
+        protected List<JsonData> Rows(string table) { return server.Table(table); }
+
+        /// <summary>The row whose key field holds the id, or null.</summary>
+        protected JsonData Row(string table, string key, long id) { return Rows(table).FirstOrDefault(r => (int)r[key] == id); }
     }
 
     public class GameServer
@@ -41,6 +48,8 @@ namespace Server
         public readonly Dictionary<int, Entity> entities = new Dictionary<int, Entity>();
 
         readonly List<Area> areas = new List<Area>();
+        // The game's tables (StreamingAssets/Android/datas.ab/Art/datas), each read once; used under the lock.
+        readonly Dictionary<string, List<JsonData>> tables = new Dictionary<string, List<JsonData>>();
         readonly Dictionary<string, KeyValuePair<Area, MethodInfo>> handlers = new Dictionary<string, KeyValuePair<Area, MethodInfo>>();
         readonly List<Session> sessions = new List<Session>();
         readonly object sync = new object();
@@ -65,6 +74,13 @@ namespace Server
         }
 
         public T Area<T>() where T : Area { return areas.OfType<T>().First(); }
+
+        internal List<JsonData> Table(string name)
+        {
+            if (!tables.TryGetValue(name, out List<JsonData> rows))
+                tables[name] = rows = JsonMapper.ToObject(File.ReadAllText(Path.Combine(assets, "datas.ab", "Art", "datas", name + ".txt"))).Cast<JsonData>().ToList();
+            return rows;
+        }
 
         /// <summary>Runs the action after the delay, in turn with the clients' calls (KBEngine's addTimer).</summary>
         public void AddTimer(float seconds, Action action)

@@ -2,7 +2,6 @@
 // level upgrades, feedback and gift codes; answers from the player's state and the game's tables.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using LitJson;
@@ -77,7 +76,7 @@ namespace Server
         {
             List<int[]> tasks = Tasks(a);
             int[] task = tasks.Find(t => t[0].ToString() == taskKey);
-            List<int> ids = Table("DailyTaskTable").Select(r => (int)r["taskID"]).ToList();
+            List<int> ids = Rows("DailyTaskTable").Select(r => (int)r["taskID"]).ToList();
             JsonData row = task == null ? null : Row("DailyTaskTable", "taskID", task[1]);
             if (row == null || task[2] >= (int)row["triggerCount"])
                 return;
@@ -99,7 +98,7 @@ namespace Server
         public void dailyContinueWinReward(Account a)
         {
             JsonData quest = Quest(a);
-            List<JsonData> rows = Table("StarRewardTable");
+            List<JsonData> rows = Rows("StarRewardTable");
             int claims = (int)quest["continuewinrewards"];
             if (claims >= rows.Count || (int)quest["continuewintimes"] < (int)rows[claims]["starRewardTimes"])
                 return;
@@ -175,7 +174,7 @@ namespace Server
         /// <summary>Adds the first task of the table that the player does not hold, under a new key.</summary>
         bool Deal(Account a, List<int[]> tasks)
         {
-            JsonData row = Table("DailyTaskTable").FirstOrDefault(r => !tasks.Any(t => t[1] == (int)r["taskID"]));
+            JsonData row = Rows("DailyTaskTable").FirstOrDefault(r => !tasks.Any(t => t[1] == (int)r["taskID"]));
             if (row == null)
                 return false;
             int key = a.data.TryGetValue("taskkey", out object k) ? Convert.ToInt32(k) + 1 : 1;
@@ -206,12 +205,5 @@ namespace Server
         static string Today() { return DateTime.UtcNow.ToString("yyyyMMdd"); }
 
         uint LastOrder(Account p, int order) { return (uint)(p.data.TryGetValue("rankorder", out object o) ? Convert.ToInt32(o) : order); }
-
-        List<JsonData> Table(string table)
-        {
-            return JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab", "Art", "datas", table + ".txt"))).Cast<JsonData>().ToList();
-        }
-
-        JsonData Row(string table, string key, int id) { return Table(table).FirstOrDefault(r => (int)r[key] == id); }
     }
 }

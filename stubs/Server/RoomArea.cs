@@ -2,7 +2,6 @@
 // the owner's settings, tank and camp, ready and leave, and the start and end of a battle.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using LitJson;
 
@@ -360,12 +359,6 @@ namespace Server
         static IEnumerable<Dictionary<string, object>> OwnedTanks(Account a)
         {
             return a.data.TryGetValue("tanks", out object t) ? ((List<object>)t).Cast<Dictionary<string, object>>() : Enumerable.Empty<Dictionary<string, object>>();
-        }
-
-        List<JsonData> Rows(string table)
-        {
-            JsonData rows = JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab/Art/datas/" + table + ".txt")));
-            return Enumerable.Range(0, rows.Count).Select(i => rows[i]).ToList();
         }
     }
 }

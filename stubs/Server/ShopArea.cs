@@ -1,7 +1,6 @@
 // Stands in for the game server's shop: tanks, the 4-slot item pack, gold packs bought with diamonds,
 // and the auto-buy after a battle; prices from the game's tables.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using LitJson;
 
@@ -159,14 +158,6 @@ namespace Server
         static Dictionary<string, Dictionary<string, int>> Pack(Account a)
         {
             return JsonMapper.ToObject<Dictionary<string, Dictionary<string, int>>>((string)a.props["package"]);
-        }
-
-        JsonData Row(string table, string key, int id)
-        {
-            foreach (JsonData row in JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab", "Art", "datas", table + ".txt"))))
-                if ((int)row[key] == id)
-                    return row;
-            return null;
         }
     }
 }

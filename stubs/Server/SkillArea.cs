@@ -2,7 +2,6 @@
 // entities): the states a skill gives a tank, the items used from the pack, and the fire and wind pillars
 // a shot releases.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using LitJson;
 using Tank = Server.BattleArea.Tank;
@@ -128,17 +127,6 @@ namespace Server
         IEnumerable<Tank> Viewed(Battle b)
         {
             return server.entities.Values.OfType<Tank>().Where(x => x.battle == b && x.account != null && !x.left);
-        }
-
-        JsonData Row(string table, string key, uint id)
-        {
-            return Rows(table).FirstOrDefault(r => (int)r[key] == id);
-        }
-
-        IEnumerable<JsonData> Rows(string table)
-        {
-            foreach (JsonData row in JsonMapper.ToObject(File.ReadAllText(Path.Combine(server.assets, "datas.ab", "Art", "datas", table + ".txt"))))
-                yield return row;
         }
     }
 }
