@@ -155,7 +155,7 @@ namespace Server
 
         /// <summary>The `package` property: 1-based slot -> {"item": itemID}; an empty slot holds item 0, as the
         /// client counts four slots (its auto-buy record keeps one id a slot).</summary>
-        static Dictionary<string, Dictionary<string, int>> Pack(Account a)
+        internal static Dictionary<string, Dictionary<string, int>> Pack(Account a)
         {
             return JsonMapper.ToObject<Dictionary<string, Dictionary<string, int>>>((string)a.props["package"]);
         }

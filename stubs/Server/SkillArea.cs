@@ -64,7 +64,7 @@ namespace Server
         public void useItem(Tank t, string itemPos)
         {
             Account a = t.account;
-            Dictionary<string, Dictionary<string, int>> pack = JsonMapper.ToObject<Dictionary<string, Dictionary<string, int>>>((string)a.props["package"]);
+            Dictionary<string, Dictionary<string, int>> pack = ShopArea.Pack(a);
             if (t.battle.table.itemOnOff != 1 || !pack.ContainsKey(itemPos) || pack[itemPos]["item"] == 0)
             {
                 t.Call("onUseItemRst", itemPos, (int)Refused);
