@@ -37,8 +37,6 @@ namespace quicksdk
         static readonly QuickSDK instance = new QuickSDK();
         QuickSDKListener listener;
         int orders;
-        /// <summary>No payment is ever made here; only a test's own call may set this.</summary>
-        internal bool answerPaid;
 
         public static QuickSDK getInstance() { return instance; }
         public void setListener(QuickSDKListener l) { listener = l; }
@@ -54,10 +52,9 @@ namespace quicksdk
         public void pay(OrderInfo order, GameRoleInfo role)
         {
             var result = new PayResult { orderId = "order" + (++orders), cpOrderId = order.cpOrderID, extraParam = order.extrasParams };
-            Debug.Log("[quicksdk] pay " + order.goodsID + " " + order.amount + ": " + (answerPaid ? "paid" : "cancelled"));
-            if (!listener) return;
-            if (answerPaid) listener.onPaySuccess(result);
-            else listener.onPayCancel(result);
+            // No payment is ever made here: every order is cancelled.
+            Debug.Log("[quicksdk] pay " + order.goodsID + " " + order.amount + ": cancelled");
+            if (listener) listener.onPayCancel(result);
         }
 
         public void updateRoleInfoWith(GameRoleInfo role, bool isCreateRole) { }
