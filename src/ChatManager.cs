@@ -521,7 +521,8 @@ public class ChatManager : MonoBehaviour
 			string[] strArray = autobuyInfo.Split(':');
 			uint index = 0;
 			// Item ids start at field 2; this adds the price of at most gameUseItems.Count known
-			// items and skips ids missing from the table.
+			// items, skips ids missing from the table and the slots that still hold their item,
+			// which onAutoBuyItems does not buy.
 			for(int i=2;i<strArray.Length;i++)
 			{
 				if(index >= gameUseItems.Count)
@@ -531,6 +532,8 @@ public class ChatManager : MonoBehaviour
 				var itemobj = getItemInfo(0,id);
 
 				if(itemobj == null)
+					continue;
+				if(gameUseItems.ContainsKey((uint)(i-2)) && gameUseItems[(uint)(i-2)] == id)
 					continue;
 
 				ItemDataInfo config = (ItemDataInfo)itemobj;

@@ -17,6 +17,12 @@ public class FriendTipsCtrl : MonoBehaviour
         msgObj = transform.FindChild("bg_msg").gameObject;
         msgText = TransformUtil.findChild<Text>(transform, "bg_msg/txt_msg");
         msgObj.SetActive(false);
+        KBEngine.Event.registerOut("friendInfoFlush", this, "onRefresFriendInfoList");
+    }
+
+    void OnDestroy()
+    {
+        KBEngine.Event.deregisterOut(this);
     }
 
     void OnEnable()
@@ -34,7 +40,7 @@ public class FriendTipsCtrl : MonoBehaviour
         Invoke("hideMsg", 3f);
     }
 
-    //好友面板关闭后刷新红点
+    //好友列表刷新或好友面板关闭后刷新红点
     public void onRefresFriendInfoList()
     {
         if (ChatManager.instance == null) return;   //登录界面预加载主界面时还没有 ChatManager

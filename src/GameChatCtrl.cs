@@ -183,8 +183,8 @@ public class GameChatCtrl : ChatCtrlBase
 	private void addChatInfo(ulong senddbid, uint entityID, uint chatType, string sender, string content, string audioStr)
 	{
 		chatDataInfo info = new chatDataInfo();
-		// Channel 0 maps to team and every other value to all-server.
-		info.chatType = chatType == 0 ? EnumChatType.EnumChatType_Team : EnumChatType.EnumChatType_AllServer;
+		// Channel 1 maps to team and every other value to all-server, as sendTextChat sends them.
+		info.chatType = chatType == 1 ? EnumChatType.EnumChatType_Team : EnumChatType.EnumChatType_AllServer;
 		info.sendDBID = senddbid;
 		info.sendID = entityID;
 		info.sender = sender;

@@ -1175,9 +1175,7 @@ public class ShopPanelCtrl : MonoBehaviour
     private bool checkDiamond(ulong diamondNum)
     {
         ulong curHaveDia = (ulong)KBEngineApp.app.player().getDefinedProperty("cash");
-        // The check is strictly greater-than, so holding exactly diamondNum diamonds does not pass
-        // it.
-        return curHaveDia > diamondNum ? true : false;
+        return curHaveDia >= diamondNum ? true : false;
     }
 
     public void onBtnAutobuyDesc()

@@ -68,6 +68,7 @@ public class FriendTests
 
         AddByCode(ann, "100000002");
         ben.Wait(1);
+        Assert.Contains("img_new", ben.Screen());                  // the friend button's red dot
         ben.Go("click bt_friend");
         Assert.Contains("txt_name \"Ann\"", ben.WaitFor("Friend requests (1)"));
         ben.Go("click bt_refuse");
@@ -192,11 +193,11 @@ public class FriendTests
         ben.WaitFor("bt_channeltype");
 
         ann.Go("type GameChatPanel/input_chat go left");             // the team channel: Ben, not Carl
-        ben.WaitFor("go left");
+        Assert.DoesNotContain("<color=#5A5959>go left", ben.WaitFor("go left"));   // the team style, not the hall's
         Assert.DoesNotContain("go left", carl.Screen());
         Assert.Single(Regex.Matches(ann.Screen(), "go left"));   // no echo of one's own line
         carl.Go("type GameChatPanel/input_chat good luck");          // all: both of the other camp
-        ann.WaitFor("good luck");
+        Assert.Contains("<color=#5A5959>good luck", ann.WaitFor("good luck"));
         ben.WaitFor("good luck");
 
         for (int i = 0; i < 30 && Regex.IsMatch(carl.Screen(), @"bt_quit[^\n]*\[disabled\]"); i++)

@@ -46,7 +46,7 @@ public class ShopTests
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
         a.props["money"] = 1000UL;
-        a.props["cash"] = 30UL;
+        a.props["cash"] = 24UL;
         GameHost h = Shop(run, "dev1");
         h.Do("click bt_type_item");
         h.Wait(1);
@@ -67,7 +67,7 @@ public class ShopTests
         h.Do("click MsgboxPanel/img_bg/bt_ok");
         h.Wait(1);
         Assert.Equal(0UL, a.props["money"]);
-        Assert.Equal(6UL, a.props["cash"]);
+        Assert.Equal(0UL, a.props["cash"]);                           // exactly enough
         h.Do("click shop_item_cell(Clone)");
         h.WaitFor("You can carry at most 4 items.");
         h.Do("click MsgboxPanel/img_bg/bt_ok");
@@ -112,8 +112,8 @@ public class ShopTests
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
-        a.props["package"] = "{\"1\":{\"item\":3},\"2\":{\"item\":0},\"3\":{\"item\":0},\"4\":{\"item\":0}}";
-        a.props["money"] = 1000UL;
+        a.props["package"] = "{\"1\":{\"item\":3},\"2\":{\"item\":3},\"3\":{\"item\":0},\"4\":{\"item\":0}}";
+        a.props["money"] = 400UL;
         GameHost h = Shop(run, "dev1");
         h.Do("click bt_type_item");
         h.Wait(1);
@@ -147,7 +147,7 @@ public class ShopTests
         h.Go("click bt_close");
         h.WaitFor("bt_ready");
         h.Wait(2);
-        Assert.StartsWith("{\"1\":{\"item\":3}", (string)a.props["package"]);  // bought again: 1000 + 50 - 300
-        Assert.Equal(750UL, a.props["money"]);
+        Assert.StartsWith("{\"1\":{\"item\":3},\"2\":{\"item\":3}", (string)a.props["package"]);  // the used one only: 400 + 50 - 300
+        Assert.Equal(150UL, a.props["money"]);
     }
 }
