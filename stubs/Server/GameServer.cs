@@ -182,13 +182,14 @@ namespace Server
         void Login(Session s, string name, string password)
         {
             bool created = !accounts.TryGetValue(name, out Account a);
-            if (created)
-                a = Create(name, password);
-            else if (a.password != password)
+            // An empty account name is refused, as a wrong password is.
+            if (name.Length == 0 || !created && a.password != password)
             {
                 s.Send("out", "n", "onLoginFailed", "a", new object[] { ERR_NAME_PASSWORD });
                 return;
             }
+            if (created)
+                a = Create(name, password);
             if (a.client != null)
             {
                 a.client.Send("out", "n", "onKicked", "a", new object[] { ERR_ACCOUNT_LOGIN_ANOTHER });

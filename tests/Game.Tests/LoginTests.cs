@@ -15,6 +15,10 @@ public class LoginTests
         run.Returning("phone").props["name"] = "Guest";
 
         GameHost wrong = run.Host("wrong");
+        wrong.LogIn("", "");                                      // nothing typed: refused, no account made
+        wrong.WaitFor("Retry");
+        Assert.False(run.server.accounts.ContainsKey(""));
+        wrong.Do("click bt_cancle");
         wrong.LogIn("bob", "nope");
         string box = wrong.WaitFor("Retry");
         Assert.Contains("txt_desc \"Could not reach the server.\"", box);
