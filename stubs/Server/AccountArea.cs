@@ -17,7 +17,7 @@ namespace Server
             a.props["score"] = 0;
             a.props["money"] = 0UL;
             a.props["cash"] = 0UL;
-            a.props["showid"] = 100000000UL + a.dbid; // the shown id (the code friends add by): nine digits, simply from the database id
+            a.props["showid"] = a.dbid; // the shown id (the code friends add by): the database id, nine digits
             a.props["package"] = "{\"1\":{\"item\":0},\"2\":{\"item\":0},\"3\":{\"item\":0},\"4\":{\"item\":0}}"; // four empty slots
             a.props["userconfig"] = "{}";
             a.props["roomconfig"] = "{}";

@@ -26,12 +26,12 @@ namespace Server
             Notify(a, "onNotifyFriendOnOff", a.dbid, Offline);
         }
 
-        /// <summary>A request to the player with this code (trans 1: the shown id the player typed)
-        /// or this database id (trans 0: a row of a battle's result).</summary>
+        /// <summary>A request to the player with this id: the shown id the player typed (trans 1) or the database
+        /// id of a battle's result row (trans 0), one number here.</summary>
         public void addFriend(Entity e, ulong friendID, uint trans)
         {
             Account a = e.account;
-            Account to = server.accounts.Values.FirstOrDefault(x => trans == 1 ? Convert.ToUInt64(x.props["showid"]) == friendID : x.dbid == friendID);
+            Account to = server.accounts.Values.FirstOrDefault(x => x.dbid == friendID);
             if (to == null)
             {
                 Send(a, "onMsgTips", MsgNoSuchPlayer);

@@ -204,10 +204,11 @@ namespace Server
                 area.onLogin(a, created);
         }
 
-        /// <summary>Makes a new account, as on its first login.</summary>
+        /// <summary>Makes a new account, as on its first login. Its database id is also the nine-digit id the
+        /// player is shown (the code friends add by): 100000001, 100000002, ... in the order made.</summary>
         public Account Create(string name, string password)
         {
-            Account a = new Account { accountName = name, password = password, dbid = accounts.Values.Select(x => x.dbid).DefaultIfEmpty(0UL).Max() + 1 };
+            Account a = new Account { accountName = name, password = password, dbid = accounts.Values.Select(x => x.dbid).DefaultIfEmpty(100000000UL).Max() + 1 };
             accounts[name] = a;
             foreach (Area area in areas)
                 area.onNewAccount(a);

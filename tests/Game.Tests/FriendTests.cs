@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>J16 room invites, J17 friends, J18 text chat, J19 battle chat: two or more players on one server.
-/// Players get the database ids 1, 2, ... in the order made, so their codes are 100000001, 100000002, ...</summary>
+/// Players get the database ids 100000001, 100000002, ... in the order made, their codes too.</summary>
 public class FriendTests
 {
     static Server.Account Player(GameRun run, string device, string name, int score = 0)
@@ -22,8 +22,8 @@ public class FriendTests
     /// <summary>Ann and Ben, friends, and Carl, in the hall.</summary>
     static (GameHost, GameHost, GameHost) FriendsAndCarl(GameRun run)
     {
-        Player(run, "ann", "Ann").data["friends"] = new List<object> { 2UL };
-        Player(run, "ben", "Ben").data["friends"] = new List<object> { 1UL };
+        Player(run, "ann", "Ann").data["friends"] = new List<object> { 100000002UL };
+        Player(run, "ben", "Ben").data["friends"] = new List<object> { 100000001UL };
         Player(run, "carl", "Carl");
         return (LogIn(run, "ann"), LogIn(run, "ben"), LogIn(run, "carl"));
     }
@@ -76,6 +76,10 @@ public class FriendTests
 
         AddByCode(ann, "100000002");
         ben.WaitFor("friend_inviteitem");
+        AddByCode(ben, "100000001");                               // Ann has asked: a tip, no request back
+        ben.WaitFor("This player has already sent you a request.");
+        ben.Go("click MsgboxPanel/img_bg/bt_ok");
+        ben.Go("click AddFriendPanel/img_bg/bt_cancel");
         ben.Go("click bt_agree");
         string list = ben.WaitFor("Friends (1/1)");
         Assert.Contains("Text \"<color=#8CFF4AFF>Ann</color>\"", list);
@@ -84,6 +88,10 @@ public class FriendTests
         list = ann.WaitFor("Friends (1/1)");
         Assert.Contains("txt_state \"In hall\"", list);
         Assert.Contains("img_rank <score_3>", list);               // Ben's score 2000 is in the third band
+        AddByCode(ann, "100000002");
+        ann.WaitFor("You are already friends.");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("click AddFriendPanel/img_bg/bt_cancel");
 
         Room(ben);                                                 // Ben loses a practice battle: 1990, the second band
         ben.Go("click bt_ready");
@@ -205,6 +213,6 @@ public class FriendTests
         ann.WaitFor("BalanceInfo", 60);
         ann.Go("click btn_add_friend");
         ann.WaitFor("Friend request sent.");
-        Assert.True(((Dictionary<string, object>)run.server.accounts["carl"].data["requests"]).ContainsKey("1"));
+        Assert.True(((Dictionary<string, object>)run.server.accounts["carl"].data["requests"]).ContainsKey("100000001"));
     }
 }
