@@ -53,6 +53,7 @@ namespace Server
                 server.GiveClientTo(t.account.client, t);
                 foreach (Tank other in b.tanks)
                     server.Show(t.account.client, other);
+                server.Area<FriendArea>().StateChanged(t.account);
             }
             foreach (Tank t in b.tanks)
                 t.CallAll("onTankAttributeList", (uint)t.id, Attributes((uint)t.props["tankIDC"]));
@@ -276,6 +277,7 @@ namespace Server
             t.Call("onExitGame", (uint)t.id);
             t.left = true;
             server.GiveClientTo(t.account.client, t.account);
+            server.Area<FriendArea>().StateChanged(t.account);
             if (Humans(b).Any())
                 return;
             foreach (Tank x in b.tanks)

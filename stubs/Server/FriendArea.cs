@@ -1,5 +1,5 @@
 // Stands in for the game server's friends: requests and friendships (kept in the accounts' data),
-// the friend list with online state and score, the notices to online friends, and invitations to a room.
+// the friend list with state and score, the notices to online friends, and invitations to a room.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,14 +11,14 @@ namespace Server
     {
         /// <summary>The onMsgTips message (Msg.N) for a code that is no player's.</summary>
         public const uint MsgNoSuchPlayer = 6;
-        // The client's playerState: a player online is in the hall (the simplest state; rooms and
-        // battles don't report theirs).
-        const uint Offline = 0, Online = 1;
+        // The client's playerState: offline, in the hall, at a table, in a battle (the simplest states: a
+        // watcher is at his table).
+        const uint Offline = 0, Online = 1, InRoom = 2, InBattle = 3;
 
         public override void onLogin(Account a, bool created)
         {
             SendList(a);
-            Notify(a, "onNotifyFriendOnOff", a.dbid, Online);
+            StateChanged(a);
         }
 
         public override void onLogout(Account a)
@@ -105,6 +105,21 @@ namespace Server
                 rooms.Refresh(t);
         }
 
+        /// <summary>From RoomArea and BattleArea: the player sat at a table or left it, or went into a battle or left it.</summary>
+        internal void StateChanged(Account a)
+        {
+            Notify(a, "onNotifyFriendOnOff", a.dbid, State(a));
+        }
+
+        uint State(Account a)
+        {
+            if (a.client == null)
+                return Offline;
+            if (a.client.controlled is BattleArea.Tank t && t.battle.tanks.Contains(t))
+                return InBattle;
+            return server.Area<RoomArea>().TableOf(a.id) != null ? InRoom : Online;
+        }
+
         /// <summary>The friend list (requests first) and the friends' online state and score.</summary>
         void SendList(Account a)
         {
@@ -120,7 +135,7 @@ namespace Server
             foreach (Account f in Friends(a).Cast<ulong>().Select(ById))
             {
                 JsonData s = new JsonData();
-                s["state"] = (int)(f.client == null ? Offline : Online);
+                s["state"] = (int)State(f);
                 s["score"] = (int)f.props["score"];
                 states[f.dbid.ToString()] = s;
             }

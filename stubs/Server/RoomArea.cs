@@ -151,7 +151,10 @@ namespace Server
         {
             Table t = TableOf(a.id);
             if (t != null)
+            {
                 Leave(t, a);
+                server.Area<FriendArea>().StateChanged(a);
+            }
         }
 
         public void operSeat(Account a, int roomID, int pos, bool bOpen)
@@ -168,7 +171,9 @@ namespace Server
             Table t = OwnTable(a, roomID);
             if (t == null || playerID == a.id || pos < 0 || pos >= t.seats.Count || t.seats[pos] != playerID)
                 return;
-            Leave(t, t.players[playerID].account);
+            Account leaver = t.players[playerID].account;
+            Leave(t, leaver);
+            server.Area<FriendArea>().StateChanged(leaver);
         }
 
         public void changeSceneid(Account a, int sceneID)
@@ -316,6 +321,7 @@ namespace Server
             t.seats[pos] = a.id;
             t.players[a.id] = new Member { account = a, camp = pos + 1 };
             Refresh(t);
+            server.Area<FriendArea>().StateChanged(a);
         }
 
         void Leave(Table t, Account a)

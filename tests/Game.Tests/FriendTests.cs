@@ -93,10 +93,12 @@ public class FriendTests
         ann.Go("click MsgboxPanel/img_bg/bt_ok");
         ann.Go("click AddFriendPanel/img_bg/bt_cancel");
 
-        Room(ben);                                                 // Ben loses a practice battle: 1990, the second band
+        Room(ben);                                                 // Ben at a table, then he loses a practice battle: 1990, the second band
+        ann.WaitFor("txt_state \"In room\"");
         ben.Go("click bt_ready");
         ben.WaitFor("bt_ensure");
         ben.Go("click bt_ensure");
+        ann.WaitFor("txt_state \"In battle\"");
         ben.WaitFor("Your turn");
         ben.Go("press bt_quit");
         ann.WaitFor("img_rank <score_2>");
