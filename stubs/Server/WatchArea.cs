@@ -64,13 +64,16 @@ namespace Server
                 .Select(v => System.Convert.ToString(v, CultureInfo.InvariantCulture))));
         }
 
-        /// <summary>From BattleArea.exitGame: a watcher leaves for the hall; false for a player.</summary>
+        /// <summary>From BattleArea.exitGame: a watcher leaves for the hall, and sees the battle's tanks no more;
+        /// false for a player.</summary>
         internal bool Leave(Tank w)
         {
             if ((uint)w.props["isWatchC"] != 1)
                 return false;
             w.Call("onExitGame", (uint)w.id);
             w.left = true;
+            foreach (Tank t in w.battle.tanks)
+                server.Hide(w.account.client, t);
             server.GiveClientTo(w.account.client, w.account);
             server.Remove(w);
             Count(w.battle);

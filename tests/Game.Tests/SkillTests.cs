@@ -228,7 +228,8 @@ public class SkillTests
         Assert.Contains("bg_watch\n        txt_num \"1\"", ann.Wait(1) + ann.Screen());
         cat.Wait(4);                                                                  // the watcher may leave once his scene is set up
         cat.Go("press bt_quit");
-        cat.WaitFor("Watch");                                                         // back in the room, the battle still on
+        cat.WaitFor("Watch");                                                         // back in the room, the battle still on, unseen
+        Assert.DoesNotContain(run.server.accounts["cat"].client, Tank(run, "ann").viewers);
         Assert.DoesNotContain("bg_watch", ann.Wait(1) + ann.Screen());
         Assert.Equal(Table.StateGame, TableOf(run, "ann").state);
     }
