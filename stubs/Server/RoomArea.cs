@@ -334,9 +334,12 @@ namespace Server
                 tables.Remove(t.id);
                 return;
             }
-            // The owner's place goes to the player who came in first after him.
+            // The owner's place goes to the player who came in first after him; an owner is not ready (his ready starts the battle).
             if (t.ownerID == a.id)
+            {
                 t.ownerID = t.players.Keys.First();
+                t.players[t.ownerID].ready = false;
+            }
             Refresh(t);
         }
 

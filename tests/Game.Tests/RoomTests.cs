@@ -225,6 +225,13 @@ public class RoomTests
         bob.WaitFor("bt_quickenter");
         Assert.Single(t.players);
         Assert.Equal(Table.Open, t.seats[1]);
+
+        bob.Go("click bt_quickenter");                                // Bob back and ready, Ann leaves: Bob owns the room, not ready
+        bob.WaitFor("bt_ready");
+        bob.Go("click bt_ready");
+        bob.WaitFor("Cancel");
+        ann.Go("click bg_room_pew/bt_close");
+        Assert.DoesNotContain("state_ready", bob.WaitFor("Text \"Start\""));
     }
 
     [Fact]
