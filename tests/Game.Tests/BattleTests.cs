@@ -220,20 +220,23 @@ public class BattleTests
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);
-        MyTurn(ann, bob);
+        Assert.Contains("txt_angle \"40°\"", MyTurn(ann, bob));                      // midway between 10 and 70
+        ann.Go("press bt_up");
+        ann.Wait(1);
+        ann.Go("release bt_up");
+        Assert.Contains("txt_angle \"70°\"", ann.Screen());
+        ann.Go("press bt_down");
+        ann.Wait(2);
+        ann.Go("release bt_down");
+        Assert.Contains("txt_angle \"10°\"", ann.Screen());
         ann.Go("click bt_maingun");                                                   // the vice gun: three small shells
         Fire(ann, 1.6f);
         string aim = MyTurn(bob, ann);                                                // once the shells are gone
         Assert.Contains("tank" + TankOf(run, "ann").id + "收到事件触发消息", aim);    // Bob's client fired Ann's shot too
-        Assert.Contains("txt_angle \"40°\"", aim);                                   // midway between 10 and 70
-        bob.Go("press bt_up");
-        bob.Wait(1);
-        bob.Go("release bt_up");
-        Assert.Contains("txt_angle \"70°\"", bob.Screen());
-        bob.Go("press bt_down");
-        bob.Wait(2);
-        bob.Go("release bt_down");
-        Assert.Contains("txt_angle \"10°\"", bob.Screen());
+        TankOf(run, "bob").Set("wind", 0f);
+        Fire(bob, 1.6f);                                                              // Bob, on the right, faces Ann
+        Assert.Contains("txt_hurt \"<color=#FF4A4AFF>-300</color>\"", bob.WaitFor("txt_hurt"));
+        Assert.Equal(700f, TankOf(run, "ann").props["hp"]);
     }
 
     [Fact]

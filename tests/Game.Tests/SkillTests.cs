@@ -142,10 +142,12 @@ public class SkillTests
         for (int i = 0; i < 6 && (float)Tank(run, "bob").props["hp"] > 600; i++)
             Second(ann, bob);                                                         // the laser comes down a while after the marker
         Assert.Equal(600f, Tank(run, "bob").props["hp"]);                             // Bob, hit by the laser, is frozen: no gun, no move
+        var angle = new System.Text.RegularExpressions.Regex("txt_angle \"-?[0-9]+°\"");   // the gun's 40 on the crater's slope
+        string before = angle.Match(bob.Screen()).Value;
         bob.Go("press bt_up");
         bob.Wait(1);
         bob.Go("release bt_up");
-        Assert.Contains("txt_angle \"40°\"", bob.Screen());
+        Assert.Equal(before, angle.Match(bob.Screen()).Value);
         float x = Tank(run, "bob").position.x;
         bob.Go("press bt_left");
         bob.Wait(1);

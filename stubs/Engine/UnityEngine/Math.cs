@@ -133,6 +133,15 @@ namespace UnityEngine
                 (xz - wy) * v.x + (yz + wx) * v.y + (1 - (xx + yy)) * v.z);
         }
         internal Quaternion inverse { get { return new Quaternion(-x, -y, -z, w); } }
+        /// <summary>As Unity stores a rotation: of unit length, and a zero quaternion as no rotation.</summary>
+        internal Quaternion normalizedSafe
+        {
+            get
+            {
+                float m = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
+                return m == 0 ? identity : new Quaternion(x / m, y / m, z / m, w / m);
+            }
+        }
         public override string ToString() { return eulerAngles.ToString(); }
     }
 

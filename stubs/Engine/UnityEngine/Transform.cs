@@ -10,7 +10,7 @@ namespace UnityEngine
         [NonSerialized] internal Transform parentT;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
         [NonSerialized] public Vector3 localPosition;
-        [NonSerialized] public Quaternion localRotation = Quaternion.identity;
+        [NonSerialized] Quaternion localRot = Quaternion.identity;
         [NonSerialized] public Vector3 localScale = Vector3.one;
 
         public Transform parent
@@ -23,10 +23,15 @@ namespace UnityEngine
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
+        public Quaternion localRotation
+        {
+            get { return localRot; }
+            set { localRot = value.normalizedSafe; }
+        }
         public Quaternion rotation
         {
             get { return parentT == null ? localRotation : parentT.rotation * localRotation; }
-            set { localRotation = parentT == null ? value : parentT.rotation.inverse * value; }
+            set { localRotation = parentT == null ? value : parentT.rotation.inverse * value.normalizedSafe; }
         }
         public Vector3 lossyScale
         {
