@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 static class Program
 {
-    const string Usage = @"Host [--server host:port] [--lang en_US|zh_CN] [--device id] [--data dir] [--assets dir] [--log]
+    const string Usage = @"Host [--server host:port] [--lang en_US|zh_CN] [--device id] [--data dir] [--assets dir] [--log] [--published]
 Commands: click|press|release <path>, type <path> <text>, swipe <dx> [dy], key <Escape|Alpha1>,
           wait <seconds>, screen, quit.  A path is an object's name or the end of its path (a/b/c).";
 
@@ -38,7 +38,7 @@ Commands: click|press|release <path>, type <path> <text>, swipe <dx> [dy], key <
 
         Scenes.Register();
         Scenes.BuildBoot(server.Split(':')[0], int.Parse(server.Split(':')[1]),
-            Get(opt, "lang", "en_US") == "zh_CN" ? LanguageType.zh_CN : LanguageType.en_US);
+            Get(opt, "lang", "en_US") == "zh_CN" ? LanguageType.zh_CN : LanguageType.en_US, opt.ContainsKey("published"));
         EngineLoop.Step();
 
         string line;

@@ -7,7 +7,7 @@ static class Scenes
 {
     /// <summary>The first scene: camera and the Global object with its GlobalConfig. Global keeps every
     /// root object of this scene for good, so the UI roots belong to each later scene instead.</summary>
-    public static void BuildBoot(string serverIP, int serverPort, LanguageType language)
+    public static void BuildBoot(string serverIP, int serverPort, LanguageType language, bool published)
     {
         Camera();
         var global = new GameObject("Global");
@@ -16,6 +16,7 @@ static class Scenes
         config.servers[config.debugServer].IP = serverIP;
         config.servers[config.debugServer].port = serverPort;
         config.Language = language;
+        config.published = published;
         global.AddComponent<Global>();
         global.SetActive(true);
     }

@@ -43,10 +43,11 @@ public sealed class GameRun : IDisposable
         return h;
     }
 
-    /// <summary>Starts the game on a device; the same device keeps its saved data between starts.</summary>
-    public GameHost Host(string device, string lang = "en_US")
+    /// <summary>Starts the game on a device; the same device keeps its saved data between starts. A published
+    /// start logs in through QuickSDK.</summary>
+    public GameHost Host(string device, string lang = "en_US", bool published = false)
     {
-        var host = new GameHost(device, DataOf(device), server.Port, lang);
+        var host = new GameHost(device, DataOf(device), server.Port, lang, published);
         hosts.Add(host);
         return host;
     }
@@ -66,7 +67,7 @@ public sealed class GameHost : IDisposable
 {
     readonly Process process;
 
-    public GameHost(string device, string data, int port, string lang)
+    public GameHost(string device, string data, int port, string lang, bool published)
     {
         var psi = new ProcessStartInfo("dotnet")
         {
@@ -77,6 +78,7 @@ public sealed class GameHost : IDisposable
         };
         foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--server", "127.0.0.1:" + port,
             "--device", device, "--data", data, "--lang", lang, "--log" }) psi.ArgumentList.Add(a);
+        if (published) psi.ArgumentList.Add("--published");
         process = Process.Start(psi);
     }
 

@@ -38,6 +38,14 @@ public class LoginTests
     }
 
     [Fact]
+    public void J1_a_published_start_logs_in_by_itself_through_quicksdk_as_the_channel_user()
+    {
+        using var run = new GameRun();
+        run.Returning("phone");                                   // the device has played as a tourist
+        run.Host("phone", published: true).WaitFor("GuideModifyName");   // no button touched: the channel's new user starts the tutorial
+    }
+
+    [Fact]
     public void J2_the_device_id_is_sent_after_login()
     {
         using var run = new GameRun();

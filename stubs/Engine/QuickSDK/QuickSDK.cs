@@ -1,4 +1,4 @@
-// Stand-in for the QuickSDK channel SDK: login answers for the device's own user; pay answers unpaid.
+// Stand-in for the QuickSDK channel SDK: login answers for the channel's user of the device; pay answers unpaid.
 using UnityEngine;
 
 namespace quicksdk
@@ -45,7 +45,8 @@ namespace quicksdk
 
         public void login()
         {
-            string id = SystemInfo.deviceUniqueIdentifier;
+            // The channel's own user of this device, not the device's tourist account (named by the device id).
+            string id = "quick-" + SystemInfo.deviceUniqueIdentifier;
             if (listener) listener.onLoginSuccess(new UserInfo { uid = id, userName = id, token = "device-" + id });
         }
 
