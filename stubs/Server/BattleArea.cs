@@ -23,6 +23,8 @@ namespace Server
         {
             public Battle battle;
             public bool loaded, dead, left;
+            /// <summary>The items it used from its pack (SkillArea.useItem), for the daily tasks.</summary>
+            public readonly List<int> items = new List<int>();
             public bool ai { get { return account == null; } }
             public Tank() { className = "Tank"; world = true; }
         }
@@ -255,6 +257,7 @@ namespace Server
                     server.Area<FriendArea>().ScoreChanged(a);
                     a.props["exp"] = (uint)a.props["exp"] + (uint)deltaExp;
                     a.props["money"] = (ulong)a.props["money"] + (ulong)deltaCoins;
+                    server.Area<HallArea>().BattleEnded(a, win, (uint)t.props["tankIDC"], t.items);
                 }
                 result.Add(new Dictionary<string, object> {
                     { "isWin", win ? 1 : -1 }, { "tankID", (int)(uint)t.props["tankIDC"] }, { "name", t.props["nameC"] },
@@ -275,7 +278,7 @@ namespace Server
             Die(t);
             t.Call("onExitGame", (uint)t.id);
             t.left = true;
-            server.GiveClientTo(t.account.client, t.account);
+            server.GiveBack(t.account);
             if (Humans(b).Any())
                 return;
             foreach (Tank x in b.tanks)

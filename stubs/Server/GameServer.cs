@@ -25,6 +25,8 @@ namespace Server
         public virtual void onLogin(Account a, bool created) { }
         /// <summary>Before the account's session is dropped.</summary>
         public virtual void onLogout(Account a) { }
+        /// <summary>After the client has its Player entity again, back from a battle or from watching one.</summary>
+        public virtual void onBack(Account a) { }
 
         /// <summary>The rows of one of the game's tables.</summary>
         protected List<JsonData> Rows(string table) { return server.Table(table); }
@@ -283,6 +285,15 @@ namespace Server
             s.controlled = e;
             Hide(s, e);
             Show(s, e);
+        }
+
+        /// <summary>Gives the client its Player entity back (after a battle or watching one); the areas then
+        /// send again what the client keeps in that entity or learns at login.</summary>
+        public void GiveBack(Account a)
+        {
+            GiveClientTo(a.client, a);
+            foreach (Area area in areas)
+                area.onBack(a);
         }
 
         void Load()

@@ -31,6 +31,38 @@ namespace Server
             a.Call("onDailyTasks", TaskText(Tasks(a)));
         }
 
+        /// <summary>Back in the hall: the tasks as the battle left them; its stars come in questconfig with the
+        /// Player entity, as at login.</summary>
+        public override void onBack(Account a)
+        {
+            a.Call("onDailyTasks", TaskText(Tasks(a)));
+        }
+
+        /// <summary>From BattleArea.End: the battle counts for each task by its DailyTaskTable taskType (1 a battle,
+        /// 2 a win, 3 a battle in the task's useTank, 4 each use of its useItem), up to the task's triggerCount; a
+        /// win adds a star to the streak, up to the next chest's starRewardTimes (the client claims at exactly
+        /// that many), and a loss ends it.</summary>
+        internal void BattleEnded(Account a, bool win, uint tankID, List<int> items)
+        {
+            List<int[]> tasks = Tasks(a);
+            foreach (int[] task in tasks)
+            {
+                JsonData row = Row("DailyTaskTable", "taskID", task[1]);
+                if (row == null)
+                    continue;
+                int type = (int)row["taskType"];
+                int count = type == 1 || (type == 2 && win) || (type == 3 && (string)row["useTank"] == tankID.ToString()) ? 1
+                    : type == 4 ? items.Count(i => i.ToString() == (string)row["useItem"]) : 0;
+                task[2] = Math.Min(task[2] + count, (int)row["triggerCount"]);
+            }
+            SaveTasks(a, tasks);
+            JsonData quest = Quest(a);
+            List<JsonData> chests = Rows("StarRewardTable");
+            int next = Math.Min((int)quest["continuewinrewards"], chests.Count - 1);
+            quest["continuewintimes"] = win ? Math.Min((int)quest["continuewintimes"] + 1, (int)chests[next]["starRewardTimes"]) : 0;
+            a.Set("questconfig", quest.ToJson());
+        }
+
         /// <summary>rankType 0: every player; 1: the player and his friends (FriendArea keeps their dbids in
         /// his "friends" data). Ordered by score, then by who came first; records "order:dbid:score:level:name:last".</summary>
         public void requestRank(Account a, int rankType)

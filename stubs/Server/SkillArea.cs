@@ -70,6 +70,7 @@ namespace Server
                 t.Call("onUseItemRst", itemPos, (int)Refused);
                 return;
             }
+            t.items.Add(pack[itemPos]["item"]);
             // The slot stays, empty (item 0), as the client keeps it: the auto-buy after the battle compares slot by slot.
             pack[itemPos]["item"] = 0;
             a.Set("package", JsonMapper.ToJson(pack));

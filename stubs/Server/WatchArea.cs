@@ -71,7 +71,7 @@ namespace Server
                 return false;
             w.Call("onExitGame", (uint)w.id);
             w.left = true;
-            server.GiveClientTo(w.account.client, w.account);
+            server.GiveBack(w.account);
             server.Remove(w);
             Count(w.battle);
             return true;

@@ -9,7 +9,12 @@ public class BattleTests
     /// the Grassland map he is on the left at x -6.5 and the AI tank on the right at x 6.5.</summary>
     static GameHost Practice(GameRun run, string device = "ann", int tankID = 1)
     {
-        GameHost h = Hall(run, device);
+        return Practice(run, Hall(run, device), device, tankID);
+    }
+
+    /// <summary>The same, for a player already in the hall.</summary>
+    internal static GameHost Practice(GameRun run, GameHost h, string device, int tankID = 1)
+    {
         h.Go("click bt_createroom");
         h.Wait(0.5f);
         h.Go("type room_name Alpha");

@@ -154,6 +154,20 @@ public class HallTests
         s = h.Wait(1) + h.Screen();
         Shows(s, "DailyTaskPanel/DailyTaskItem1/txt_tank", "\"Thunder\"");
         Assert.Null(Line(s, "DailyTaskItem1/bt_change"));
+
+        h.Do("click bt_hall");                                        // a practice battle in Thunder, won: its shot takes
+        BattleTests.Practice(run, h, "dev1").WaitFor("txt_countdown \"1", 60);    // the AI tank's last 300 hp
+        run.server.entities.Values.OfType<Server.BattleArea.Tank>().Single(t => t.ai).props["hp"] = 300f;
+        h.Go("press bt_power");
+        h.Wait(1.6f);
+        h.Go("release bt_power");
+        h.WaitFor("BalanceInfo");
+        h.Go("click bt_close");
+        h.WaitFor("bt_ready");
+        h.Do("click bt_daily");
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "DailyTaskPanel/DailyTaskItem0/txt_progress", "\"1/2\"");   // Thunder's
+        Shows(s, "bar_taskreward/img_star0", "<star>");              // a win in a row
     }
 
     [Fact]
