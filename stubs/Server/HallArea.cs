@@ -15,6 +15,7 @@ namespace Server
         // while he holds fewer than MaxTasks.
         const int DailyTasks = 2, MaxTasks = 3;
         const uint MsgBadGiftCode = 5; // Msg.5
+        const float ChestCounted = 0.1f;     // seconds
         // The gift codes this server knows: name, diamonds, gold. Each player may use each code once.
         static readonly Dictionary<string, object[]> giftCodes = new Dictionary<string, object[]> {
             { "WELCOME2026", new object[] { "Welcome pack", 50, 1000 } },
@@ -126,7 +127,9 @@ namespace Server
         }
 
         /// <summary>The chest of the next StarRewardTable row, once the streak has its wins; the stars
-        /// then count towards the next chest.</summary>
+        /// then count towards the next chest. The client reads the chest's row from questconfig as the reward
+        /// call comes (the chests claimed so far, + 1), so the client's questconfig counts the chest only a
+        /// moment later, in a frame after the one that handled the call.</summary>
         public void dailyContinueWinReward(Account a)
         {
             JsonData quest = Quest(a);
@@ -136,10 +139,11 @@ namespace Server
                 return;
             quest["continuewintimes"] = 0;
             quest["continuewinrewards"] = claims + 1;
-            a.Set("questconfig", quest.ToJson());
+            a.props["questconfig"] = quest.ToJson();
             // No onNotifyCash: the client shows the new diamonds when its diamond animation ends.
             a.Set("cash", (ulong)a.props["cash"] + (ulong)(int)rows[claims]["rewardNum"]);
             a.Call("onGetDailyContinuWinReward");
+            server.AddTimer(ChestCounted, () => a.Set("questconfig", a.props["questconfig"]));
         }
 
         /// <summary>Spends the level's exp on the next level (up to the last of LevelRewardTable) and pays

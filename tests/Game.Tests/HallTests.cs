@@ -171,22 +171,23 @@ public class HallTests
     }
 
     [Fact]
-    public void J27_three_wins_open_the_chest_once()
+    public void J27_three_wins_open_the_last_chest_once()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
-        a.props["questconfig"] = "{\"changedailyquesttime\":\"\",\"continuewintimes\":3,\"continuewinrewards\":0}";
+        a.props["questconfig"] = "{\"changedailyquesttime\":\"\",\"continuewintimes\":3,\"continuewinrewards\":2}";
+        a.props["cash"] = 10UL;
         GameHost h = Hall(run, "dev1");
         h.Do("click bar_taskreward");
         Assert.Contains("DailyTaskChestTips", h.Wait(0.5f) + h.Screen());
         h.Wait(4);
         string s = h.Screen();
-        Shows(s, "bar_diamond/Text", "\"10\"");
+        Shows(s, "bar_diamond/Text", "\"40\"");                      // the third chest's 30, counted up to
         Assert.DoesNotContain("DailyTaskChestTips", s);
-        Assert.Equal(10UL, a.props["cash"]);
+        Assert.Equal(40UL, a.props["cash"]);
 
         h.Do("click bar_taskreward");
-        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"Win 3 battles in a row to open the chest.\"");
+        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"All chests claimed today.\"");
     }
 
     [Fact]
