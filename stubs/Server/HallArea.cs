@@ -146,13 +146,14 @@ namespace Server
             server.AddTimer(ChestCounted, () => a.Set("questconfig", a.props["questconfig"]));
         }
 
-        /// <summary>Spends the level's exp on the next level (up to the last of LevelRewardTable) and pays
-        /// the level's reward.</summary>
+        /// <summary>Spends the level's exp on the next level and pays the level's reward, as the client offers it:
+        /// the level has a row in LevelRewardTable, and a reward (the client shows no upgrade button for a row
+        /// without one: the top level's).</summary>
         public void upgradeLevel(Account a)
         {
             uint level = (uint)a.props["level"], exp = (uint)a.props["exp"];
             JsonData row = Row("LevelRewardTable", "level", (int)level);
-            if (row == null || Row("LevelRewardTable", "level", (int)level + 1) == null || exp < (uint)(int)row["exp"])
+            if (row == null || exp < (uint)(int)row["exp"] || ((int)row["diamond"] == 0 && (int)row["gold"] == 0 && !(bool)row["task"]))
                 return;
             a.Set("exp", exp - (uint)(int)row["exp"]);
             a.Set("level", level + 1);

@@ -208,6 +208,12 @@ public class HallTests
         Shows(s, "bar_gold/Text", "\"200\"");
         Shows(s, "bar_diamond/Text", "\"10\"");
         Shows(s, "LevelUpgradePanel/bg/expText", "\"50/200\"");
+
+        a.Set("exp", 1000u);
+        a.Set("level", 10u);                                          // the top level: no reward, no upgrade
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "LevelUpgradePanel/bg/expText", "\"1000/1000\"");
+        Assert.Null(Line(s, "LevelUpgradePanel/bg/upgrade"));
     }
 
     [Fact]
