@@ -18,6 +18,12 @@ namespace Server
             SendTanks(a);
         }
 
+        /// <summary>The client keeps the owned tanks in its Player entity, which is new after a battle.</summary>
+        public override void onBack(Account a)
+        {
+            SendTanks(a);
+        }
+
         void SendTanks(Account a)
         {
             a.Call("onTankInfoList", new Dictionary<string, object> { { "values", Tanks(a) } });

@@ -290,6 +290,19 @@ public class RoomTests
         ann.WaitFor("bt_ready");
         ann.Wait(1);
         Assert.Equal((2, 7L, 3, 2), (me.tankID, me.tankDBID, me.camp, me.state));
+
+        ann.Go("click bt_ready");                                     // a practice battle, given up: the tank is still his
+        ann.WaitFor("bt_ensure");
+        ann.Go("click bt_ensure");
+        ann.WaitFor("txt_countdown \"1", 60);
+        ann.Go("press bt_quit");
+        ann.WaitFor("BalanceInfo");
+        ann.Go("click bt_close");
+        ann.WaitFor("bt_ready");
+        ann.Go("click player_info_item0/img_bg");
+        ann.WaitFor("slider0");
+        ann.Go("click tank_item2");
+        Assert.DoesNotContain("img_tank_lock", ann.Wait(0.5f) + ann.Screen());
     }
 
     [Fact]

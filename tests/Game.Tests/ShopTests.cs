@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 /// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall. The tank
@@ -114,6 +115,7 @@ public class ShopTests
         Server.Account a = run.Returning("dev1");
         a.props["package"] = "{\"1\":{\"item\":3},\"2\":{\"item\":0},\"3\":{\"item\":0},\"4\":{\"item\":0}}";
         a.props["money"] = 1000UL;
+        a.data["tanks"] = new List<object> { new Dictionary<string, object> { { "tankDBID", 1UL }, { "tankID", 1u } } };
         GameHost h = Shop(run, "dev1");
         h.Do("click bt_type_item");
         h.Wait(1);
@@ -149,5 +151,7 @@ public class ShopTests
         h.Wait(2);
         Assert.StartsWith("{\"1\":{\"item\":3}", (string)a.props["package"]);  // bought again: 1000 + 50 - 300
         Assert.Equal(750UL, a.props["money"]);
+        h.Do("click bt_shop");
+        Assert.DoesNotContain("img_price_bg", h.Wait(1) + h.Screen());                // Thunder, his own (J21)
     }
 }
