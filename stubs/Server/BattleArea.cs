@@ -15,6 +15,8 @@ namespace Server
             public readonly List<Tank> tanks = new List<Tank>();
             public bool practice, over;
             public int turn = -1, turns, introduced;
+            /// <summary>The nextTurn calls so far: the latest one's delay counts.</summary>
+            public int turnEnds;
             public readonly Random random = new Random();
             public Table table;
         }
@@ -167,11 +169,20 @@ namespace Server
             t.CallAll("onAiFireNotice", playerID, skillID, pos, dir, power, ssid);
         }
 
-        /// <summary>The stand-in has no clock of its own: the next turn starts at once, whatever the delay.</summary>
+        /// <summary>The tank's client ends its turn: the next turn starts after the delay (for its shot's last
+        /// effects), unless the turn has changed meanwhile; a later call of the turn sets the delay anew (the
+        /// end of a double shot's first shot gives the time its second needs).</summary>
         public void nextTurn(Tank t, int playerID, float delay)
         {
-            if (t.battle.turn >= 0 && t.battle.tanks[t.battle.turn] == t)
-                NextTurn(t.battle);
+            Battle b = t.battle;
+            if (b.turn < 0 || b.tanks[b.turn] != t)
+                return;
+            int turns = b.turns, call = ++b.turnEnds;
+            server.AddTimer(delay, () =>
+            {
+                if (b.turns == turns && b.turnEnds == call)
+                    NextTurn(b);
+            });
         }
 
         /// <summary>The turn's control is the client's; nothing to do here.</summary>

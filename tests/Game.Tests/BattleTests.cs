@@ -78,7 +78,7 @@ public class BattleTests
     static string MyTurn(GameHost h, GameHost other = null, int seconds = 30)
     {
         string seen = "";
-        for (int i = 0; i < seconds; i++)
+        foreach (int i in GameHost.Seconds(seconds))
         {
             if (other != null)
                 other.Wait(1);
@@ -120,7 +120,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J33_the_countdown_runs_the_turn_is_skipped_and_passes_to_the_other_side()
+    public void J33_the_countdown_runs_the_turn_is_skipped_and_passes_to_the_other_side_a_shot_after_its_delay()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -129,9 +129,14 @@ public class BattleTests
         h.Go("click bt_next_turn");
         h.WaitFor("enemy \"Enemy's turn\"");
         Assert.Equal((byte)1, Ai(run).props["isInTurn"]);
-        MyTurn(h, null, 60);                                                                // the AI has fired
+        MyTurn(h);                                                                    // the AI has fired
         h.Wait(16);                                                                   // the countdown runs out
         Assert.Equal((byte)1, Ai(run).props["isInTurn"]);
+        MyTurn(h);
+        Fire(h, 1.6f);
+        for (int i = 0; i < 60 && (float)Ai(run).props["hp"] == 1000f; i++)
+            h.Wait(0.1f);
+        Assert.Equal((byte)1, TankOf(run, "ann").props["isInTurn"]);                 // the AI tank is hit, the turn still Ann's
     }
 
     [Fact]
@@ -196,7 +201,7 @@ public class BattleTests
             log += h.Wait(1);
         Assert.Contains("onAiFireNotice: " + Ai(run).id + " 101", log);              // the main gun, aimed by the client
         Assert.True(Ai(run).position.x < 6f);                                         // it came nearer
-        MyTurn(h, null, 60);
+        MyTurn(h);
     }
 
     [Fact]

@@ -98,13 +98,22 @@ public sealed class GameHost : IDisposable
     /// <summary>Runs the game a second at a time until the screen shows the text.</summary>
     public string WaitFor(string text, int seconds = 30)
     {
-        for (int i = 0; i < seconds; i++)
+        foreach (int i in Seconds(seconds))
         {
             Wait(1);
             string screen = Screen();
             if (screen.Contains(text)) return screen;
         }
         throw new Xunit.Sdk.XunitException("not on screen after " + seconds + " s: " + text + "\n" + Screen());
+    }
+
+    /// <summary>Counts the seconds of a wait that lasts that many seconds of game time and at least as many of
+    /// real time: the server stand-in's timers (the AI tank's turn, the delay before the next turn) run in real time.</summary>
+    public static IEnumerable<int> Seconds(int seconds)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        for (int i = 0; i < seconds || clock.Elapsed.TotalSeconds < seconds; i++)
+            yield return i;
     }
 
     /// <summary>Logs in through the login screen's account panel.</summary>

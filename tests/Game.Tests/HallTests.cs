@@ -180,7 +180,8 @@ public class HallTests
         GameHost h = Hall(run, "dev1");
         h.Do("click bar_taskreward");
         Assert.Contains("DailyTaskChestTips", h.Wait(0.5f) + h.Screen());
-        h.Wait(4);
+        foreach (int i in GameHost.Seconds(4))                        // the server counts the chest a moment after
+            h.Wait(1);
         string s = h.Screen();
         Shows(s, "bar_diamond/Text", "\"40\"");                      // the third chest's 30, counted up to
         Assert.DoesNotContain("DailyTaskChestTips", s);

@@ -59,8 +59,12 @@ public class SkillTests
     static string Turn(GameHost h, GameHost other)
     {
         string seen = "";
-        for (int i = 0; i < 60 && !h.Screen().Contains("txt_countdown \"1"); i++)
+        foreach (int i in GameHost.Seconds(60))
+        {
+            if (h.Screen().Contains("txt_countdown \"1"))
+                break;
             seen += Second(other, h);
+        }
         return seen;
     }
 
@@ -138,9 +142,7 @@ public class SkillTests
         var (ann, bob) = Duel(run, 4);                                                // Ann in Falcon too
         Calm(run, "ann");
         Fire(ann, 1.6f);
-        Turn(bob, ann);
-        for (int i = 0; i < 6 && (float)Tank(run, "bob").props["hp"] > 600; i++)
-            Second(ann, bob);                                                         // the laser comes down a while after the marker
+        Turn(bob, ann);                                                               // once the laser has come down after the marker
         Assert.Equal(600f, Tank(run, "bob").props["hp"]);                             // Bob, hit by the laser, is frozen: no gun, no move
         bob.Go("press bt_up");
         bob.Wait(1);
@@ -177,6 +179,7 @@ public class SkillTests
 
         GameHost cat = Practice(run, 3, device: "cat");                               // Mammoth: its heavy shell raises a fire pillar
         MyTurn(cat);
+        Ai(run).props["hp"] = 9999f;                                                 // the AI tank's shells burst on the pillar beside it
         Fire(cat, 1.6f);
         MyTurn(cat);
         Fire(cat, 1.6f);                                                              // the same shot, through the pillar: blessed
