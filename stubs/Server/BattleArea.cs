@@ -214,21 +214,25 @@ namespace Server
         /// <summary>From the shooter's client: the tanks in the explosion's range, with their distances.</summary>
         public void calHurt(Tank t, int attackPlayerID, uint skillID, List<object> hurtLengthList, List<object> sufferList)
         {
-            JsonData skill = Rows("SkillDataBaseTable").First(r => (int)r["skillID"] == skillID);
-            int hurt = (int)skill["hurtParam"][0];
             foreach (object id in sufferList)
             {
                 Tank v = t.battle.tanks.FirstOrDefault(x => x.id == Convert.ToInt32(id));
-                if (v == null || v.dead)
-                    continue;
-                float hp = Math.Max(0f, (float)v.props["hp"] - hurt);
-                v.Set("hp", hp);
-                v.CallAll("onSubHp", v.id, (byte)1, hp);
-                v.CallAll("onRefresHurtFlutter", (byte)1, hurt, (byte)0, (uint)attackPlayerID, (uint)v.id);
-                server.Area<SkillArea>().Hurt(v, skillID);
-                if (hp <= 0)
-                    Die(v);
+                if (v != null && !v.dead && Hurt(v, (uint)attackPlayerID, skillID))
+                    server.Area<SkillArea>().Hurt(v, skillID);
             }
+        }
+
+        /// <summary>The skill's hurt to a live tank; false if it dies of it.</summary>
+        internal bool Hurt(Tank v, uint attackerID, uint skillID)
+        {
+            int hurt = (int)Row("SkillDataBaseTable", "skillID", skillID)["hurtParam"][0];
+            float hp = Math.Max(0f, (float)v.props["hp"] - hurt);
+            v.Set("hp", hp);
+            v.CallAll("onSubHp", v.id, (byte)1, hp);
+            v.CallAll("onRefresHurtFlutter", (byte)1, hurt, (byte)0, attackerID, (uint)v.id);
+            if (hp <= 0)
+                Die(v);
+            return hp > 0;
         }
 
         /// <summary>A fall to death, from the tank's own client.</summary>

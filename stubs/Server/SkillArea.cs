@@ -27,6 +27,8 @@ namespace Server
         /// <summary>The tank whose turn it is, by battle: its turn ends as the next begins.</summary>
         readonly Dictionary<Battle, Tank> inTurn = new Dictionary<Battle, Tank>();
         readonly Dictionary<Battle, Dictionary<uint, Pillar>> pillars = new Dictionary<Battle, Dictionary<uint, Pillar>>();
+        /// <summary>The tanks each region has had inside, with the states it gave them while they stay (null: none now).</summary>
+        readonly Dictionary<ulong, Dictionary<Tank, List<State>>> regions = new Dictionary<ulong, Dictionary<Tank, List<State>>>();
 
         /// <summary>A skill that only adds states (SkillDataBaseTable status), or a bullet in a fire pillar.</summary>
         public void skillStateTrigger(Tank t, uint skillID)
@@ -42,11 +44,38 @@ namespace Server
                 AddStates(v, skillID);
         }
 
-        void AddStates(Tank t, uint skillID)
+        /// <summary>A tank in a region skill's zone (the poison cloud, by its skill serial id): every client that
+        /// sees it tells, so the first word of each tank counts. It takes the skill's hurt, and its states until
+        /// it leaves (the client tells of a tank still inside as the zone ends too). The seconds the zone has
+        /// stood do not change the hurt.</summary>
+        public void enterRegion(Tank t, ulong ssid, uint skillID, float elapseTime)
         {
+            if (!regions.TryGetValue(ssid, out Dictionary<Tank, List<State>> inside))
+                regions[ssid] = inside = new Dictionary<Tank, List<State>>();
+            if (t.dead || inside.ContainsKey(t))
+                return;
+            inside[t] = null;
+            // The zone's shooter, as the client makes a serial id (CastSkill.generateSkillSSID): his entity id above bit 48.
+            if (server.Area<BattleArea>().Hurt(t, (uint)(ssid >> 48), skillID))
+                inside[t] = AddStates(t, skillID);
+        }
+
+        public void leaveRegion(Tank t, ulong ssid)
+        {
+            if (!regions.TryGetValue(ssid, out Dictionary<Tank, List<State>> inside) || !inside.TryGetValue(t, out List<State> held) || held == null)
+                return;
+            inside[t] = null;
+            foreach (State state in held.Where(x => states[t].Remove(x)))
+                t.CallAll("onRemoveState", (uint)t.id, state.id);
+        }
+
+        /// <summary>The states given, each also in the tank's list.</summary>
+        List<State> AddStates(Tank t, uint skillID)
+        {
+            List<State> added = new List<State>();
             JsonData skill = Row("SkillDataBaseTable", "skillID", skillID);
             if (skill == null || !skill.Keys.Contains("status") || t.dead)
-                return;
+                return added;
             if (!states.ContainsKey(t))
                 states[t] = new List<State>();
             bool item = Rows("ItemDataTable").Any(r => (int)r["skillID"] == skillID);
@@ -55,8 +84,10 @@ namespace Server
             {
                 State state = new State { id = (uint)(int)s, turnsLeft = System.Math.Max(1, turns) };
                 states[t].Add(state);
+                added.Add(state);
                 t.CallAll("onAddState", (uint)t.id, state.id);
             }
+            return added;
         }
 
         /// <summary>An item of the pack (slot "1".."4"), its skill already fired by the client; refused

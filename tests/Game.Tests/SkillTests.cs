@@ -153,6 +153,13 @@ public class SkillTests
         bob.Wait(1);
         bob.Go("release bt_left");
         Assert.Equal(x, Tank(run, "bob").position.x);
+        bob.Go("click bt_next_turn");
+        Turn(ann, bob);
+        Calm(run, "ann");
+        ann.Go("click bt_maingun");                                                   // the cloud shell: a poison cloud rises where it hits
+        Fire(ann, 1.6f);
+        Turn(bob, ann);
+        Assert.Equal(450f, Tank(run, "bob").props["hp"]);                             // the shell's 100 and, once, the cloud's 50
 
         GameHost cat = Practice(run, 2, "{\"1\":{\"item\":2}}", 1, "cat");          // Hornet; Teleport
         MyTurn(cat);
