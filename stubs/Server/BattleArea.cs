@@ -15,6 +15,8 @@ namespace Server
             public readonly List<Tank> tanks = new List<Tank>();
             public bool practice, over;
             public int turn = -1, turns, introduced;
+            /// <summary>The nextTurn calls so far: the latest one's delay counts.</summary>
+            public int turnEnds;
             public readonly Random random = new Random();
             public Table table;
         }
@@ -23,6 +25,8 @@ namespace Server
         {
             public Battle battle;
             public bool loaded, dead, left;
+            /// <summary>The items it used from its pack (SkillArea.useItem), for the daily tasks.</summary>
+            public readonly List<int> items = new List<int>();
             public bool ai { get { return account == null; } }
             public Tank() { className = "Tank"; world = true; }
         }
@@ -166,11 +170,20 @@ namespace Server
             t.CallAll("onAiFireNotice", playerID, skillID, pos, dir, power, ssid);
         }
 
-        /// <summary>The stand-in has no clock of its own: the next turn starts at once, whatever the delay.</summary>
+        /// <summary>The tank's client ends its turn: the next turn starts after the delay (for its shot's last
+        /// effects), unless the turn has changed meanwhile; a later call of the turn sets the delay anew (the
+        /// end of a double shot's first shot gives the time its second needs).</summary>
         public void nextTurn(Tank t, int playerID, float delay)
         {
-            if (t.battle.turn >= 0 && t.battle.tanks[t.battle.turn] == t)
-                NextTurn(t.battle);
+            Battle b = t.battle;
+            if (b.turn < 0 || b.tanks[b.turn] != t)
+                return;
+            int turns = b.turns, call = ++b.turnEnds;
+            server.AddTimer(delay, () =>
+            {
+                if (b.turns == turns && b.turnEnds == call)
+                    NextTurn(b);
+            });
         }
 
         /// <summary>The turn's control is the client's; nothing to do here.</summary>
@@ -202,21 +215,25 @@ namespace Server
         /// <summary>From the shooter's client: the tanks in the explosion's range, with their distances.</summary>
         public void calHurt(Tank t, int attackPlayerID, uint skillID, List<object> hurtLengthList, List<object> sufferList)
         {
-            JsonData skill = Rows("SkillDataBaseTable").First(r => (int)r["skillID"] == skillID);
-            int hurt = (int)skill["hurtParam"][0];
             foreach (object id in sufferList)
             {
                 Tank v = t.battle.tanks.FirstOrDefault(x => x.id == Convert.ToInt32(id));
-                if (v == null || v.dead)
-                    continue;
-                float hp = Math.Max(0f, (float)v.props["hp"] - hurt);
-                v.Set("hp", hp);
-                v.CallAll("onSubHp", v.id, (byte)1, hp);
-                v.CallAll("onRefresHurtFlutter", (byte)1, hurt, (byte)0, (uint)attackPlayerID, (uint)v.id);
-                server.Area<SkillArea>().Hurt(v, skillID);
-                if (hp <= 0)
-                    Die(v);
+                if (v != null && !v.dead && Hurt(v, (uint)attackPlayerID, skillID))
+                    server.Area<SkillArea>().Hurt(v, skillID);
             }
+        }
+
+        /// <summary>The skill's hurt to a live tank; false if it dies of it.</summary>
+        internal bool Hurt(Tank v, uint attackerID, uint skillID)
+        {
+            int hurt = (int)Row("SkillDataBaseTable", "skillID", skillID)["hurtParam"][0];
+            float hp = Math.Max(0f, (float)v.props["hp"] - hurt);
+            v.Set("hp", hp);
+            v.CallAll("onSubHp", v.id, (byte)1, hp);
+            v.CallAll("onRefresHurtFlutter", (byte)1, hurt, (byte)0, attackerID, (uint)v.id);
+            if (hp <= 0)
+                Die(v);
+            return hp > 0;
         }
 
         /// <summary>A fall to death, from the tank's own client.</summary>
@@ -256,6 +273,7 @@ namespace Server
                     server.Area<FriendArea>().ScoreChanged(a);
                     a.props["exp"] = (uint)a.props["exp"] + (uint)deltaExp;
                     a.props["money"] = (ulong)a.props["money"] + (ulong)deltaCoins;
+                    server.Area<HallArea>().BattleEnded(a, win, (uint)t.props["tankIDC"], t.items);
                 }
                 result.Add(new Dictionary<string, object> {
                     { "isWin", win ? 1 : -1 }, { "tankID", (int)(uint)t.props["tankIDC"] }, { "name", t.props["nameC"] },
@@ -276,7 +294,7 @@ namespace Server
             Die(t);
             t.Call("onExitGame", (uint)t.id);
             t.left = true;
-            server.GiveClientTo(t.account.client, t.account);
+            server.GiveBack(t.account);
             server.Area<FriendArea>().StateChanged(t.account);
             if (Humans(b).Any())
                 return;

@@ -15,6 +15,7 @@ namespace Server
         // while he holds fewer than MaxTasks.
         const int DailyTasks = 2, MaxTasks = 3;
         const uint MsgBadGiftCode = 5; // Msg.5
+        const float ChestCounted = 0.1f;     // seconds
         // The gift codes this server knows: name, diamonds, gold. Each player may use each code once.
         static readonly Dictionary<string, object[]> giftCodes = new Dictionary<string, object[]> {
             { "WELCOME2026", new object[] { "Welcome pack", 50, 1000 } },
@@ -29,6 +30,38 @@ namespace Server
         {
             NewDay(a);
             a.Call("onDailyTasks", TaskText(Tasks(a)));
+        }
+
+        /// <summary>Back in the hall: the tasks as the battle left them; its stars come in questconfig with the
+        /// Player entity, as at login.</summary>
+        public override void onBack(Account a)
+        {
+            a.Call("onDailyTasks", TaskText(Tasks(a)));
+        }
+
+        /// <summary>From BattleArea.End: the battle counts for each task by its DailyTaskTable taskType (1 a battle,
+        /// 2 a win, 3 a battle in the task's useTank, 4 each use of its useItem), up to the task's triggerCount; a
+        /// win adds a star to the streak, up to the next chest's starRewardTimes (the client claims at exactly
+        /// that many), and a loss ends it.</summary>
+        internal void BattleEnded(Account a, bool win, uint tankID, List<int> items)
+        {
+            List<int[]> tasks = Tasks(a);
+            foreach (int[] task in tasks)
+            {
+                JsonData row = Row("DailyTaskTable", "taskID", task[1]);
+                if (row == null)
+                    continue;
+                int type = (int)row["taskType"];
+                int count = type == 1 || (type == 2 && win) || (type == 3 && (string)row["useTank"] == tankID.ToString()) ? 1
+                    : type == 4 ? items.Count(i => i.ToString() == (string)row["useItem"]) : 0;
+                task[2] = Math.Min(task[2] + count, (int)row["triggerCount"]);
+            }
+            SaveTasks(a, tasks);
+            JsonData quest = Quest(a);
+            List<JsonData> chests = Rows("StarRewardTable");
+            int next = Math.Min((int)quest["continuewinrewards"], chests.Count - 1);
+            quest["continuewintimes"] = win ? Math.Min((int)quest["continuewintimes"] + 1, (int)chests[next]["starRewardTimes"]) : 0;
+            a.Set("questconfig", quest.ToJson());
         }
 
         /// <summary>rankType 0: every player; 1: the player and his friends (FriendArea keeps their dbids in
@@ -94,7 +127,9 @@ namespace Server
         }
 
         /// <summary>The chest of the next StarRewardTable row, once the streak has its wins; the stars
-        /// then count towards the next chest.</summary>
+        /// then count towards the next chest. The client reads the chest's row from questconfig as the reward
+        /// call comes (the chests claimed so far, + 1), so the client's questconfig counts the chest only a
+        /// moment later, in a frame after the one that handled the call.</summary>
         public void dailyContinueWinReward(Account a)
         {
             JsonData quest = Quest(a);
@@ -104,19 +139,21 @@ namespace Server
                 return;
             quest["continuewintimes"] = 0;
             quest["continuewinrewards"] = claims + 1;
-            a.Set("questconfig", quest.ToJson());
+            a.props["questconfig"] = quest.ToJson();
             // No onNotifyCash: the client shows the new diamonds when its diamond animation ends.
             a.Set("cash", (ulong)a.props["cash"] + (ulong)(int)rows[claims]["rewardNum"]);
             a.Call("onGetDailyContinuWinReward");
+            server.AddTimer(ChestCounted, () => a.Set("questconfig", a.props["questconfig"]));
         }
 
-        /// <summary>Spends the level's exp on the next level (up to the last of LevelRewardTable) and pays
-        /// the level's reward.</summary>
+        /// <summary>Spends the level's exp on the next level and pays the level's reward, as the client offers it:
+        /// the level has a row in LevelRewardTable, and a reward (the client shows no upgrade button for a row
+        /// without one: the top level's).</summary>
         public void upgradeLevel(Account a)
         {
             uint level = (uint)a.props["level"], exp = (uint)a.props["exp"];
             JsonData row = Row("LevelRewardTable", "level", (int)level);
-            if (row == null || Row("LevelRewardTable", "level", (int)level + 1) == null || exp < (uint)(int)row["exp"])
+            if (row == null || exp < (uint)(int)row["exp"] || ((int)row["diamond"] == 0 && (int)row["gold"] == 0 && !(bool)row["task"]))
                 return;
             a.Set("exp", exp - (uint)(int)row["exp"]);
             a.Set("level", level + 1);

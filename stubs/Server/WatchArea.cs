@@ -74,7 +74,7 @@ namespace Server
             w.left = true;
             foreach (Tank t in w.battle.tanks)
                 server.Hide(w.account.client, t);
-            server.GiveClientTo(w.account.client, w.account);
+            server.GiveBack(w.account);
             server.Remove(w);
             Count(w.battle);
             return true;

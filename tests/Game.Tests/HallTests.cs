@@ -154,25 +154,41 @@ public class HallTests
         s = h.Wait(1) + h.Screen();
         Shows(s, "DailyTaskPanel/DailyTaskItem1/txt_tank", "\"Thunder\"");
         Assert.Null(Line(s, "DailyTaskItem1/bt_change"));
+
+        h.Do("click bt_hall");                                        // a practice battle in Thunder, won: its shot takes
+        BattleTests.Practice(run, h, "dev1").WaitFor("txt_countdown \"1", 60);    // the AI tank's last 300 hp
+        run.server.entities.Values.OfType<Server.BattleArea.Tank>().Single(t => t.ai).props["hp"] = 300f;
+        h.Go("press bt_power");
+        h.Wait(1.6f);
+        h.Go("release bt_power");
+        h.WaitFor("BalanceInfo");
+        h.Go("click bt_close");
+        h.WaitFor("bt_ready");
+        h.Do("click bt_daily");
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "DailyTaskPanel/DailyTaskItem0/txt_progress", "\"1/2\"");   // Thunder's
+        Shows(s, "bar_taskreward/img_star0", "<star>");              // a win in a row
     }
 
     [Fact]
-    public void J27_three_wins_open_the_chest_once()
+    public void J27_three_wins_open_the_last_chest_once()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
-        a.props["questconfig"] = "{\"changedailyquesttime\":\"\",\"continuewintimes\":3,\"continuewinrewards\":0}";
+        a.props["questconfig"] = "{\"changedailyquesttime\":\"\",\"continuewintimes\":3,\"continuewinrewards\":2}";
+        a.props["cash"] = 10UL;
         GameHost h = Hall(run, "dev1");
         h.Do("click bar_taskreward");
         Assert.Contains("DailyTaskChestTips", h.Wait(0.5f) + h.Screen());
-        h.Wait(4);
+        foreach (int i in GameHost.Seconds(4))                        // the server counts the chest a moment after
+            h.Wait(1);
         string s = h.Screen();
-        Shows(s, "bar_diamond/Text", "\"10\"");
+        Shows(s, "bar_diamond/Text", "\"40\"");                      // the third chest's 30, counted up to
         Assert.DoesNotContain("DailyTaskChestTips", s);
-        Assert.Equal(10UL, a.props["cash"]);
+        Assert.Equal(40UL, a.props["cash"]);
 
         h.Do("click bar_taskreward");
-        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"Win 3 battles in a row to open the chest.\"");
+        Shows(h.Wait(0.2f) + h.Screen(), "MainBtnTipPanel/img_bg/Text", "\"All chests claimed today.\"");
     }
 
     [Fact]
@@ -193,6 +209,12 @@ public class HallTests
         Shows(s, "bar_gold/Text", "\"200\"");
         Shows(s, "bar_diamond/Text", "\"10\"");
         Shows(s, "LevelUpgradePanel/bg/expText", "\"50/200\"");
+
+        a.Set("exp", 1000u);
+        a.Set("level", 10u);                                          // the top level: no reward, no upgrade
+        s = h.Wait(1) + h.Screen();
+        Shows(s, "LevelUpgradePanel/bg/expText", "\"1000/1000\"");
+        Assert.Null(Line(s, "LevelUpgradePanel/bg/upgrade"));
     }
 
     [Fact]
