@@ -38,6 +38,7 @@ namespace Server
         // a fast room, 30 s in a slow one; a random tank (tankID 0) is any of TankDataInfoTable's; a win gives
         // 10 score, 20 exp and 100 gold, a loss takes 10 score and gives 10 exp and 50 gold.
         const float AiMoveSeconds = 1f, MaxWind = 2.5f;
+        const int ForbidMove = 1, LockGunAngle = 4;          // EnumStateElement
         const int WinScore = 10, WinExp = 20, WinGold = 100, LoseScore = -10, LoseExp = 10, LoseGold = 50;
 
         /// <summary>The table's battle (RoomArea.BeginBattle): a tank for each player in his camp; a practice
@@ -143,14 +144,25 @@ namespace Server
             t.Set("isInTurn", (byte)1);
             if (!t.ai)
                 return;
-            // The client that drives the AI tank moves it (forward is to the left) and reports where it is.
+            // The client that drives the AI tank moves it (forward is to the left) and reports where it is. The AI
+            // keeps to its states as a player's client does: held in place by one that forbids moving; and as that
+            // client aims as it fires, a state that locks the gun keeps it from firing: it passes the turn.
+            SkillArea skills = server.Area<SkillArea>();
+            bool move = !skills.Holds(t, ForbidMove), fire = !skills.Holds(t, LockGunAngle);
             Tank target = b.tanks.First(x => !x.ai && !x.dead);
-            t.CallAll("onAiMoveStart", (byte)(target.position.x < t.position.x ? 1 : 0), t.position);
+            if (move)
+                t.CallAll("onAiMoveStart", (byte)(target.position.x < t.position.x ? 1 : 0), t.position);
             server.AddTimer(AiMoveSeconds, () =>
             {
                 if (b.over || b.turns != turns)
                     return;
-                t.CallAll("onAiMoveStop");
+                if (move)
+                    t.CallAll("onAiMoveStop");
+                if (!fire)
+                {
+                    NextTurn(b);
+                    return;
+                }
                 // That client aims too: it turns to the target and solves the power (onFire's own values are unused).
                 uint mainGun = (uint)(int)Rows("TankDataInfoTable").First(r => (int)r["tankID"] == (uint)t.props["tankIDC"])["mainGun"];
                 t.CallAll("onFire", t.id, mainGun, t.position, t.direction, 0f, 0u);

@@ -90,6 +90,13 @@ namespace Server
             return added;
         }
 
+        /// <summary>Whether a state the tank holds has the element (StateDataTable element, as EnumStateElement).</summary>
+        internal bool Holds(Tank t, int element)
+        {
+            return states.TryGetValue(t, out List<State> held)
+                && held.Any(x => Row("StateDataTable", "stateID", x.id)["element"].Keys.Contains(element.ToString()));
+        }
+
         /// <summary>An item of the pack (slot "1".."4"), its skill already fired by the client; refused
         /// in a room with items switched off.</summary>
         public void useItem(Tank t, string itemPos)

@@ -138,6 +138,7 @@ public class SkillTests
             log += dan.Wait(1);
         Assert.Equal(100f, Ai(run).props["hp"]);                                      // 900 less the marker's 100 and its laser's 300, twice
         Assert.Contains("tank:" + Tank(run, "dan").id + "释放技能结束", log);         // the first shot done, a second one follows
+        Assert.DoesNotContain("onAiFireNotice: " + Ai(run).id, Turn(dan, dan));       // the AI tank, frozen, passes its turn
 
         var (ann, bob) = Duel(run, 4);                                                // Ann in Falcon too
         Calm(run, "ann");
