@@ -1,7 +1,6 @@
 using Xunit;
 
-/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall. The tank
-/// and item lists show one cell at a time, their first.</summary>
+/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall.</summary>
 public class ShopTests
 {
     /// <summary>Logs in to the hall and opens the shop with one of its buttons.</summary>
@@ -18,26 +17,31 @@ public class ShopTests
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
-        a.props["cash"] = 250UL;
+        a.props["cash"] = 500UL;
         GameHost h = Shop(run, "dev1");
-        h.Do("click shop_tank_cell(Clone)");                          // Thunder, 100 diamonds
+        Assert.Contains("img_name <tank4_name>", h.Screen());         // every tank of the table shows
+        h.Do("click shop_tank_cell(Clone)#1");                        // Thunder, 100 diamonds
         h.Wait(1);
         string detail = h.Screen();
         Assert.Contains("slider0 [0.83]", detail);                    // hp 1000 of 1200
         Assert.Contains("txt_price \"<color=#FFFFFFFF>100</color>\"", detail);
         h.Do("click shop_tank_attr/img_bg/bt_ok");
         h.Wait(1);
-        Assert.Equal(150UL, a.props["cash"]);
-        Assert.DoesNotContain("img_price_bg", h.Screen());            // owned: no price
+        h.Do("click shop_tank_cell(Clone)#4");                        // Falcon, 400
+        h.Wait(1);
+        h.Do("click shop_tank_attr/img_bg/bt_ok");
+        h.Wait(1);
+        Assert.Equal(0UL, a.props["cash"]);
+        Assert.Equal(2, h.Screen().Split("img_price_bg").Length - 1);  // owned: no price
         h.Do("click toggle_hide");                                    // Hornet, 200, is first now
         h.Wait(1);
         Assert.Contains("txt_price \"<color=#FF0000FF>200</color>\"", h.Screen());
-        h.Do("click shop_tank_cell(Clone)");
+        h.Do("click shop_tank_cell(Clone)#1");
         h.Wait(1);
         h.Do("click shop_tank_attr/img_bg/bt_ok");
         h.Wait(1);
         Assert.Contains("Not enough diamonds", h.Screen());
-        Assert.Equal(150UL, a.props["cash"]);
+        Assert.Equal(0UL, a.props["cash"]);
     }
 
     [Fact]
@@ -45,22 +49,22 @@ public class ShopTests
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
-        a.props["money"] = 1000UL;
+        a.props["money"] = 1200UL;
         a.props["cash"] = 30UL;
         GameHost h = Shop(run, "dev1");
         h.Do("click bt_type_item");
         h.Wait(1);
-        h.Do("click shop_item_cell(Clone)/bt_info");
+        h.Do("click shop_item_cell(Clone)/bt_info#1");
         h.Wait(1);
         Assert.Contains("txt_desc \"Fire twice this turn.\"", h.Screen());
         h.Do("click shop_item_detail");
-        for (int i = 0; i < 3; i++)
+        foreach (string cell in new[] { "#4", "#1", "#1" })           // Air Strike, 500 gold, then Double Shot, 300, twice
         {
-            h.Do("click shop_item_cell(Clone)");                      // Double Shot, 300 gold
+            h.Do("click shop_item_cell(Clone)" + cell);
             h.Wait(1);
         }
         Assert.Equal(100UL, a.props["money"]);
-        h.Do("click shop_item_cell(Clone)");                          // 200 gold short: 24 diamonds
+        h.Do("click shop_item_cell(Clone)#1");                        // 200 gold short: 24 diamonds
         string box = h.WaitFor("Pay with diamonds?");
         Assert.Contains("You need 200 more gold. Pay with diamonds?", box);
         Assert.Contains("Text \"24\"", box);
@@ -68,12 +72,12 @@ public class ShopTests
         h.Wait(1);
         Assert.Equal(0UL, a.props["money"]);
         Assert.Equal(6UL, a.props["cash"]);
-        h.Do("click shop_item_cell(Clone)");
+        h.Do("click shop_item_cell(Clone)#1");
         h.WaitFor("You can carry at most 4 items.");
         h.Do("click MsgboxPanel/img_bg/bt_ok");
-        h.Do("click item_0");                                         // sold back for its price
+        h.Do("click item_0");                                         // the Air Strike, sold back for its price
         h.Wait(1);
-        Assert.Equal(300UL, a.props["money"]);
+        Assert.Equal(500UL, a.props["money"]);
         Assert.Equal("{\"1\":{\"item\":0},\"2\":{\"item\":1},\"3\":{\"item\":1},\"4\":{\"item\":1}}", a.props["package"]);
         Assert.Equal(3, h.Screen().Split("icon_item <item_double>").Length - 1);   // three slots show it
     }
