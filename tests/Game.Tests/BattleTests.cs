@@ -207,6 +207,8 @@ public class BattleTests
         string result = h.WaitFor("BalanceInfo");
         Assert.Contains("txt_name \"ann\"", result);
         Assert.Contains("txt_delta_score \"10\"", result);
+        Assert.Contains("img_status <status_lost>", result);
+        Assert.Contains("img_delta_score <arrow_down>", result);
         Assert.Contains("txt_delta_exp \"+10\"", result);
         Assert.Contains("txt_delta_coins \"+50\"", result);
         Assert.Contains("txt_delta_coins \"+100\"", result);                          // the AI tank won

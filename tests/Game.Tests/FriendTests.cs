@@ -160,9 +160,11 @@ public class FriendTests
         ann.Wait(1);
         ann.Go("click friend_infoitem/bt_view");
         ben.WaitFor("Ann invites you to a battle.");
+        ann.WaitFor("img_invite");                                   // the seat's arrow, till the invite ends
         ben.Go("click MsgboxPanel/img_bg/bt_cancle");
         ann.Wait(1);
         Assert.Empty(run.server.Area<Server.RoomArea>().TableOf(run.server.accounts["ann"].id).invites);
+        Assert.DoesNotContain("img_invite", ann.Screen());
         ann.Go("click friend_infoitem/bt_view");
         ben.WaitFor("Ann invites you to a battle.");
         ben.Go("click MsgboxPanel/img_bg/bt_ensure");

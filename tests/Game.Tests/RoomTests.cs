@@ -206,6 +206,7 @@ public class RoomTests
         using var run = new GameRun();
         var (ann, bob) = Pair(run);
         Table t = TableOf(run, "ann");
+        Assert.Equal(2, ann.WaitFor("player_info_item1").Split("ui_tank_random").Length - 1);   // both seats: a random tank
 
         ann.Go("click player_info_item2/img_bg");
         ann.Wait(1);
@@ -290,6 +291,7 @@ public class RoomTests
         ann.WaitFor("bt_ready");
         ann.Wait(1);
         Assert.Equal((2, 7L, 3, 2), (me.tankID, me.tankDBID, me.camp, me.state));
+        Assert.Contains("img_camp <camp_3>", ann.Screen());
     }
 
     [Fact]
@@ -322,7 +324,9 @@ public class RoomTests
         GameHost ann = Enter(run, "ann", "Ann");
         Create(ann, "Alpha");
         ann.Wait(16);                                                 // the hint after 15 s, once
-        Assert.Contains("MaskBG", ann.Screen());
+        string hint = ann.Screen();
+        Assert.Contains("MaskBG", hint);
+        Assert.Contains("Guide_arrow_1", hint);                       // its arrow at the ready button
         Assert.Contains("AIGuide", (string)run.server.accounts["ann"].props["userconfig"]);
 
         ann.Go("click bt_ready");
