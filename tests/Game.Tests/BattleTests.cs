@@ -140,6 +140,12 @@ public class BattleTests
         Assert.Equal(700f, Ai(run).props["hp"]);
         h.WaitFor("enemy \"Enemy's turn\"");                                          // the bullet is gone
         Assert.True(Ai(run).position.y < -1.5f);                                       // it sank into the crater
+
+        GameHost cat = Practice(run, "cat", 2);                                      // Hornet's homing missile bursts on the AI tank
+        MyTurn(cat);
+        cat.Go("click bt_maingun");
+        Fire(cat, 1.6f);
+        Assert.Contains("txt_hurt \"<color=#FF4A4AFF>-200</color>\"", cat.WaitFor("txt_hurt"));
     }
 
     [Fact]
@@ -251,6 +257,13 @@ public class BattleTests
         Gauge(MyTurn(h), TankOf(run, "cat"));
         Fire(h, 1.6f);                                                                // as if there were no wind
         Assert.Contains("txt_hurt \"<color=#FF4A4AFF>-250</color>\"", h.WaitFor("txt_hurt"));
+
+        GameHost dan = Practice(run, "dan", 3);                                      // Mammoth's mine leaves its own tank whole
+        MyTurn(dan);
+        dan.Go("click bt_maingun");
+        Fire(dan, 1.6f);
+        dan.WaitFor("enemy \"Enemy's turn\"");
+        Assert.Equal(1200f, TankOf(run, "dan").props["hp"]);
     }
 
     /// <summary>The wind gauge shows the tank's wind: its right bar for a wind to the right, its left bar (from -1)

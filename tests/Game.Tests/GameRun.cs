@@ -96,10 +96,11 @@ public sealed class GameHost : IDisposable
     public string Screen() { return Do("screen"); }
     public string Wait(float seconds) { return Do("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
 
-    /// <summary>Runs the game a second at a time until the screen shows the text.</summary>
-    public string WaitFor(string text, int seconds = 30)
+    /// <summary>Runs the game a second at a time until the screen shows the text; a pause after each second
+    /// lets the server stand-in's real-time timers (the AI tank's turn) keep up.</summary>
+    public string WaitFor(string text, int seconds = 30, int pauseMs = 0)
     {
-        for (int i = 0; i < seconds; i++)
+        for (int i = 0; i < seconds; i++, System.Threading.Thread.Sleep(pauseMs))
         {
             Wait(1);
             string screen = Screen();

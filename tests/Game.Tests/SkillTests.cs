@@ -81,7 +81,7 @@ public class SkillTests
     static BattleArea.Tank Ai(GameRun run) => Tanks(run).Last(t => t.ai);
 
     /// <summary>Until the player's turn countdown runs (his controls given).</summary>
-    static string MyTurn(GameHost h) => h.WaitFor("txt_countdown \"1", 60);
+    static string MyTurn(GameHost h) => h.WaitFor("txt_countdown \"1", 60, 50);
 
     /// <summary>One second of both hosts of a duel.</summary>
     static string Second(GameHost a, GameHost b) => a.Wait(1) + b.Wait(1);
@@ -192,11 +192,14 @@ public class SkillTests
         Tank(run, "dan").Set("wind", -1f);                                            // it throws to the left, then turns about each turn
         dan.Go("click bt_maingun");
         Fire(dan, 1.6f);
+        for (int i = 0; i < 8 && !Last(run, "dan").StartsWith("202:"); i++)
+            dan.Wait(1);
+        float pillar = LastCraterX(run, "dan");                                       // where the missile burst
         MyTurn(dan);
         dan.Go("click bt_maingun");
+        float last = LastCraterX(run, "dan");                                         // the crater before it
         Fire(dan, 1.6f);                                                              // the wave shot, aimed as the missile
-        float pillar = LastCraterX(run, "dan");
-        for (int i = 0; i < 8 && LastCraterX(run, "dan") == pillar; i++)
+        for (int i = 0; i < 8 && LastCraterX(run, "dan") == last; i++)
             dan.Wait(1);
         Assert.StartsWith("201:", Last(run, "dan"));
         Assert.True(LastCraterX(run, "dan") < pillar - 3);                           // caught, spun up and thrown back to the left
