@@ -156,6 +156,7 @@ public class ShopTests
         Assert.StartsWith("{\"1\":{\"item\":3},\"2\":{\"item\":3}", (string)a.props["package"]);  // the used one only: 400 + 50 - 300
         Assert.Equal(150UL, a.props["money"]);
         h.Do("click bt_shop");
-        Assert.DoesNotContain("img_price_bg", h.Wait(1) + h.Screen());                // Thunder, his own (J21)
+        h.Wait(1);
+        Assert.Equal(3, h.Screen().Split("img_price_bg").Length - 1);                // of four tanks Thunder, his own, has no price (J21)
     }
 }
