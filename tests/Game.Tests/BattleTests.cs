@@ -284,6 +284,7 @@ public class BattleTests
     static void Gauge(string screen, BattleArea.Tank tank)
     {
         float wind = (float)tank.props["wind"];
+        if (wind == 0) wind = 0;                                                      // a wind of -0 reaches the client as 0
         string gauge = wind >= 0 ? "sl_wind_r [" + (wind / 2.5f).ToString("0.00") : "sl_wind_l [" + (-wind / 2.5f - 1).ToString("0.00");
         screen = screen.Substring(screen.LastIndexOf("> screen"));
         Assert.True(screen.Contains(gauge), "wind " + wind + "\n" + screen);
