@@ -36,7 +36,8 @@ namespace Server
         // a second (as far as its move budget lets the client move it), then fires; a hit takes the skill's
         // whole hurtParam[0]; the wind is new each turn, within ±2.5 (the client's gauge); a turn lasts 20 s in
         // a fast room, 30 s in a slow one; a random tank (tankID 0) is any of TankDataInfoTable's; a win gives
-        // 10 score, 20 exp and 100 gold, a loss takes 10 score and gives 10 exp and 50 gold.
+        // 10 score, 20 exp and 100 gold, a loss takes 10 score and gives 10 exp and 50 gold; a battle has snow
+        // one time in two, and fog one time in two, drawn as its first turn starts (its snow amount is 1 or 0).
         const float AiMoveSeconds = 1f, MaxWind = 2.5f;
         const int ForbidMove = 1, LockGunAngle = 4;          // EnumStateElement
         const int WinScore = 10, WinExp = 20, WinGold = 100, LoseScore = -10, LoseExp = 10, LoseGold = 50;
@@ -120,12 +121,22 @@ namespace Server
             }
         }
 
-        /// <summary>Each client ends the introduction of every tank; the first turn starts after the last.</summary>
+        /// <summary>Each client ends the introduction of every tank; the first turn starts after the last, in the
+        /// battle's weather.</summary>
         public void introduceEnd(Tank t)
         {
             Battle b = t.battle;
-            if (++b.introduced == Humans(b).Count() * b.tanks.Count)
-                NextTurn(b);
+            if (++b.introduced != Humans(b).Count() * b.tanks.Count)
+                return;
+            bool snow = b.random.Next(2) == 1, fog = b.random.Next(2) == 1;
+            Console.WriteLine("server: the battle of table " + b.table.id + ": " + (snow ? "snow" : "no snow") + ", " + (fog ? "fog" : "no fog"));
+            foreach (Tank x in b.tanks)
+            {
+                x.Set("snow", snow ? 1f : 0f);
+                x.Set("enableSnow", (byte)(snow ? 1 : 0));
+                x.Set("enableFog", (byte)(fog ? 1 : 0));
+            }
+            NextTurn(b);
         }
 
         void NextTurn(Battle b)

@@ -16,7 +16,7 @@ namespace Server
         // tank's next turn, as it is for the next shot; a battle has at most one pillar of each kind, which
         // stands for the turn it rose in and the two after; the wind pillar first throws bullets the way the
         // wind blows, then turns about each turn. Snow and fog are the tanks' enableSnow / enableFog
-        // properties; the stand-in never sets them.
+        // properties, drawn for each battle (BattleArea).
         const uint Fire = 1, Wind = 2, Done = 0, Refused = 1;
         const int PillarTurns = 3;
 

@@ -90,11 +90,14 @@ public class SkillTests
     /// <summary>One second of both hosts of a duel.</summary>
     static string Second(GameHost a, GameHost b) => a.Wait(1) + b.Wait(1);
 
-    /// <summary>The wind of the player's battle, for this turn.</summary>
+    /// <summary>The wind of the player's battle, for this turn, and no snow.</summary>
     static void Calm(GameRun run, string device, float wind = 0)
     {
         foreach (BattleArea.Tank t in Tank(run, device).battle.tanks)
+        {
             t.Set("wind", wind);
+            t.Set("enableSnow", (byte)0);
+        }
     }
 
     static string Fire(GameHost h, float seconds)
@@ -214,9 +217,13 @@ public class SkillTests
 
         GameHost eve = Practice(run, 4, device: "eve");                               // Falcon: its cloud shell lets out a poison cloud
         MyTurn(eve);
-        Tank(run, "eve").Set("enableSnow", (byte)1);
+        bool snow = (byte)Tank(run, "eve").props["enableSnow"] == 1;                  // as the battle drew it, then the other way
+        string stopped = "castSkillItem: Comburent or PoisonCloud " + Tank(run, "eve").id + " 404";
         eve.Go("click bt_maingun");
-        Assert.Contains("castSkillItem: Comburent or PoisonCloud " + Tank(run, "eve").id + " 404", Fire(eve, 1.6f) + eve.Wait(3));
+        Assert.Equal(snow, (Fire(eve, 1.6f) + eve.Wait(3)).Contains(stopped));        // snow stops the cloud
+        Tank(run, "eve").Set("enableSnow", (byte)(snow ? 0 : 1));
+        MyTurn(eve);                                                                  // the cloud shell still chosen
+        Assert.Equal(!snow, (Fire(eve, 1.6f) + eve.Wait(3)).Contains(stopped));
     }
 
     [Fact]
