@@ -318,7 +318,6 @@ namespace Server
             t.Call("onExitGame", (uint)t.id);
             t.left = true;
             server.GiveBack(t.account);
-            server.Area<FriendArea>().StateChanged(t.account);
             if (Humans(b).Any())
                 return;
             foreach (Tank x in b.tanks)

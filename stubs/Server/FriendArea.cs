@@ -21,6 +21,12 @@ namespace Server
             StateChanged(a);
         }
 
+        /// <summary>Out of a battle (or a watch): his friends learn where he is now.</summary>
+        public override void onBack(Account a)
+        {
+            StateChanged(a);
+        }
+
         public override void onLogout(Account a)
         {
             Notify(a, "onNotifyFriendOnOff", a.dbid, Offline);
@@ -105,7 +111,8 @@ namespace Server
                 rooms.Refresh(t);
         }
 
-        /// <summary>From RoomArea and BattleArea: the player sat at a table or left it, or went into a battle or left it.</summary>
+        /// <summary>From RoomArea and BattleArea: the player sat at a table or left it, or went into a battle (and
+        /// out of it, onBack).</summary>
         internal void StateChanged(Account a)
         {
             Notify(a, "onNotifyFriendOnOff", a.dbid, State(a));
