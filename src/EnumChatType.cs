@@ -7,5 +7,5 @@ public enum EnumChatType {
 	EnumChatType_Room,
 	EnumChatType_Game,
 	EnumChatType_Team,
-	EnumChatType_AllServer,		// 全服
+	EnumChatType_AllServer = EnumChatType_Game,		// 全服
 }

@@ -184,10 +184,12 @@ public class FriendTests
     }
 
     [Fact]
-    public void J19_battle_chat_to_the_team_and_to_all_and_J17_add_from_the_result_rows()
+    public void J19_battle_chat_to_the_team_and_to_all_and_the_watcher_and_J17_add_from_the_result_rows()
     {
         using var run = new GameRun();
         var (ann, ben, carl) = FriendsAndCarl(run);
+        Player(run, "dan", "Dan");
+        GameHost dan = LogIn(run, "dan");
         Room(ann);
         ben.Go("click bt_quickenter");
         carl.Go("click bt_quickenter");
@@ -203,14 +205,22 @@ public class FriendTests
         Assert.Contains("Text \"Team\"", ann.WaitFor("bt_channeltype"));      // Ann has a teammate, Carl none
         Assert.Contains("Text \"All\"", carl.WaitFor("bt_channeltype"));
         ben.WaitFor("bt_channeltype");
+        dan.Go("click bt_search");                                   // Dan watches
+        dan.Go("type input_field " + t.id);
+        dan.Go("click RoomInputPanel(Clone)/img_bg/bt_ok");
+        dan.WaitFor("Watch");
+        dan.Go("click bt_ready");
+        dan.WaitFor("bg_watch_title");
 
-        ann.Go("type GameChatPanel/input_chat go left");             // the team channel: Ben, not Carl
+        ann.Go("type GameChatPanel/input_chat go left");             // the team channel: Ben, not Carl nor the watcher
         Assert.DoesNotContain("<color=#5A5959>go left", ben.WaitFor("go left"));   // the team style, not the hall's
-        Assert.DoesNotContain("go left", carl.Screen());
+        Assert.DoesNotContain("go left", carl.Screen() + dan.Screen());
         Assert.Single(Regex.Matches(ann.Screen(), "go left"));   // no echo of one's own line
-        carl.Go("type GameChatPanel/input_chat good luck");          // all: both of the other camp
-        Assert.Contains("<color=#5A5959>good luck", ann.WaitFor("good luck"));
+        carl.Go("type GameChatPanel/input_chat good luck");          // all: both of the other camp and the watcher
+        Assert.DoesNotContain("<color=#5A5959>good luck", ann.WaitFor("good luck"));   // drawn as team lines are
         ben.WaitFor("good luck");
+        dan.WaitFor("good luck");
+        Assert.DoesNotContain("good luck", ann.Wait(8) + ann.Screen());           // and fading as they do
 
         for (int i = 0; i < 30 && Regex.IsMatch(carl.Screen(), @"bt_quit[^\n]*\[disabled\]"); i++)
             foreach (GameHost h in new[] { ann, ben, carl }) h.Wait(1);             // till the introduction is over
