@@ -55,7 +55,7 @@ public class FriendTests
         ann.Go("click bt_friend");
         ann.Wait(1);
 
-        AddByCode(ann, "12345");                                   // the panel refuses a wrong length and one's own code
+        AddByCode(ann, "10000000B");                               // a number field: it keeps 8 digits, a wrong length; and one's own code
         ann.WaitFor("Please enter a 9-digit ID.");
         ann.Go("click MsgboxPanel/img_bg/bt_ok");
         AddByCode(ann, "100000001");

@@ -182,7 +182,9 @@ public class RoomTests
         bob.Go("click bg_room_pew/bt_close");
         bob.WaitFor("bt_quickenter");
 
-        Search(bob, 42);                                              // after the room panel has loaded: its first showing closes boxes
+        bob.Go("click bt_search");                                    // after the room panel has loaded: its first showing closes boxes
+        bob.Go("type input_field 4a2");                               // a number field: it keeps 42
+        bob.Go("click " + Input + "bt_ok");
         bob.WaitFor("Room not found.");
     }
 

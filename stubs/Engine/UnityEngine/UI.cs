@@ -231,6 +231,14 @@ namespace UnityEngine.UI
             {
                 string v = value ?? "";
                 if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (contentType == ContentType.IntegerNumber)
+                {
+                    // As Unity's integer validation: the digits, and a minus only as the first character.
+                    string digits = "";
+                    foreach (char c in v)
+                        if (char.IsAsciiDigit(c) || (c == '-' && digits.Length == 0)) digits += c;
+                    v = digits;
+                }
                 if (v == m_Text) return;
                 m_Text = v;
                 if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', v.Length) : v;
