@@ -293,6 +293,7 @@ public class RoomTests
         Assert.Contains("bt_ok [disabled]", picker);
         ann.Go("click tank_item2");
         picker = ann.Wait(0.5f) + ann.Screen();
+        Assert.Equal(2, Regex.Matches(picker, "img_select").Count);   // the marks of the chosen tank and camp
         Assert.DoesNotContain("img_tank_lock", picker);
         Assert.DoesNotContain("bt_ok [disabled]", picker);
         ann.Go("click img_camp2");
