@@ -16,6 +16,7 @@ public class GuideTests
         h.Do("click Guide_TextPanel_EN(Clone)"); // the tip sits on the practice room
         h.WaitFor("Press Ready");
         h.Do("click bt_ready");
+        Assert.Contains("开始加载场景 Desert", h.Wait(1)); // the practice room's map 2
         h.WaitFor("guide_power_mark");
         h.Do("press bt_power");
         h.Wait(1.5f);
