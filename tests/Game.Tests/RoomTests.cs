@@ -182,7 +182,9 @@ public class RoomTests
         bob.Go("click bg_room_pew/bt_close");
         bob.WaitFor("bt_quickenter");
 
-        Search(bob, 42);                                              // after the room panel has loaded: its first showing closes boxes
+        bob.Go("click bt_search");                                    // after the room panel has loaded: its first showing closes boxes
+        bob.Go("type input_field 4a2");                               // a number field: it keeps 42
+        bob.Go("click " + Input + "bt_ok");
         bob.WaitFor("Room not found.");
     }
 
@@ -291,6 +293,7 @@ public class RoomTests
         Assert.Contains("bt_ok [disabled]", picker);
         ann.Go("click tank_item2");
         picker = ann.Wait(0.5f) + ann.Screen();
+        Assert.Equal(2, Regex.Matches(picker, "img_select").Count);   // the marks of the chosen tank and camp
         Assert.DoesNotContain("img_tank_lock", picker);
         Assert.DoesNotContain("bt_ok [disabled]", picker);
         ann.Go("click img_camp2");
