@@ -129,7 +129,7 @@ namespace Server
         /// <summary>The chest of the next StarRewardTable row, once the streak has its wins; the stars
         /// then count towards the next chest. The client reads the chest's row from questconfig as the reward
         /// call comes (the chests claimed so far, + 1), so the client's questconfig counts the chest only a
-        /// moment later, in a frame after the one that handled the call.</summary>
+        /// moment later, in a frame after the one that handled the call; upDailyContinuWins then redraws its stars.</summary>
         public void dailyContinueWinReward(Account a)
         {
             JsonData quest = Quest(a);
@@ -143,7 +143,11 @@ namespace Server
             // No onNotifyCash: the client shows the new diamonds when its diamond animation ends.
             a.Set("cash", (ulong)a.props["cash"] + (ulong)(int)rows[claims]["rewardNum"]);
             a.Call("onGetDailyContinuWinReward");
-            server.AddTimer(ChestCounted, () => a.Set("questconfig", a.props["questconfig"]));
+            server.AddTimer(ChestCounted, () =>
+            {
+                a.Set("questconfig", a.props["questconfig"]);
+                a.Call("upDailyContinuWins");
+            });
         }
 
         /// <summary>Spends the level's exp on the next level and pays the level's reward, as the client offers it:
@@ -203,6 +207,7 @@ namespace Server
             quest["continuewintimes"] = 0;
             quest["continuewinrewards"] = 0;
             a.Set("questconfig", quest.ToJson());
+            a.Call("upDailyContinuWins");
             List<int[]> tasks = new List<int[]>();
             while (tasks.Count < DailyTasks && Deal(a, tasks)) { }
             SaveTasks(a, tasks);

@@ -185,6 +185,7 @@ public class HallTests
         string s = h.Screen();
         Shows(s, "bar_diamond/Text", "\"40\"");                      // the third chest's 30, counted up to
         Assert.DoesNotContain("DailyTaskChestTips", s);
+        Assert.DoesNotContain("<star>", s);                           // no lit star: all chests claimed
         Assert.Equal(40UL, a.props["cash"]);
 
         h.Do("click bar_taskreward");
