@@ -21,19 +21,23 @@ namespace Server
         const int PillarTurns = 3;
 
         class Pillar { public V3 pos; public int turnsLeft; public bool forward; }
-        class State { public uint id; public int turnsLeft; }
+        public class State { public uint id; public int turnsLeft; }
 
-        readonly Dictionary<Tank, List<State>> states = new Dictionary<Tank, List<State>>();
+        public readonly Dictionary<Tank, List<State>> states = new Dictionary<Tank, List<State>>();
         /// <summary>The tank whose turn it is, by battle: its turn ends as the next begins.</summary>
         readonly Dictionary<Battle, Tank> inTurn = new Dictionary<Battle, Tank>();
         readonly Dictionary<Battle, Dictionary<uint, Pillar>> pillars = new Dictionary<Battle, Dictionary<uint, Pillar>>();
         /// <summary>The tanks each region has had inside, with the states it gave them while they stay (null: none now).</summary>
         readonly Dictionary<ulong, Dictionary<Tank, List<State>>> regions = new Dictionary<ulong, Dictionary<Tank, List<State>>>();
+        /// <summary>The skillStateTrigger words counted: a tank, the skill, the battle's turn (Battle.turns).</summary>
+        readonly HashSet<(Tank, uint, int)> told = new HashSet<(Tank, uint, int)>();
 
-        /// <summary>A skill that only adds states (SkillDataBaseTable status), or a bullet in a fire pillar.</summary>
+        /// <summary>A skill that only adds states (SkillDataBaseTable status), or a bullet in a fire pillar: every
+        /// client that sees the bullet tells, so the first word of each tank's skill in a turn counts.</summary>
         public void skillStateTrigger(Tank t, uint skillID)
         {
-            AddStates(t, skillID);
+            if (told.Add((t, skillID, t.battle.turns)))
+                AddStates(t, skillID);
         }
 
         /// <summary>From BattleArea.calHurt: a hit by a skill with states (the laser's frost) gives them to

@@ -181,11 +181,22 @@ public class SkillTests
     public void J40_wind_snow_and_the_fire_and_wind_pillars_act_on_bullets()
     {
         using var run = new GameRun();
-        var (ann, bob) = Duel(run);
+        var (ann, bob) = Duel(run, 3);                                                // Ann in Mammoth: its heavy shell raises a fire pillar
         Calm(run, "ann", -2.5f);                                                      // a head wind, full to the left
+        GameHost fay = Hall(run, "fay");                                              // and Fay watches
+        fay.Go("click bt_search");
+        fay.Go("type input_field " + TableOf(run, "ann").id);
+        fay.Go("click RoomInputPanel(Clone)/img_bg/bt_ok");
+        fay.WaitFor("Watch");
+        fay.Go("click bt_ready");
+        fay.WaitFor("bg_watch_title");
         ann.Wait(0.5f);
         Assert.Contains("sl_wind_l [0.00]", ann.Screen());
         Fire(ann, 1.6f);                                                              // the shot that hits without wind
+        ann.Wait(2);                                                                  // where it falls a fire pillar rises, which the
+        Second(bob, fay);                                                             // shell, still falling on Bob's and Fay's screens,
+        Second(bob, fay);                                                             // crosses: both tell, Ann is blessed once
+        Assert.Single(run.server.Area<SkillArea>().states[Tank(run, "ann")], s => s.id == 3);
         Turn(bob, ann);                                                               // the shot is gone
         Assert.InRange(LastCraterX(run, "ann"), 0f, 4f);                             // falls short of Bob at 6.5
         Assert.Equal(1000f, Tank(run, "bob").props["hp"]);
