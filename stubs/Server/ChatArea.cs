@@ -20,12 +20,12 @@ namespace Server
                 x.client.controlled.Call("onReciveChat", chatType, (uint)e.id, a.dbid, sender, content, audio);
         }
 
-        /// <summary>A line in a battle to every player's tank in it and to its watchers, or, on channel 1 (the
+        /// <summary>A line in a battle to its entities, every player's tank and its watchers, or, on channel 1 (the
         /// client's team channel), to the tanks of the sender's camp; the sender's client drops its own line.</summary>
         public void sendChatInGame(BattleArea.Tank e, ulong senddbid, int id, uint chatType, string sender, string content, string audio)
         {
-            var watchers = server.entities.Values.OfType<BattleArea.Tank>().Where(w => w.battle == e.battle && (uint)w.props["isWatchC"] == 1);
-            foreach (BattleArea.Tank t in e.battle.tanks.Concat(watchers).Where(t => !t.ai && (chatType != 1 || (byte)t.props["camp"] == (byte)e.props["camp"])))
+            foreach (BattleArea.Tank t in server.entities.Values.OfType<BattleArea.Tank>().Where(t => t.battle == e.battle && !t.ai
+                && (chatType != 1 || (byte)t.props["camp"] == (byte)e.props["camp"])))
                 t.Call("onRecvChatInGame", senddbid, (uint)id, chatType, sender, content, audio);
         }
     }
