@@ -64,6 +64,11 @@ public class ScrollPanels : MonoBehaviour
 		canvasGroup = gameObject.AddComponent<CanvasGroup>();
 	}
 
+	void OnEnable()
+	{
+		registerTouch();
+	}
+
 	void OnDisable()
 	{
 		removeTouch();
@@ -137,7 +142,7 @@ public class ScrollPanels : MonoBehaviour
 		showSideContainer(index);
 	
 		// Inner ScrollRects and raycasts stay off while paging, so child lists do not scroll too.
-		// The tween completion turns them back on.
+		// The tween completion turns them back on, or onTouchUp when snap is off.
 		setEnableScrollRect(index, false);
 
 		if (onDragStart != null)
@@ -192,9 +197,10 @@ public class ScrollPanels : MonoBehaviour
 		{
 			if (index < panelCount - 1)
 			{
-				// The page advances only if the last frame moved more than swipeDelta. Otherwise
-				// it snaps back to the nearest page.
-				if (-gesture.deltaPosition.x > swipeDelta)
+				// The page advances only if the last frame moved more than swipeDelta and the
+				// content has not passed half a page yet (then index is the next page already).
+				// Otherwise it snaps back to the nearest page.
+				if (-gesture.deltaPosition.x > swipeDelta && -rectTrans.localPosition.x > index * panelOffset)
 				{
 					index = index + 1;
 					moveInternal(index);
@@ -213,7 +219,7 @@ public class ScrollPanels : MonoBehaviour
 		{
 			if (index > 0)
 			{
-				if (gesture.deltaPosition.x > swipeDelta)
+				if (gesture.deltaPosition.x > swipeDelta && -rectTrans.localPosition.x < index * panelOffset)
 				{
 					index = index - 1;
 					moveInternal(index);
@@ -236,16 +242,19 @@ public class ScrollPanels : MonoBehaviour
 
 	private void onTouchUp(Gesture gesture)
 	{
-		// State is always reset here. A snap runs only if the touch ended while still Swiping,
-		// meaning no SwipeEnd snapped first.
+		// State is always reset here. A snap runs only if the touch ended while a swipe had
+		// started or was still Swiping, meaning no SwipeEnd snapped first.
 		var tmpState = swipeState;
 		swipeState = SwipeStateType.NoSwipe;
 		if (!snap)
 		{
+			// No tween completes without a snap, so the lists and raycasts come back on here.
+			if (tmpState == SwipeStateType.SwipeStart || tmpState == SwipeStateType.Swiping)
+				setEnableScrollRect(getCurIndex(), true);
 			return;
 		}
 
-		if (tmpState != SwipeStateType.Swiping)
+		if (tmpState != SwipeStateType.Swiping && tmpState != SwipeStateType.SwipeStart)
 		{
 			return;
 		}
@@ -262,8 +271,6 @@ public class ScrollPanels : MonoBehaviour
 		EasyTouch.SetEnable2FingersGesture(false);
 		EasyTouch.SetUICompatibily(false);
 		EasyTouch.SetStationaryTolerance(0);
-
-		registerTouch();
 	}
 
 	private void initContainer()

@@ -74,6 +74,11 @@ public class HallTests
         Assert.DoesNotContain("bar_gold", h.Wait(1) + h.Screen());
         h.Do("swipe -600");
         Assert.Contains("bt_hall <btn_select>", h.Wait(1) + h.Screen());
+        // A swipe past half a page ends on the next page, not the one after it.
+        h.Do("swipe -800");
+        Assert.Contains("bt_shop <btn_select>", h.Wait(1) + h.Screen());
+        h.Do("swipe 800");
+        Assert.Contains("bt_hall <btn_select>", h.Wait(1) + h.Screen());
 
         // In a room, the player is ready on the hall page and free on the others.
         h.Do("click bt_quickenter");
