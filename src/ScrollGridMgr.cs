@@ -77,9 +77,6 @@ public class ScrollGridMgr : MonoBehaviour {
 
         scrollRect.onValueChanged.AddListener(onScrollValueChange);
 
-        // If reloadData runs before Start, this zeroes a cellsCount set earlier, so set it after
-        // initialization.
-        cellsCount = 0;
         _rows = 0;
 
         autoRelocate = false;
@@ -211,6 +208,7 @@ public class ScrollGridMgr : MonoBehaviour {
                 GameObject.Destroy(item.node);
             }
             cellsUsed.Clear();
+            indices.Clear();
         }
     }
 
@@ -239,7 +237,7 @@ public class ScrollGridMgr : MonoBehaviour {
         float newY = _rows * (this.cellsSize.y + this.spacing.y) - this.spacing.y;
         newY += paddingLT.y + paddingRB.y;
 
-        float newX = cols * (cellsSize.x + spacing.x) - spacing.x + paddingRB.x;
+        float newX = cols * (cellsSize.x + spacing.x) - spacing.x + paddingLT.x + paddingRB.x;
 
         this.setContainerSize(new Vector2(newX, newY));
 

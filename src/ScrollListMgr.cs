@@ -47,15 +47,12 @@ public class ScrollListMgr : MonoBehaviour
 	private void initData()
 	{
 		// Runs only once, because cellsUsed is null only before the first run. That first run
-		// zeroes cellsCount, cellsSize and autoRelocate, so anything assigned to them earlier is
-		// lost.
+		// resets autoRelocate, so a value assigned to it earlier is lost.
 		if (cellsUsed != null)
 			return;
 
 		scrollRect.onValueChanged.AddListener(onScrollValueChange);
 
-		cellsCount = 0;
-		cellsSize = new Vector2();
 		autoRelocate = false;
 		autoRelocateSpeed = AUTO_RELOCATE_SPPED;
 		cellsUsed = new List<ScrollListCell>();
@@ -169,6 +166,7 @@ public class ScrollListMgr : MonoBehaviour
                 UnityEngine.Object.Destroy(cell.node);
             }
             cellsUsed.Clear();
+            indices.Clear();
         }
     }
 
@@ -196,9 +194,9 @@ public class ScrollListMgr : MonoBehaviour
             setContainerSize(new Vector2(x, height));
             for (int i = 0; i < cellsCount; i++)
             {
-                // Cell i sits at i*(size+spacing) - spacing + paddingLT.x. With 110 per step and
-                // padding 20: cell 0 is at 10, cell 1 at 120.
-                x = i * (cellsSize.x + spacing.x) - spacing.x + paddingLT.x;
+                // Cell i sits at i*(size+spacing) + paddingLT.x. With 110 per step and padding
+                // 20: cell 0 is at 20, cell 1 at 130.
+                x = i * (cellsSize.x + spacing.x) + paddingLT.x;
                 positions.Add(x);
             }
         }
