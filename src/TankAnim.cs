@@ -39,7 +39,7 @@ public class TankAnim : MonoBehaviour {
 
     private SkeletonAnimation skeletonAnimation;
     /// <summary>
-    /// Set by Die and never cleared here, so after death every later animation request is ignored.
+    /// Set by Die and cleared by Relive; in between every animation request is ignored.
     /// </summary>
     private bool forbidPlay = false;
     /// <summary>
@@ -166,6 +166,7 @@ public class TankAnim : MonoBehaviour {
 
     public void Relive()
     {
+        forbidPlay = false;
         playIdle();
     }
 
