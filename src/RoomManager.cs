@@ -76,6 +76,11 @@ public class RoomManager : MonoBehaviour
     private bool isSceneLoaded = false;
 
     /// <summary>
+    /// 已开始场景启动
+    /// </summary>
+    private bool isSceneStarted = false;
+
+    /// <summary>
     /// 未进入场景的玩家数量
     /// </summary>
     public int leftPlayerNum = 0;
@@ -129,6 +134,7 @@ public class RoomManager : MonoBehaviour
         isGameOver = false;
         spawnedTankList.Clear();
         isSceneLoaded = false;
+        isSceneStarted = false;
         // Clearing the reconnect flag here means a fresh game always spawns tanks instead of
         // rebinding existing ones.
         isReconnectSucceed = false;
@@ -226,7 +232,13 @@ public class RoomManager : MonoBehaviour
         if (entity == null)
             return;
 
-        if (isReconnectSucceed)
+        if (isReconnectSucceed && (uint) entity.getDefinedProperty("isWatchC") == 1)
+        {
+            // A watcher has no tank to rebind; it only takes its pending slot.
+            if (--leftPlayerNum <= 0)
+                isReconnectSucceed = false;
+        }
+        else if (isReconnectSucceed)
         {
             // During reconnect the existing controller is reused, so the entity id must already be
             // in players or this lookup throws.
@@ -351,10 +363,11 @@ public class RoomManager : MonoBehaviour
 
         leftPlayerNum--;
 
-        // Only the spawn that drops the pending count to zero or below starts scene start-up;
-        // several reaching it would start it more than once.
-        if (leftPlayerNum <= 0)
+        // The first spawn that drops the pending count to zero or below starts scene start-up, once
+        // a battle: a tank that leaves and enters again later does not start it anew.
+        if (leftPlayerNum <= 0 && !isSceneStarted)
         {
+            isSceneStarted = true;
             StartCoroutine(sceneLoaded());
         }
 
