@@ -180,10 +180,10 @@ public class CameraController : MonoBehaviour
 			{
 				KBEngine.Event.fireIn("introduceEnd", list[i]);
 			}
-			
-			// 全局广播介绍完毕消息
-			KBEngine.Event.fireOut("introduceEnd");
 		}
+			
+		// 全局广播介绍完毕消息
+		KBEngine.Event.fireOut("introduceEnd");
 	}
 	
 	// 每个轮次开始时候的镜头
@@ -468,10 +468,10 @@ public class CameraController : MonoBehaviour
 		
 		if(RoomManager.instance != null)
 		{
-			// Actions whose target is gone are skipped.
+			// Actions whose target is gone, a destroyed component too (it equals null), are skipped.
 			foreach(Action action in RoomManager.instance.updateBackGround)
 			{
-				if(action != null && action.Target != null)
+				if(action != null && action.Target != null && !action.Target.Equals(null))
 					action();
 			}
 		}
