@@ -56,7 +56,8 @@ public class Player : MonoBehaviour
     void Awake()
     {
         // Events are registered in Awake rather than Start, so handlers may run before Start has
-        // cached meshRender and miniMapIcon.
+        // cached meshRender; miniMapIcon, which they set, is found here.
+        miniMapIcon = this.transform.FindChild("body/minimap").gameObject;
         KBEngine.Event.registerOut("onAddState", this, "onAddState");
         KBEngine.Event.registerOut("onRemoveState", this, "onRemoveState");
         KBEngine.Event.registerOut("onRefreshEnableFog", this, "onRefreshEnableFog");
@@ -70,8 +71,6 @@ public class Player : MonoBehaviour
         animator = GetComponent<TankAnim>();
         tankArrow = GetComponent<TankArrow>();
         tankCastSkill = GetComponent<CastSkill>();
-
-        miniMapIcon = this.transform.FindChild("body/minimap").gameObject;
 
         meshRender = transform.FindChild("body/tankAnim").GetComponent<MeshRenderer>();
     }
@@ -454,8 +453,8 @@ public class Player : MonoBehaviour
         string prefabName = "Prefabs/Effect/StateEffect/"+effect+".prefab";
         ResourceLoader res = new ResourceLoader(prefabName, typeof(GameObject));
 
-        // After this yield the tank may have died or the state may already be removed; the checks
-        // above are not repeated.
+        // After this yield the tank may have died or the state may already be removed; a
+        // persistent effect checks that again below.
         yield return res;
         GameObject o = (GameObject)res.resource;
         o.SetActive(false);
@@ -475,10 +474,11 @@ public class Player : MonoBehaviour
         else
         {
             GameObject value;
-            if (stateEffectDict.TryGetValue(stateID,out value))
+            if (stateEffectDict.TryGetValue(stateID,out value) || tankController.isDie || !tankController.tankEntity.tankStateList.Contains(stateID))
             {
-                // Same state already has a live effect, so the new load is dropped. The loaded
-                // object o is not destroyed on this path.
+                // Same state already has a live effect, or the tank died or lost the state while
+                // the prefab loaded, so the new load is dropped.
+                Destroy(o);
                 yield break;
             }
             GameObject effectObj = Instantiate(o) as GameObject;
