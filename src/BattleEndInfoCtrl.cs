@@ -648,7 +648,8 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 		refreshStar (score,downStar);
 
 
-		if (changeLevel) {
+		// A rise into a new medal keeps removeStar's unlit row with the reached star just lit.
+		if (changeLevel && downStar) {
 			showStar (score, downStar);
 		}
 		showStarEffect (score, downStar);
