@@ -225,7 +225,7 @@ public class Movable : MonoBehaviour {
 
     bool isSteep(Vector2 pos)
     {
-        if (Mathf.Abs(pos.y - transform.position.y) > 0.05f)
+        if (Mathf.Abs(pos.y - touchPos.y) > 0.05f)
         {
             return true;
         }

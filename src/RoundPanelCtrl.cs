@@ -95,8 +95,8 @@ public class RoundPanelCtrl : MonoBehaviour
         // The countdown runs only on this client's own turn.
         if (KBEngineApp.app.entity_id == id)
         {
-            countDownCorotine = StartCoroutine(startCountDown());
             showCountDown = true;
+            countDownCorotine = StartCoroutine(startCountDown());
         }
     }
 
