@@ -217,9 +217,9 @@ public class PlayerController : TankController
     }
 
     /// <summary>
-    /// Runs when a skill ends on this tank: fires the pending terminal skill after a short delay,
-    /// clears both IDs so it fires only once, and asks for the next turn after 2 seconds, or 4 when
-    /// a separate terminal skill follows.
+    /// Runs when a double skill's terminal skill (the last of its chain) ends on this tank: fires the
+    /// skill once more, its whole chain, after a short delay, clears both IDs so it fires only once,
+    /// and asks for the next turn after 2 seconds, or 4 when the chain has a separate terminal skill.
     /// </summary>
     public void onTerminalSkilll(int id, float releasePower)
     {
