@@ -421,6 +421,9 @@ public class BulletAction : MonoBehaviour
         }
         else
         {
+            // CheckHurt below reads the overlap list, so this hit fills it now instead of leaving
+            // the previous explosion's colliders there.
+            overlapAllCollider(skillID, pos, dir);
             cacheBulletDestroyInfo.playerID = playerID;
             cacheBulletDestroyInfo.skillID = skillID;
             cacheBulletDestroyInfo.bulletPos = pos;
