@@ -48,8 +48,9 @@ public class BulletVerticalDownPath : BulletPath
     {
         if (prefabName == string.Empty)
         {
-            // With no "perfab" parameter the bullet never starts falling, because startUpdate is
-            // only set after the effect.
+            // With no "perfab" parameter there is no effect to play; the bullet still shows and
+            // falls from its spawn height.
+            StartCoroutine(delayShowBullet());
             yield break;
         }
         prefabName = "Prefabs/Effect/SkillEffect/" + prefabName + ".prefab";
