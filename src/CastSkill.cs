@@ -484,33 +484,34 @@ public class CastSkill : MonoBehaviour
 
     public void castComposeSkill(uint skillID, Vector3 releasePos, Vector3 releaseDir, float releasePower, ulong ssid)
     {
-        // This must run before the cast: it fills the shared position and direction lists that
-        // castComposeSkillImp reads by index.
+        // This must run before the cast: it fills the shared position and direction lists, which
+        // this cast copies, since a nested or later compound cast refills them.
         prepareComposeSkill(skillID, releasePos, releaseDir);
+        List<Vector3> releasePosList = new List<Vector3>(composeSkillReleasePos);
+        List<Vector3> dirList = new List<Vector3>(composeSkillDirList);
 
         float delayTime = getComposeSkillDelayTime(skillID);
         if (delayTime == 0)
         {
-            castComposeSkillImp(skillID, releasePos, releasePower, ssid);
+            castComposeSkillImp(skillID, releasePos, releasePower, ssid, releasePosList, dirList);
         }
         else
         {
-            StartCoroutine(delayCastComposeSkill(skillID, releasePos, releasePower, delayTime, ssid));
+            StartCoroutine(delayCastComposeSkill(skillID, releasePos, releasePower, delayTime, ssid, releasePosList, dirList));
         }
     }
 
     IEnumerator delayCastComposeSkill(uint skillID, 
         Vector3 releasePos, 
         float releasePower, 
-        float delayTime, ulong ssid)
+        float delayTime, ulong ssid,
+        List<Vector3> releasePosList, List<Vector3> dirList)
     {
         yield return new WaitForSeconds(delayTime);
-        // The lists are read after the delay, so another compound cast during the wait would
-        // overwrite them.
-        castComposeSkillImp(skillID, releasePos, releasePower, ssid);
+        castComposeSkillImp(skillID, releasePos, releasePower, ssid, releasePosList, dirList);
     }
 
-    void castComposeSkillImp(uint skillID, Vector3 releasePos, float releasePower, ulong ssid)
+    void castComposeSkillImp(uint skillID, Vector3 releasePos, float releasePower, ulong ssid, List<Vector3> releasePosList, List<Vector3> dirList)
     {
         List<float> l_skill = getComposeSkillList(skillID);
         for (int i = 0; i < l_skill.Count; ++i)
@@ -520,19 +521,18 @@ public class CastSkill : MonoBehaviour
 
             if (isComposeSkill((uint)l_skill[i]))
             {
-                // Nested compound skills re-enter here and refill the shared lists with their own
-                // data.
+                // Nested compound skills re-enter here with their own copies of the shared lists.
                 castComposeSkill((uint)l_skill[i],
-                composeSkillReleasePos[i],
-                composeSkillDirList[i],
+                releasePosList[i],
+                dirList[i],
                 releasePower,
                 ssid2);
             }
             else
             {
                 castSkillImp((uint)l_skill[i],
-                    composeSkillReleasePos[i],
-                    composeSkillDirList[i],
+                    releasePosList[i],
+                    dirList[i],
                     releasePower,
                     ssid2);
             }
