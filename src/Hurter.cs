@@ -37,7 +37,7 @@ public class Hurter : MonoBehaviour {
         hurtObj = res.resource as GameObject;
     }
 
-    void onDestroy()
+    void OnDestroy()
     {
         KBEngine.Event.deregisterOut(this);
         if(hurtObj != null)
