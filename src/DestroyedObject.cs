@@ -235,6 +235,8 @@ public class DestroyedObject : MonoBehaviour {
 		texPos -= ((Vector2)transform.position);
 		texPos *= pixelsPerUnit;
 		texPos += spritePivot;
+		/// pivot是相对sprite矩形的，加上矩形在纹理中的起点
+		texPos += spriteRect.position;
 
 
 		return texPos;
@@ -247,6 +249,7 @@ public class DestroyedObject : MonoBehaviour {
 	private Vector2 texturePosToWorldPos(Vector2 texPos)
 	{
 		Vector2 worldPos = texPos;
+		worldPos -= spriteRect.position;
 		worldPos -= spritePivot;
 
 		worldPos /= pixelsPerUnit;
@@ -299,7 +302,7 @@ public class DestroyedObject : MonoBehaviour {
 		int xx = (int)(pos.x + 0.5f);
 		for(int yy = (int)(pos.y + 0.5f); yy >= 0; yy--)
 		{
-			if(texture.GetPixel(xx, yy).a > 0)
+			if(isValidPos(new Vector2(xx, yy)) && texture.GetPixel(xx, yy).a > 0)
 			{
 				return new Vector2(x, texturePosToWorldPos(new Vector2(xx, yy)).y);
 			}

@@ -195,6 +195,7 @@ namespace UnityEngine
             set { x = value.x - width / 2; y = value.y - height / 2; }
         }
         public Vector2 size { get { return new Vector2(width, height); } }
+        public Vector2 position { get { return new Vector2(x, y); } }
         public float xMin { get { return x; } }
         public float yMin { get { return y; } }
         public float xMax { get { return x + width; } }
