@@ -39,9 +39,10 @@ public class BulletWindPillarTrigger : MonoBehaviour
     //在风柱左右，使用这个函数推动子弹
     public void push(bool forward)
     {
-        // The direction is set before the info lookup, so it is kept even when the defaults are
-        // used.
+        // The direction and its velocity are set before the info lookup, so they are kept even when
+        // the defaults are used.
         flyDir = forward ? Vector2.right : Vector2.left;
+        initVelocity = flyDir * flyOutPower;
 
         WindPillarInfo wpi = GetComponent<WindPillarInfo>();
         if (wpi == null)
@@ -227,7 +228,11 @@ public class BulletWindPillarTrigger : MonoBehaviour
         foreach(KeyValuePair<ulong, stBullet> kv in objDict)
         {
             // Bullets that are still held are released when the pillar goes away; otherwise they
-            // would stay frozen with their normal path turned off.
+            // would stay frozen with their normal path turned off. Those already thrown out fly on.
+            if (delObjDict.ContainsKey(kv.Key) && delObjDict[kv.Key].hasFlyOut)
+            {
+                continue;
+            }
             flyOut(kv.Value.obj);
         }
     }
