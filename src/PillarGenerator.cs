@@ -40,6 +40,12 @@ public class PillarGenerator : MonoBehaviour {
                 {
                     return;
                 }
+                // A disable that came while loading leaves no pillar.
+                if (!enableFire)
+                {
+                    Destroy(go as GameObject);
+                    return;
+                }
                 fireObj = go as GameObject;
                 fireObj.AddComponent<BulletFirePillarTrigger>();
 
@@ -79,6 +85,12 @@ public class PillarGenerator : MonoBehaviour {
                 {
                     return;
                 }
+                // A disable that came while loading leaves no pillar.
+                if (!enableWind)
+                {
+                    Destroy(go as GameObject);
+                    return;
+                }
                 windObj = go as GameObject;
                 BulletWindPillarTrigger trigger = windObj.AddComponent<BulletWindPillarTrigger>();
                 trigger.push(forward);
@@ -89,8 +101,8 @@ public class PillarGenerator : MonoBehaviour {
         }
         else
         {
-            // A disable that arrives before the async load finishes finds windObj unset, and the
-            // loaded pillar is then kept.
+            // A disable that arrives before the async load finishes finds windObj unset; the load
+            // then drops the pillar.
             Destroy(windObj);
         }
     }
