@@ -204,7 +204,8 @@ public class Player : MonoBehaviour
 
     public int GetBulletType()
     {
-        return tankCastSkill.gunType;
+        // The control panel may ask in the frame the tank appears, before Start has cached tankCastSkill.
+        return GetComponent<CastSkill>().gunType;
     }
 
     /// <summary>

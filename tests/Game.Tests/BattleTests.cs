@@ -231,6 +231,10 @@ public class BattleTests
         h.Go("click bt_close");
         h.WaitFor("bt_ready");                                                        // back in the hall, in the room
         Assert.Equal((90, 10u, 50UL), ((int)a.props["score"], (uint)a.props["exp"], (ulong)a.props["money"]));
+        h.Go("click bt_ready");                                                       // again, with the tank's prefab loaded
+        h.WaitFor("bt_ensure");
+        h.Go("click bt_ensure");
+        MyTurn(h);
     }
 
     [Fact]
