@@ -82,8 +82,7 @@ public class FriendChatCtrl : ChatCtrlBase
     protected override void OnDisable()
     {
         base.OnDisable();
-        // Throws if nothing subscribed to closeEvent.
-        closeEvent();
+        if (closeEvent != null) closeEvent();
     }
 
     private void updateChatContent()
@@ -134,8 +133,8 @@ public class FriendChatCtrl : ChatCtrlBase
 
 
 
-        // With First, an unknown friendID throws rather than producing null.
-        friendDataInfo? firendInfo = ChatManager.instance.getFriendInfo().First(a => a.friendID == this.friendID);
+        // Lifted to nullable, so a friendID no longer in the friend list gives null.
+        friendDataInfo? firendInfo = ChatManager.instance.getFriendInfo().Where(a => a.friendID == this.friendID).Cast<friendDataInfo?>().FirstOrDefault();
         // State 0 means offline; a local notice is added and nothing goes to the server.
         if (firendInfo == null || firendInfo.Value.state == 0)//如果不在线[需要显示离线信息]
         {

@@ -152,6 +152,13 @@ public class FriendTests
         ann.WaitFor("Friends (0/1)");
         ann.Go("type FriendChatPanel/input_chat still there?");
         Assert.Contains("<color=#EA5D4AFF>Ben is offline.</color>", ann.Screen());
+        ann.Go("click bt_del_friend");                              // a friend just removed, before the list's refresh closes the chat
+        ann.Go("click friend_infoitem/bt_del");
+        ann.WaitFor("Remove Ben from your friends?");
+        ann.Go("click MsgboxPanel/img_bg/bt_ok");
+        ann.Go("type FriendChatPanel/input_chat bye");
+        string chat = ann.Screen();
+        Assert.Contains("input_chat [input \"\"]", chat.Substring(chat.IndexOf("FriendChatPanel")));   // handled as offline, nothing sent
     }
 
     [Fact]
