@@ -504,13 +504,13 @@ public class ShopPanelCtrl : MonoBehaviour
         int curOwnerCount = ownerTankList.Count;
         updateOwnerTank();
         bool bUpdate = (curOwnerCount != ownerTankList.Count) ? true : false;
-        // With hiding on, the cell count is the listed tanks minus the owned ones. For example, 10
-        // listed and 3 owned gives 7 cells.
+        // With hiding on, the cell count is the listed tanks minus the owned ones among them. For
+        // example, 10 listed and 3 of them owned gives 7 cells; an owned tank that is not listed
+        // takes no cell away.
         int itemCount = (this.bHideBuyTank)
-            ? tankIDList.Count - ownerTankList.Count
+            ? tankIDList.Count - tankIDList.Count(isOwnerTank)
             : tankIDList.Count;
-        // The clamp keeps cellsCount from going negative when the owned count is larger than the
-        // listed count.
+        // The clamp keeps cellsCount from going negative.
         if (itemCount < 0)
         {
             itemCount = 0;

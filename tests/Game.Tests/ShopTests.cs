@@ -19,6 +19,7 @@ public class ShopTests
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
         a.props["cash"] = 500UL;
+        a.data["tanks"] = new List<object> { new Dictionary<string, object> { { "tankDBID", 1UL }, { "tankID", 9u } } };   // one the shop does not sell
         GameHost h = Shop(run, "dev1");
         Assert.Contains("img_name <tank4_name>", h.Screen());         // every tank of the table shows
         h.Do("click shop_tank_cell(Clone)#1");                        // Thunder, 100 diamonds
@@ -37,6 +38,7 @@ public class ShopTests
         h.Do("click toggle_hide");                                    // Hornet, 200, is first now
         h.Wait(1);
         Assert.Contains("txt_price \"<color=#FF0000FF>200</color>\"", h.Screen());
+        Assert.Contains("img_name <tank3_name>", h.Screen());          // Mammoth too: the unsold tank hides no cell
         h.Do("click shop_tank_cell(Clone)#1");
         h.Wait(1);
         h.Do("click shop_tank_attr/img_bg/bt_ok");
