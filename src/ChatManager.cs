@@ -69,7 +69,7 @@ public class ChatManager : MonoBehaviour
 				// Matches only when no listed word starts at any character and none ends before
 				// it, so checkHasDirty reads a failed match as "contains a bad word".
 				string regex = "^((?!"+dirtyContent+").(?<!" +dirtyContent + "))*$";
-				checkDirtyRegex = new Regex(regex);
+				checkDirtyRegex = new Regex(regex, RegexOptions.IgnoreCase);
 
 				var replace = dirtyContent;
 				// Words are joined raw, so regex metacharacters in the word file act as regex
@@ -88,9 +88,7 @@ public class ChatManager : MonoBehaviour
 	
 	public void clearData()
 	{
-		// Only clears unread private messages whose sender DBID is 0; other unread entries stay in
-		// unviewChats.
-		removeUnviewChat(EnumChatType.EnumChatType_p2p, 0);
+		unviewChats.Clear();
 		chats.Clear();
 		foreach (KeyValuePair<ulong, List<chatDataInfo>> pair in chatP2Ps)
 		{
@@ -485,8 +483,8 @@ public class ChatManager : MonoBehaviour
 			if(KBEngineApp.app.player()==null)
 				return isenable;
 
-			// If the player cannot afford every saved item, auto-buy is switched off and a message
-			// box is shown.
+			// If the player cannot afford the saved items that are to be bought again, auto-buy is
+			// switched off and a message box is shown.
 			ulong playerMoney = (ulong)KBEngineApp.app.player().getDefinedProperty("money");
 			if(playerMoney < money)
 			{
