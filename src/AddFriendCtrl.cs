@@ -40,16 +40,15 @@ public class AddFriendCtrl : MonoBehaviour {
         // Empty input just closes the panel without a message.
         if (inputFriendText.text.Length > 0)
         {
-            // Only nine-character codes are accepted; a wrong length shows an error and closes the
-            // panel.
-            if (inputFriendText.text.Length != 9)
+            // Only nine-character codes that read as a number are accepted; anything else shows an
+            // error and closes the panel.
+            UInt64 _friendId;
+            if (inputFriendText.text.Length != 9 || !UInt64.TryParse(inputFriendText.text, out _friendId))
             {
                 MsgboxManager.instance.setMsgboxInfo(LocalUtil.getText("Common.Sure"), LocalUtil.getText("Common.Tip"), LocalUtil.getText("Firend.ErrorFriendID"), null, null);
                 onAddFriendCancel();
                 return;
             }
-            // Length alone is checked, so non-digit input of nine characters makes Parse throw.
-            UInt64 _friendId= UInt64.Parse(inputFriendText.text);
             // Adding yourself shows a tip but keeps the panel open for another try.
             if (_friendId == ChatManager.instance.showID)
             {

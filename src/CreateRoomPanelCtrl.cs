@@ -157,7 +157,7 @@ public class CreateRoomPanelCtrl : MonoBehaviour
             tbScoreHigh = 99999;
         }
         string tbPwd = transform.Find("bg_notice/input_pwd").GetComponent<InputField>().text;
-        string tbName = roomNameTxt.text.Trim();
+        string tbName = transform.Find("bg_notice/room_name").GetComponent<InputField>().text.Trim();
         string worldName = LocalUtil.getText("Room.Room", string.Empty);
         if (tbName.Length == 0 || worldName.Equals(tbName))
         {

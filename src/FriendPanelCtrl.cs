@@ -361,7 +361,7 @@ public class FriendPanelCtrl : MonoBehaviour
 
     public void updateFriendList()
     {
-        // Read before setCurSelectedItem(null), because getCurChatID depends on curSelectedItem.
+        // Kept to select the row of the open chat again once the list is rebuilt.
         ulong curChatID = getCurChatID();
         setCurSelectedItem(null);
         foreach (var i in curFriendInfoItemList)
@@ -516,8 +516,9 @@ public class FriendPanelCtrl : MonoBehaviour
 
     ulong getCurChatID()
     {
-        // Returns 0 when no chat is open; friend IDs shown here are taken to be above 0.
-        return friendChatCtrl && friendChatCtrl.gameObject.activeInHierarchy && curSelectedItem != null ? curSelectedItem.id : 0;
+        // Returns 0 when no chat is open; friend IDs shown here are taken to be above 0. Read from
+        // the chat itself, since updateFriendList clears the selection before it fills the rows.
+        return friendChatCtrl && friendChatCtrl.gameObject.activeInHierarchy ? friendChatCtrl.friendID : 0;
     }
     void updateDeleteFriendState()
     {
@@ -630,7 +631,7 @@ public class FriendPanelCtrl : MonoBehaviour
         ulong playerID = item.id;
         // The nullable type lets FirstOrDefault return null when the friend is not found, so a
         // removed friend shows no dialog.
-        friendDataInfo? info = ChatManager.instance.getFriendInfo().FirstOrDefault(a => a.friendID == playerID);
+        friendDataInfo? info = ChatManager.instance.getFriendInfo().Where(a => a.friendID == playerID).Cast<friendDataInfo?>().FirstOrDefault();
         if(info == null)
         {
             return;

@@ -290,7 +290,7 @@ public class HallPanelCtrl : MonoBehaviour
         string tPrompt = string.Empty;
         // roomListData is a struct, so the lookup is lifted to nullable. Without that, a missing
         // id would give a default entry instead of null.
-        roomListData? enterRommData = roomInfoList.FirstOrDefault((roomListData a) => a.id == id);
+        roomListData? enterRommData = roomInfoList.Where((roomListData a) => a.id == id).Cast<roomListData?>().FirstOrDefault();
         if (enterRommData == null)
         {
             print("enterRommData is null");
@@ -547,7 +547,11 @@ public class HallPanelCtrl : MonoBehaviour
             return;
         }
 
-        int id = int.Parse(args2);
+        int id;
+        if (!int.TryParse(args2, out id))
+        {
+            return;
+        }
         KBEngine.Event.fireIn("searchTable", id);
         StartCoroutine(afterMsgEnterTable());
     }

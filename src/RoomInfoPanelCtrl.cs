@@ -1022,10 +1022,13 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		{
 			ResourceHelper.instance.getTankAnim(strPrefab, subGo =>
 			{
-				// Checked again when the load finishes, since several loads may be in flight and
-				// an earlier one may already have placed this prefab.
-				if(go.transform.FindChild(strPrefab) != null)
-				return;
+				// Checked again when the load finishes, since several loads may be in flight: an
+				// earlier one may already have placed this prefab, or another tank is selected now.
+				if(go.transform.FindChild(strPrefab) != null || tankid != selectTankID)
+				{
+					Destroy(subGo);
+					return;
+				}
 
 				while (go.transform.childCount > 0)
 				{

@@ -41,8 +41,8 @@ public class SelectMapCtrl : MonoBehaviour
         ResourceLoader.loadUIResource("Main/Map_item", (GameObject go) =>
         {
             // If the picker was closed before loading finished, the loaded object is discarded and
-            // the list is built on the next enable.
-            if (!gameObject.activeInHierarchy)
+            // the list is built on the next enable; so is a second load once the first built it.
+            if (!gameObject.activeInHierarchy || itemList != null)
             {
                 Destroy(go);
                 return;

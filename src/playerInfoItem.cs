@@ -284,7 +284,7 @@ public class playerInfoItem : MonoBehaviour
 			GameObject.DestroyImmediate(tankTrans.GetChild(0).gameObject);
 		}
 
-		if(tankID == 0)
+		if(tankID <= 0)
 		{
 			GameObject go = GameObject.Instantiate(randomTankObj) as GameObject;
 			go.transform.name = randomTankObj.name;
@@ -297,9 +297,10 @@ public class playerInfoItem : MonoBehaviour
 		{
 			ResourceHelper.instance.getTankAnim(animStr, (go)=> {
 				// Checked again inside the callback because another load for this seat may have
-				// finished in the meantime.
-				if(tankTrans.FindChild(animStr) != null)
+				// finished in the meantime, or the seat may hold another tank or none by now.
+				if(tankTrans.FindChild(animStr) != null || curPlayerID <= 0 || curData.tankID != tankID)
 				{
+					GameObject.Destroy(go);
 					return;
 				}
 
@@ -345,9 +346,10 @@ public class playerInfoItem : MonoBehaviour
 		else
 		{
 			// StartCoroutine fails on an inactive object, so the countdown only starts while the
-			// card is shown.
+			// card is shown. A refresh restarts it, so only one countdown runs.
 			if(this.gameObject.activeInHierarchy)
 			{
+				StopAllCoroutines();
 				StartCoroutine(startInviteCount());
 			}
 			if(!inviteObj.activeInHierarchy)
@@ -470,7 +472,7 @@ public class playerInfoItem : MonoBehaviour
 		Image bgImg = this.transform.FindChild("img_bg").GetComponent<Image>();
 		// The background resets only while it still shows the waiting sprite, so a seat already
 		// filled keeps its own background.
-		if(bgImg != null && bgImg.sprite.name == spritePlayerWaitFriend.name)
+		if(bgImg != null && bgImg.sprite != null && bgImg.sprite.name == spritePlayerWaitFriend.name)
 		{
 			bgImg.sprite = spritePlayerNormal;
 		}
