@@ -297,6 +297,11 @@ public class LevelUpgradeCtrl : MonoBehaviour
     int getExp(uint level)
     {
         object obj = getTableObject(level);
+        // A level with no row counts as 1 exp, as on the main panel's bar, so the bar shows full.
+        if(obj == null)
+        {
+            return 1;
+        }
         return ((LevelRewardDataInfo)obj).exp;
     }
 

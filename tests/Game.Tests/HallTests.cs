@@ -216,6 +216,8 @@ public class HallTests
         s = h.Wait(1) + h.Screen();
         Shows(s, "LevelUpgradePanel/bg/expText", "\"1000/1000\"");
         Assert.Null(Line(s, "LevelUpgradePanel/bg/upgrade"));
+        a.Set("level", 11u);                                          // a level with no row still shows
+        Shows(h.Wait(1) + h.Screen(), "LevelUpgradePanel/bg/level", "\"11\"");
     }
 
     [Fact]
