@@ -75,10 +75,10 @@ public class ModifyNameCtrlPanel : MonoBehaviour
 	}
 
 	void Update() {
-		// Key 1 sends the raw input text with none of the checks in onModifyNameClick.
-		if (Input.GetKeyDown(KeyCode.Alpha1))
+		// Key 1 outside the input field sends the name as the ok button does, through its checks.
+		if (Input.GetKeyDown(KeyCode.Alpha1) && !inputName.isFocused)
 		{
-			KBEngine.Event.fireIn("setName", inputName.text);
+			onModifyNameClick(null);
 		}
 	}
 }

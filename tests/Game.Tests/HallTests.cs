@@ -256,6 +256,10 @@ public class HallTests
             Assert.Contains(bad[1], h.Wait(0.5f) + h.Screen());
             h.Do("click bt_ok");
         }
+        h.Do("type GuideModifyName/bg/InputField a:b");              // key 1 sends the name as ok does
+        h.Do("key Alpha1");
+        Assert.Contains("not allowed", h.Wait(0.5f) + h.Screen());
+        h.Do("click bt_ok");
         h.Do("type GuideModifyName/bg/InputField Rookie");
         h.Do("click GuideModifyName/bg/ok");
         string s = h.Wait(1) + h.Screen();
