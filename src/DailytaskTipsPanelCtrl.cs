@@ -159,8 +159,10 @@ public class DailytaskTipsPanelCtrl : MonoBehaviour
 
     public void onBtnClose()
     {
-        // Clearing the login flag marks the reminder as seen for this session.
+        // Clearing the login flag marks the reminder as seen for this session. Hidden at once, so a
+        // message box held back while it showed (MsgboxManager.checkShowAble) shows now.
         TaskInfoMgr.Instance.setLoginFlag(false);
+        gameObject.SetActive(false);
         Destroy(gameObject);
     }
 }

@@ -90,9 +90,9 @@ public class MsgboxManager : MonoBehaviour
     public void setMsgboxCountDown(uint count, UnityAction cbFinish = null)
     {
         if (count > 0) {
-            // Before the panel has ever been shown, the countdown and its start time are stored so
-            // the time already spent can be taken off later.
-            if (!createPenelFinish || msgboxPanel == null) {
+            // Before the panel has ever been shown, or while it is hidden, the countdown and its start
+            // time are stored so the time already spent can be taken off later.
+            if (!createPenelFinish || msgboxPanel == null || !msgboxPanel.gameObject.activeInHierarchy) {
                 countDown = count;
                 cbTimeFinish = cbFinish;
                 msgGenerateTime = Time.time;

@@ -184,6 +184,27 @@ public class FriendTests
     }
 
     [Fact]
+    public void J16_an_invite_that_comes_under_the_task_reminder_counts_down_once_it_is_closed()
+    {
+        using var run = new GameRun();
+        Player(run, "ann", "Ann").data["friends"] = new List<object> { 100000002UL };
+        Player(run, "ben", "Ben").data["friends"] = new List<object> { 100000001UL };
+        GameHost ann = LogIn(run, "ann"), ben = run.Host("ben");
+        ben.LogIn("ben", "nope");                                    // the box has shown once: Retry
+        ben.WaitFor("Retry");
+        ben.Go("click bt_cancle");
+        ben.Tourist();
+        ben.WaitFor("DailytaskTipsPanel");
+        Room(ann);
+        ann.Go("click bt_inviteFriend");
+        ann.Wait(1);
+        ann.Go("click friend_infoitem/bt_view");
+        ben.Wait(2);                                                 // the invite comes under the reminder
+        ben.Go("click DailytaskTipsPanel");
+        Assert.Matches("txt_title \"Tip: 1\\ds\"", ben.WaitFor("Ann invites you to a battle."));
+    }
+
+    [Fact]
     public void J19_battle_chat_to_the_team_and_to_all_and_the_watcher_and_J17_add_from_the_result_rows()
     {
         using var run = new GameRun();
