@@ -8,7 +8,7 @@ public class BlurBackground : MonoBehaviour
 
     private void Awake()
     {
-        // May still be null if the main panel does not exist yet; OnEnable tries again.
+        // May still be null if the main panel does not exist yet; OnEnable waits for it.
         mainPanelCtrl = UIManager.instance.getPanelInMain<MainPanelCtrl>();
     }
 
@@ -16,7 +16,9 @@ public class BlurBackground : MonoBehaviour
     {
 		if(mainPanelCtrl == null)
 		{
-			mainPanelCtrl = UIManager.instance.getPanelInMain<MainPanelCtrl>();
+			// Waits for the main panel, then turns the blur on.
+			StartCoroutine(enableBlurBackgroundAsync());
+			return;
 		}
 		
         enableBlurBackground(true);
