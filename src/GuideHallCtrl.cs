@@ -23,11 +23,17 @@ public class GuideHallCtrl : MonoBehaviour
 
     /// <summary>
     /// Finds the room list in Awake so it exists before Start calls addGuideTable, which parents
-    /// the practice room under it.
+    /// the practice room under it, and the create-room button before OnEnable listens to it.
     /// </summary>
     private void Awake() 
     {
         roomListObj = transform.Find("bg_room/room_list").gameObject;
+        createRoomBtn = transform.Find("bg_room/bt_createroom").GetComponent<Button>();
+    }
+
+    void OnEnable()
+    {
+        createRoomBtn.onClick.AddListener(createGuideRoom);
     }
 
     void Start () 
@@ -35,9 +41,6 @@ public class GuideHallCtrl : MonoBehaviour
         // Delayed by half a second; loadRoomPanel returns early if a room panel is already held or
         // already present in the base UI root, so the panel is never created twice.
         Invoke("loadRoomPanel", 0.5f);
-
-        createRoomBtn = transform.Find("bg_room/bt_createroom").GetComponent<Button>();
-        createRoomBtn.onClick.AddListener(createGuideRoom);
 
         if(GuideSectionManager.instance.showPracticeRoom)
         {
@@ -66,7 +69,7 @@ public class GuideHallCtrl : MonoBehaviour
 
     void OnDisable()
     {
-        // Removes the listener added in Start so a disabled hall does not keep opening the
+        // Removes the listener added in OnEnable so a disabled hall does not keep opening the
         // create-room panel.
         createRoomBtn.onClick.RemoveListener(createGuideRoom);
     }
