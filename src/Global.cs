@@ -33,7 +33,7 @@ public class Global : MonoBehaviour
 
         UnityEngine.Object[] objs = GameObject.FindObjectsOfType(typeof(GameObject));
 		foreach (GameObject go in objs) {
-			if (!go.GetComponent<Camera>() && !go.transform.parent) {
+			if (!go.transform.parent) {
 				//做这些操作是为了device的sdk调用camera相关的逻辑，如果杀掉此camera的物体的话，sdk会抛exception
 				UnityEngine.Object.DontDestroyOnLoad(go);
 			}

@@ -6,10 +6,11 @@ using UnityEngine.UI;
 static class Scenes
 {
     /// <summary>The first scene: camera and the Global object with its GlobalConfig. Global keeps every
-    /// root object of this scene for good, so the UI roots belong to each later scene instead.</summary>
+    /// root object of this scene for good, so the UI roots belong to each later scene instead, and its
+    /// camera (kept for the device's SDK) is no MainCamera: Camera.main is the camera of the scene.</summary>
     public static void BuildBoot(string serverIP, int serverPort, LanguageType language, bool published)
     {
-        Camera();
+        Camera().tag = "Untagged";
         var global = new GameObject("Global");
         global.SetActive(false);
         GlobalConfig config = global.AddComponent<GlobalConfig>();
