@@ -13,7 +13,6 @@ public class MoneyAnimMgr : MonoBehaviour
     /// </summary>
     private static MoneyAnimMgr m_instance = null;
 
-    private GameObject moneyPrefab;
     public static MoneyAnimMgr Instance
     {
         get
@@ -36,21 +35,16 @@ public class MoneyAnimMgr : MonoBehaviour
     }
 
     private List<GameObject> objList = new List<GameObject>();
-    private List<ulong> addNumList = new List<ulong>();
     /// <summary>
     /// A zero total returns before any state is touched, so no icons spawn and the finish callback
-    /// never fires.
+    /// never fires. Each burst keeps its own data, so a burst started while another is still
+    /// loading or spawning leaves that one alone.
     /// </summary>
     public void setAnimData(Vector3 stPos, Vector3 destPos, uint sumNum, int iconType = 0)
     {
         if (sumNum == 0)
             return;
 
-        startPos = stPos;
-        endPos = destPos;
-        addSum = sumNum;
-        imageType = iconType;
-        addNumList.Clear();
         objList.Clear();
         // The callback is cleared here, so setFInishCallback must be called after setAnimData, not
         // before.
@@ -58,9 +52,7 @@ public class MoneyAnimMgr : MonoBehaviour
 
         ResourceLoader.loadUIResource("Main/ImgDiamond", (GameObject go) =>
         {            
-            moneyPrefab = go;
-
-            StartCoroutine(startProcessAnim());
+            StartCoroutine(startProcessAnim(go, stPos, destPos, sumNum, iconType));
         });
     }
 
@@ -95,13 +87,9 @@ public class MoneyAnimMgr : MonoBehaviour
             KBEngine.Event.fireOut("eventDiamondUpdate");
         }
     }
-    private int imageType = 0;
-    private Vector3 startPos;
-    private Vector3 endPos;
-    private uint addSum;
-
-    private IEnumerator startProcessAnim()
+    private IEnumerator startProcessAnim(GameObject moneyPrefab, Vector3 startPos, Vector3 endPos, uint addSum, int imageType)
     {
+        List<ulong> addNumList = new List<ulong>();
         yield return new WaitForSeconds(0.1f);
         if (moneyPrefab == null)
         {
@@ -124,9 +112,9 @@ public class MoneyAnimMgr : MonoBehaviour
         if (moneyPrefab == null)
             yield break;
 
-        // Fills addNumList and sets destroyAnimNum, so this must run before the spawn loop reads
+        // Fills addNumList and adds to destroyAnimNum, so this must run before the spawn loop reads
         // the list.
-        calcAnimNum();
+        calcAnimNum(addNumList, addSum, imageType);
 
         Vector2 stPos = new Vector2();
         stPos.x = startPos.x;
@@ -170,7 +158,7 @@ public class MoneyAnimMgr : MonoBehaviour
 
 
     //计算动态创建粒子数量
-    private void calcAnimNum()
+    private void calcAnimNum(List<ulong> addNumList, uint addSum, int imageType)
     {
         // Splits the total into maxCnt chunks, and the last chunk takes the remainder. For 25:
         // perCnt 4, five chunks of 4 and a last chunk of 5. Below 10 there are always 5 chunks,
@@ -216,7 +204,8 @@ public class MoneyAnimMgr : MonoBehaviour
         }
 
         addNumList.Add(sumNum);
-        // Each icon lowers this through addDestoryNum, and the finish runs when it reaches zero.
-        destroyAnimNum = addNumList.Count;
+        // Each icon lowers this through addDestoryNum, and the finish runs when it reaches zero,
+        // once the icons of every burst have landed.
+        destroyAnimNum += addNumList.Count;
     }
 }

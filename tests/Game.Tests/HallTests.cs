@@ -171,6 +171,26 @@ public class HallTests
     }
 
     [Fact]
+    public void J26_two_task_rewards_claimed_at_once_fly_their_own_diamonds()
+    {
+        using var run = new GameRun();
+        var a = run.Returning("dev1");
+        a.data["tasks"] = ((string)a.data["tasks"]).Replace("1:1:0", "1:1:3").Replace("2:2:0", "2:2:2");
+        GameHost h = run.Host("dev1");
+        h.Tourist();
+        h.WaitFor("bt_daily");                                        // no task left to do: no reminder
+        h.Do("click bt_daily");
+        h.Wait(1);
+        h.Do("click DailyTaskItem0");
+        h.Do("click DailyTaskItem1");
+        int most = 0;
+        for (int i = 0; i < 15; i++)                                  // the icons under tip
+            most = System.Math.Max(most, (h.Wait(0.1f) + h.Screen()).Split("\n    ImgDiamond").Length - 1);
+        Assert.Equal(12, most);                                       // 10 and 20 in six icons each
+        Shows(h.Wait(2) + h.Screen(), "bar_diamond/Text", "\"30\"");
+    }
+
+    [Fact]
     public void J27_three_wins_open_the_last_chest_once()
     {
         using var run = new GameRun();
