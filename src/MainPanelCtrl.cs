@@ -116,11 +116,19 @@ public class MainPanelCtrl : MonoBehaviour{
 
     void OnDestroy()
     {
-        // The swipe pages live under the base UI root, not under this object, so they have to be
-        // destroyed here.
+        // The swipe pages, the background and the blur live under the base UI root, not under this
+        // object, so they have to be destroyed here.
         if (scrollPanels)
         {
             GameObject.Destroy(scrollPanels.gameObject);
+        }
+        if (bg)
+        {
+            GameObject.Destroy(bg);
+        }
+        if (blurBGGO)
+        {
+            GameObject.Destroy(blurBGGO);
         }
         // Removes every KBEngine listener added in initEvents, so no events reach a destroyed
         // panel.
