@@ -99,8 +99,13 @@ public class MainPanelCtrl : MonoBehaviour{
     void OnDisable()
     {
         // Stops the star reward and ready-state coroutines, so they never finish while the panel
-        // is disabled.
+        // is disabled; a star reward cut short takes its popup and blur away at once.
         StopAllCoroutines();
+        if (starAnimObj != null && starAnimObj.activeSelf)
+        {
+            Destroy(starAnimObj);
+            enableBlurBG(false);
+        }
     }
 
     void Update()
