@@ -94,10 +94,11 @@ public class DailytaskPanelCtrl : MonoBehaviour
                 continue;
             }
             int dailyId = taskData.taskID;
-            // A task missing from the table is skipped without advancing index, so the next task
-            // fills this slot.
+            // A task missing from the table hides its slot, as a missing task does.
             if (!dictDaily.ContainsKey(dailyId))
             {
+                taskObj.gameObject.SetActive(false);
+                index++;
                 continue;
             }
             object dailyObj;

@@ -66,16 +66,18 @@ public class DailytaskTipsPanelCtrl : MonoBehaviour
                 break;
             }
             int dailyId = taskData.taskID;
-            // As in the daily panel, skipped tasks leave their slot for the next task, so unfilled
-            // trailing slots keep old content.
+            // As in the daily panel, a task missing from the table hides its slot.
             if (!dictDaily.ContainsKey(dailyId))
             {
+                taskItemBGObj.transform.GetChild(index).gameObject.SetActive(false);
+                index++;
                 continue;
             }
             object dailyObj;
             dictDaily.TryGetValue(dailyId, out dailyObj);
             DailyTaskDataInfo dailyData = (DailyTaskDataInfo)dailyObj;
             Transform taskObj = taskItemBGObj.transform.GetChild(index);
+            taskObj.gameObject.SetActive(true);
             taskObj.GetComponent<Button>().onClick.RemoveAllListeners();
             taskObj.GetComponent<Button>().onClick.AddListener(onBtnClose);
             taskObj.FindChild("txt_tank").GetComponent<Text>().text = dailyData.name;
