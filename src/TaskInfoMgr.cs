@@ -231,8 +231,8 @@ public class TaskInfoMgr : MonoBehaviour
         int unfinish = 0;
         foreach (DailyTaskData task in dailyTaskList)
         {
-            // A task is unfinished when its count differs from the target.
-            unfinish += task.finishNum != task.needNum ? 1 : 0;
+            // A task is unfinished while its count is below the target.
+            unfinish += task.finishNum < task.needNum ? 1 : 0;
         }
 
         return unfinish;
