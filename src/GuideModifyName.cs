@@ -15,6 +15,11 @@ public class GuideModifyName : GuideBase
 	    KBEngine.Event.registerOut("loadUIEnd", this, "loadUIEnd");
 	}
 
+    void OnDestroy()
+    {
+        KBEngine.Event.deregisterOut(this);
+    }
+
     public void loadUIEnd(string uiName)
     {
         if (uiName.Contains("GuideModifyName") == true)
