@@ -39,6 +39,8 @@ public class RankPanelCtrl : MonoBehaviour
     float lastUpdatePersonTime = 0;
     float lastUpdateFriendTime = 0;
     int lastFriendsNum = 0;
+    // The score icon each cell's image last asked for.
+    Dictionary<Image, string> scoreIconNames = new Dictionary<Image, string>();
 
     Button allBtn;
     Button friendBtn;
@@ -294,13 +296,15 @@ public class RankPanelCtrl : MonoBehaviour
         Image imgScore = node.transform.FindChild("bg_score/img_score").GetComponent<Image>();
 
         string strName = ResourceHelper.instance.getNameByScoreNum(info.score);
-        // The icon loads asynchronously. A recycled cell can get the sprite after it has been
-        // reused for another row.
+        // The icon loads asynchronously; a cell recycled for another row meanwhile keeps the icon
+        // of its latest row.
+        scoreIconNames[imgScore] = strName;
         if (imgScore.sprite == null || imgScore.sprite.name != strName)
         {
             ResourceHelper.instance.getScoreIcon(info.score, (Sprite sp) =>
             {
-                imgScore.sprite = sp;
+                if (scoreIconNames[imgScore] == strName)
+                    imgScore.sprite = sp;
             });
         }
 
@@ -312,8 +316,9 @@ public class RankPanelCtrl : MonoBehaviour
         RankInfo info = PlayerInfoMgr.Instance.getRankSelf(curRankType.Value);
         GameObject objFlag = itemSelfObj.transform.FindChild("bg_ranking").gameObject;
         int order = info.order;
-        objFlag.SetActive(order < 4);           //只有前三适用
-        if (order < 4)
+        // An unranked player's order is 0: no medal.
+        objFlag.SetActive(order > 0 && order < 4);           //只有前三适用
+        if (order > 0 && order < 4)
             objFlag.GetComponent<Image>().sprite = getOrderFlag(order);
 
         // Orders start at 1, so order 1 maps to index 0. An order of 0 gives -1.
