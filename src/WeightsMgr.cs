@@ -79,9 +79,8 @@ public class WeightsMgr:MonoBehaviour
             // last check.
             yield return new WaitForSeconds(60 * 3);
 
-            // Because || short-circuits, when prefab updates the asset bundle update waits until
-            // the next tick.
-            isConfigChanged |= ((prefab != null && prefab.tryUpdate()) || (assetBundle != null && assetBundle.tryUpdate()));
+            // | (not ||) re-ranks the asset bundles too when the prefabs changed.
+            isConfigChanged |= ((prefab != null && prefab.tryUpdate()) | (assetBundle != null && assetBundle.tryUpdate()));
         }
     }
 
