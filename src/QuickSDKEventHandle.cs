@@ -75,7 +75,7 @@ public class QuickSDKEventHandle : QuickSDKListener
         {
             return;
         }
-        hasCreate = true;
+        hasCreate |= isCreateRole;
         GameRoleInfo roleInfo = new GameRoleInfo();
         roleInfo.serverName = GlobalConfig.instance.debugServerName;; //区服名
         roleInfo.serverID = GlobalConfig.instance.debugServer.ToString(); //区服id
