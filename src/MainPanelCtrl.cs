@@ -99,8 +99,13 @@ public class MainPanelCtrl : MonoBehaviour{
     void OnDisable()
     {
         // Stops the star reward and ready-state coroutines, so they never finish while the panel
-        // is disabled.
+        // is disabled; a star reward cut short takes its popup and blur away at once.
         StopAllCoroutines();
+        if (starAnimObj != null && starAnimObj.activeSelf)
+        {
+            Destroy(starAnimObj);
+            enableBlurBG(false);
+        }
     }
 
     void Update()
@@ -116,11 +121,19 @@ public class MainPanelCtrl : MonoBehaviour{
 
     void OnDestroy()
     {
-        // The swipe pages live under the base UI root, not under this object, so they have to be
-        // destroyed here.
+        // The swipe pages, the background and the blur live under the base UI root, not under this
+        // object, so they have to be destroyed here.
         if (scrollPanels)
         {
             GameObject.Destroy(scrollPanels.gameObject);
+        }
+        if (bg)
+        {
+            GameObject.Destroy(bg);
+        }
+        if (blurBGGO)
+        {
+            GameObject.Destroy(blurBGGO);
         }
         // Removes every KBEngine listener added in initEvents, so no events reach a destroyed
         // panel.
