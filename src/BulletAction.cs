@@ -662,10 +662,10 @@ public class BulletAction : MonoBehaviour
                 Hurter hurter = controller.GetComponent<Hurter>();
                 if (hurter != null)
                 {
-                    // args1 holds distances and args2 holds player IDs. They are filled together,
-                    // so index i in both lists refers to the same target.
-                    List<object> args1 = new List<object>();
-                    List<object> args2 = new List<object>();
+                    // hurtLengthList holds distances and sufferList holds player IDs. They are
+                    // filled together, so index i in both lists refers to the same target.
+                    List<object> hurtLengthList = new List<object>();
+                    List<object> sufferList = new List<object>();
                     foreach (Collider2D item in colliderList)
                     {
                         Hurter targetHurt = item.GetComponentInParent<Hurter>();
@@ -674,14 +674,14 @@ public class BulletAction : MonoBehaviour
                             continue;
                         }
                         UInt32 playerID = (UInt32)targetHurt.GetComponent<Player>().playerID;
-                        args2.Add(playerID);
+                        sufferList.Add(playerID);
                         // The distance is measured from the impact point to the target's hurt
                         // transform and is used for the damage calculation.
                         float targetDistance = ((Vector3)pos - targetHurt.hurtTrans.position).magnitude;
-                        args1.Add(targetDistance);
+                        hurtLengthList.Add(targetDistance);
 
                     }
-                    hurter.onCalHurt(this, skillID, args1, args2);
+                    hurter.onCalHurt(this, skillID, hurtLengthList, sufferList);
                 }
             }
         }
