@@ -28,14 +28,6 @@ public class BulletAction : MonoBehaviour
 
     private bool hasFireEvent;
     private bool hadCollidered;
-    struct CacheBulletDestroyInfo
-    {
-        public Int32 playerID;
-        public UInt32 skillID;
-        public Vector3 bulletPos;
-        public Vector3 dir;
-        public float releasePower;
-    }
 
     private CacheBulletDestroyInfo cacheBulletDestroyInfo;
     [HideInInspector]
