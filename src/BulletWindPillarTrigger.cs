@@ -86,9 +86,9 @@ public class BulletWindPillarTrigger : MonoBehaviour
             bp.enabled = false;
         }
 
-        GameObject go2 = t.gameObject;
+        GameObject bulletObj = t.gameObject;
         //子弹轨迹停止
-        bp = go2.GetComponent<BulletPath>();
+        bp = bulletObj.GetComponent<BulletPath>();
         if (bp != null)
         {
             bp.enabled = false;
@@ -172,12 +172,12 @@ public class BulletWindPillarTrigger : MonoBehaviour
                 continue;
             }
 
-            stBullet v1 = kv.Value;
+            stBullet bullet = kv.Value;
             // This runs only once per bullet; hasFlyOut stops later frames from relaunching it.
-            flyOut(v1.obj);
-            stBullet v2 = kv.Value;
-            v2.hasFlyOut = true;
-            flyOutObjDict.Add(kv.Key, v2);
+            flyOut(bullet.obj);
+            stBullet flyOutBullet = kv.Value;
+            flyOutBullet.hasFlyOut = true;
+            flyOutObjDict.Add(kv.Key, flyOutBullet);
         }
 
         foreach (KeyValuePair<ulong, stBullet> kv in flyOutObjDict)
@@ -263,12 +263,12 @@ public class BulletWindPillarTrigger : MonoBehaviour
             pp.enabled = true;
         }
 
-        BulletChangePath cp2 = go.GetComponent<BulletChangePath>();
-        if (cp2 != null)
+        BulletChangePath chp = go.GetComponent<BulletChangePath>();
+        if (chp != null)
         {
             //传入初始状态值
-            cp2.pushPathData(initVelocity, cp2.tankCastSkill, cp2.skillData, flyOutPower);
-            cp2.enabled = true;
+            chp.pushPathData(initVelocity, chp.tankCastSkill, chp.skillData, flyOutPower);
+            chp.enabled = true;
         }
     }
 }
