@@ -135,7 +135,7 @@ public class CastSkill : MonoBehaviour
     //设置瞄准角度
     private void adjustGunAngle(bool add)
     {
-        angleState = 0;
+        angleState = AngleState.AngleState_Nothing;
         if (add)
         {
             if (gunAngle < MaxGunAngle)
@@ -963,7 +963,7 @@ public class CastSkill : MonoBehaviour
             // Retried every frame until the tank attributes give a non-zero max angle.
             init = initGunAnglePointer();
         }
-        if (angleState != 0)
+        if (angleState != AngleState.AngleState_Nothing)
         {
             updateEjectAngle();
         }
