@@ -517,7 +517,7 @@ public class CastSkill : MonoBehaviour
         for (int i = 0; i < l_skill.Count; ++i)
         {
             // Each child gets its own follow ID so its bullet can be looked up separately.
-            ulong ssid2 = generateFollowSSID(ssid);
+            ulong followSSID = generateFollowSSID(ssid);
 
             if (isComposeSkill((uint)l_skill[i]))
             {
@@ -526,7 +526,7 @@ public class CastSkill : MonoBehaviour
                 releasePosList[i],
                 dirList[i],
                 releasePower,
-                ssid2);
+                followSSID);
             }
             else
             {
@@ -534,7 +534,7 @@ public class CastSkill : MonoBehaviour
                     releasePosList[i],
                     dirList[i],
                     releasePower,
-                    ssid2);
+                    followSSID);
             }
         }
     }
@@ -845,11 +845,11 @@ public class CastSkill : MonoBehaviour
                 path = pathObj.AddComponent<BulletParabolaPath>();
                 // The harmonic track combines two paths: a parabola on the parent and a harmonic
                 // motion on the bullet itself.
-                BulletPath path2 = bullet.AddComponent<BulletHarmonicPath>();
-                if (path2 != null)
+                BulletPath harmonicPath = bullet.AddComponent<BulletHarmonicPath>();
+                if (harmonicPath != null)
                 {
                     Vector2 initForce = releaseDir * releasePower;
-                    path2.pushPathData(initForce, this, skillData, releasePower);
+                    harmonicPath.pushPathData(initForce, this, skillData, releasePower);
                 }
                 
             }
