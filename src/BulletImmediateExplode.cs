@@ -142,9 +142,9 @@ public class BulletImmediateExplode : BulletAction
         // position could not be calculated.
         if (bulletPath.flyDir == Vector2.right)
             return;
-        for (int trPos = 0; trPos < detectPointCount; trPos++)
+        for (int i = 0; i < detectPointCount; i++)
         {
-            Vector3 current = detectPoints[trPos].position;
+            Vector3 current = detectPoints[i].position;
             if (detectedObject.isTouch(current))
             {
                 Vector2 touchPosition = detectedObject.calculateExplodePosition(transform.position, bulletPath.flyDir);
@@ -153,7 +153,7 @@ public class BulletImmediateExplode : BulletAction
                 return;
             }
 
-            Vector3 backup = backupDetectPointPositions[trPos];
+            Vector3 backup = backupDetectPointPositions[i];
             // Tests the segment each point moved along this step, so a fast bullet cannot jump
             // over thin terrain.
             Vector2? touchResult = detectedObject.tryGetTouchPosition(backup, current);
