@@ -41,8 +41,8 @@ public class BulletFreeFallPath:MonoBehaviour
             backupPos = Vector2.zero;
             // Starts half a unit below the object so the cast does not begin inside the object's
             // own collider.
-            Vector2 sence = (Vector2)transform.position + new Vector2(0, -0.5f);
-            RaycastHit2D[] hits = Physics2D.RaycastAll(sence, new Vector2(0, -1), 1000, 1 << LayerMask.NameToLayer("Terrian"));
+            Vector2 rayStart = (Vector2)transform.position + new Vector2(0, -0.5f);
+            RaycastHit2D[] hits = Physics2D.RaycastAll(rayStart, new Vector2(0, -1), 1000, 1 << LayerMask.NameToLayer("Terrian"));
             foreach (RaycastHit2D hit in hits)
             {
                 if (hit.collider == null||hit.collider.GetComponent<DestroyedObject>()==null)
