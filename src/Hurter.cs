@@ -84,18 +84,18 @@ public class Hurter : MonoBehaviour {
             return;
         }
 
-        GameObject gameObject = Instantiate(hurtObj, hurtTrans.position, Quaternion.Euler(0f, 0f, 0f)) as GameObject;
-        if(gameObject == null)
+        GameObject flutterObj = Instantiate(hurtObj, hurtTrans.position, Quaternion.Euler(0f, 0f, 0f)) as GameObject;
+        if(flutterObj == null)
         {
             return;
         }
 
-        gameObject.SetActive(true);
+        flutterObj.SetActive(true);
 
         // Each hit gets its own instance of the prefab, which is cleaned up by AutoDestroy, so
         // overlapping hits show separate numbers.
-        HurtFlutter hurtFlutter = gameObject.AddComponent<HurtFlutter>();
+        HurtFlutter hurtFlutter = flutterObj.AddComponent<HurtFlutter>();
         hurtFlutter.showFlutter(sub, hp, critical, attackID, sufferID);
-        gameObject.AddComponent<AutoDestroy>();
+        flutterObj.AddComponent<AutoDestroy>();
     }
 }
