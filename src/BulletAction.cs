@@ -760,8 +760,7 @@ public class BulletAction : MonoBehaviour
         // so the midpoint of the base lands on pos. With pos = (0,0), dir = (1,0), length 1 and
         // angle 30, the vertices are about (0.966,0), (0,0.259) and (0,-0.259).
         float catheti = triangleLen * Mathf.Abs(Mathf.Cos(triangleAngle / 180f * 3.1415f * 0.5f));
-        Vector2 firstVertex = pos;
-        firstVertex = pos + dir * catheti;
+        Vector2 firstVertex = pos + dir * catheti;
         // Both legs start at the apex, point back along -dir and are turned by plus and minus half
         // the apex angle, so the triangle is symmetric about dir.
         Vector2 tempDir1 = Quaternion.Euler(0, 0, triangleAngle * 0.5f) * (-dir);

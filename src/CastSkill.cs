@@ -251,9 +251,7 @@ public class CastSkill : MonoBehaviour
         dict.TryGetValue(tankID, out o);
         TankDataInfo tdi = (TankDataInfo)o;
 
-		float angle = isMaxGun ? tdi.maxGunAngle : tdi.minGunAngle;
-        
-		return angle;
+		return isMaxGun ? tdi.maxGunAngle : tdi.minGunAngle;
     }
 
     //获取点击间隔触发的改变速度
@@ -363,8 +361,7 @@ public class CastSkill : MonoBehaviour
         // 16 bits left for follow IDs. For example player 3, counter 2 gives 3<<48 | 2<<16.
         ulong ssid = ((ulong)player.playerID) << 48;
         skillSerialID += 1;
-        ulong ssid2 = ssid | (skillSerialID << 16);
-        return ssid2;
+        return ssid | (skillSerialID << 16);
     }
 
     public ulong generateFollowSSID(ulong perentSSID)
@@ -372,8 +369,7 @@ public class CastSkill : MonoBehaviour
         followSkillSerialID += 1;
         // The follow counter is never reset, so follow IDs keep increasing across casts. It is
         // added, not ORed, so a count past 65535 would carry into the main serial bits.
-        ulong ssid = perentSSID + followSkillSerialID;
-        return ssid;
+        return perentSSID + followSkillSerialID;
     }
 
     TankDataInfo getTankDataInfo()

@@ -87,8 +87,7 @@ public class SkillCache : MonoBehaviour
 
     IEnumerator getGameObject(string path,System.Action<GameObject> call)
     {
-        string prefabName = path;
-        ResourceLoader res = new ResourceLoader(prefabName,typeof(GameObject));
+        ResourceLoader res = new ResourceLoader(path,typeof(GameObject));
         // Waits for the loader only when the resource is not ready at once.
         if (res == null || res.resource == null)
         {

@@ -30,7 +30,6 @@ public class SpawnSpot : MonoBehaviour {
 		if(sideOrderSpot.childCount == 0){
 			return sideOrderSpot;
 		}
-		Transform sideOrderSeedSpot = sideOrderSpot.GetChild(seed % sideOrderSpot.childCount);
-		return sideOrderSeedSpot;
+		return sideOrderSpot.GetChild(seed % sideOrderSpot.childCount);
 	}
 }
