@@ -19,8 +19,8 @@ public class BulletChangePath : BulletPath
     {
         base.Start();
 
-        string flyEffect2 = "Prefabs/Effect/StateEffect/status_eff_17.prefab";
-        ResourceLoader.loadResource(flyEffect2, new Vector2() { x = 10000 }, Quaternion.identity, go =>
+        string effectPath = "Prefabs/Effect/StateEffect/status_eff_17.prefab";
+        ResourceLoader.loadResource(effectPath, new Vector2() { x = 10000 }, Quaternion.identity, go =>
         {
             effectObj = go as GameObject;
             effectObj.SetActive(false);
