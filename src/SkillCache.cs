@@ -70,8 +70,8 @@ public class SkillCache : MonoBehaviour
         // Compose skills are cached as their component skills, not as themselves.
         if (CastSkill.isComposeSkill(skillID))
         {
-            List<float> item = CastSkill.getComposeSkillList(skillID);
-            foreach (float skillItemID in item)
+            List<float> skillList = CastSkill.getComposeSkillList(skillID);
+            foreach (float skillItemID in skillList)
             {
                 skillIDList.Add((uint)skillItemID);
             }
@@ -158,13 +158,13 @@ public class SkillCache : MonoBehaviour
         SkillData result;
         result  = new SkillData();
         string tableType = "SkillDataBaseTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
-        if (!skill.ContainsKey( (int)skillID))
+        Dictionary<int, object> skillTable = TableDataManager.instance.getTableData(tableType);
+        if (!skillTable.ContainsKey( (int)skillID))
         {
             return result;
         }
         object item;
-        skill.TryGetValue( (int)skillID , out item);
+        skillTable.TryGetValue( (int)skillID , out item);
         result = (SkillData)item;
 
         return result;
