@@ -482,8 +482,8 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 		// Hides the old medal's star row before the new medal's row is drawn.
 		hideOldStar (lastScore);
 
-		Image oldMedalImg = transform.FindChild ("Rank_Icon_new").GetComponent <Image>();
-		oldMedalImg.gameObject.SetActive (true);
+		Image newMedalImg = transform.FindChild ("Rank_Icon_new").GetComponent <Image>();
+		newMedalImg.gameObject.SetActive (true);
 
 
 		animator.setNewMedalAni(downStar);
@@ -491,9 +491,8 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 		Sprite sprite = getMedalSprite (score);
 
 
-		// The new medal sprite goes on "Rank_Icon_new"; the variable's name says old, but it holds
-		// the new one.
-		oldMedalImg.sprite = sprite;
+		// The new medal sprite goes on "Rank_Icon_new".
+		newMedalImg.sprite = sprite;
 
 		StartCoroutine (delayPlayNewMedalAni (score,downStar));
 

@@ -529,8 +529,8 @@ public class CameraController : MonoBehaviour
 		{
 			Vector3 curMousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 			// World units per screen pixel, so the drag tracks the finger one to one.
-			Vector3 aSecondLaterMousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition+new Vector3(1, 1, 0));
-			relativeDist = aSecondLaterMousePos - curMousePos;
+			Vector3 onePixelOnMousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition+new Vector3(1, 1, 0));
+			relativeDist = onePixelOnMousePos - curMousePos;
 			oldMousePos = Input.mousePosition;
 			oldCameraPos = transform.position;
 		}

@@ -946,7 +946,7 @@ public class ControlPanelCtrl : MonoBehaviour
             return;
         }
         int actCount = 0;
-        int dieCount = 0;
+        int aliveCount = 0;
         foreach (TankController a in list)
         {
             Entity player = KBEngineApp.app.findEntity(a.playerID);
@@ -962,7 +962,7 @@ public class ControlPanelCtrl : MonoBehaviour
 
                 if (!a.isDie)
                 {
-                    dieCount++;
+                    aliveCount++;
                 }
                 Slider sliderBlood = playerObjList[actCount].transform.FindChild("bar_blood_B").GetComponent<Slider>();
                 sliderBlood.interactable = false;

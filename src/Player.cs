@@ -322,11 +322,11 @@ public class Player : MonoBehaviour
             return false;
         }
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
         for (int i = tc.tankEntity.tankStateList.Count-1; i >= 0; i--)
         {
             int stateID = (int)tc.tankEntity.tankStateList[i];
-            foreach (object item in skill.Values)
+            foreach (object item in stateTable.Values)
             {
                 StateDataInfo stateItem = (StateDataInfo)item;
                 if (stateItem.stateID == stateID)
@@ -354,11 +354,11 @@ public class Player : MonoBehaviour
             return null;
         }
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
         for (int i = tc.tankEntity.tankStateList.Count - 1; i >= 0; i--)
         {
             int stateID = (int)tc.tankEntity.tankStateList[i];
-            foreach (object item in skill.Values)
+            foreach (object item in stateTable.Values)
             {
                 StateDataInfo stateItem = (StateDataInfo)item;
                 if (stateItem.stateID == stateID)
@@ -535,9 +535,9 @@ public class Player : MonoBehaviour
     private int getStateEffectPlayType(uint stateID)
     {
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
 
-        foreach (object item in skill.Values)
+        foreach (object item in stateTable.Values)
         {
             StateDataInfo stateitem = (StateDataInfo)item;
             if (stateitem.stateID == stateID)

@@ -753,15 +753,15 @@ public class RoomManager : MonoBehaviour
             return false;
         }
 
-        object experience = KBEngineApp.app.player().getDefinedProperty("hasFinishGuide");
+        object hasFinishGuide = KBEngineApp.app.player().getDefinedProperty("hasFinishGuide");
 
-        if (experience == null)
+        if (hasFinishGuide == null)
         {
             return false;
         }
 
         // A missing flag counts as guide finished; any value other than 1 means guide mode.
-        return (byte) experience == 1 ? false : true;
+        return (byte) hasFinishGuide == 1 ? false : true;
     }
 
     /// <summary>

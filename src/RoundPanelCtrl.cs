@@ -152,19 +152,19 @@ public class RoundPanelCtrl : MonoBehaviour
         {
             return null;
         }
-        Entity newRole;
-        if (!KBEngineApp.app.entities.TryGetValue(id, out newRole))
+        Entity turnRole;
+        if (!KBEngineApp.app.entities.TryGetValue(id, out turnRole))
         {
             return null;
         }
 
-        if (mainRole == newRole)
+        if (mainRole == turnRole)
         {
             return myselfTurnTip;
         }
 
         // Same camp means teammate; any other camp is shown as enemy.
-        if ((byte)mainRole.getDefinedProperty("camp") == (byte)newRole.getDefinedProperty("camp"))
+        if ((byte)mainRole.getDefinedProperty("camp") == (byte)turnRole.getDefinedProperty("camp"))
         {
             return mateTurnTip;
         }
