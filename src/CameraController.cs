@@ -68,7 +68,7 @@ public class CameraController : MonoBehaviour
 	public void onIntroduce(List<object> rounders)
 	{
 		List<Transform> points = new List<Transform>();
-		List<int> list = new List<int>();
+		List<int> ids = new List<int>();
 		foreach(object idObj in rounders)
 		{
 			int id = (int)idObj;
@@ -79,10 +79,10 @@ public class CameraController : MonoBehaviour
 				continue;
 			}
 			points.Add(tankCtrl.transform);
-			list.Add((int)idObj);
+			ids.Add((int)idObj);
 		}
 		dragMode = false;
-		StartCoroutine(introducing(points, list));
+		StartCoroutine(introducing(points, ids));
 	}
 
     public void inTurn(int id, bool inTurn)
@@ -143,7 +143,7 @@ public class CameraController : MonoBehaviour
     /// Visits each tank in 0.3 s then holds 1 s; e.g. 3 tanks take about 0.5 + 3 x 1.3 = 4.4 s
     /// before introduceEnd.
     /// </summary>
-    IEnumerator introducing(List<Transform> points, List<int> list)
+    IEnumerator introducing(List<Transform> points, List<int> ids)
 	{
 		if(points.Count != 0)
 		{
@@ -176,9 +176,9 @@ public class CameraController : MonoBehaviour
 			}
 			
 			// 单独对该玩家发送，一段介绍动画，播放完毕临时脚本，开始轮次
-			for (int i = 0; i < list.Count; ++i)
+			for (int i = 0; i < ids.Count; ++i)
 			{
-				KBEngine.Event.fireIn("introduceEnd", list[i]);
+				KBEngine.Event.fireIn("introduceEnd", ids[i]);
 			}
 		}
 			
@@ -293,9 +293,9 @@ public class CameraController : MonoBehaviour
 
 	float GetHeightDragLimit()
 	{
-		float heitht = sceneSize.y / 2.0f - Camera.main.orthographicSize;
-		heitht = heitht > 0 ? heitht : 0;
-		return heitht;
+		float height = sceneSize.y / 2.0f - Camera.main.orthographicSize;
+		height = height > 0 ? height : 0;
+		return height;
 	}
 
 	/// <summary>
@@ -386,9 +386,9 @@ public class CameraController : MonoBehaviour
 		dragMode = mode;
 	}
 
-	public void bulletEject(GameObject obj)
+	public void bulletEject(GameObject bullet)
 	{
-		if (obj == null)
+		if (bullet == null)
 		{
 			return;
 		}
@@ -401,7 +401,7 @@ public class CameraController : MonoBehaviour
 		
 		isPowerPressFollow = false;
 		resetOldCameraPos();
-		follow(obj.transform, 0);
+		follow(bullet.transform, 0);
 	}
 
 	public void bulletDestroy(bool isFollow)
@@ -619,14 +619,14 @@ public class CameraController : MonoBehaviour
     {
         // Zooms linearly to desSize, then clamps position again since a size change moves the drag
         // limits.
-        float v = desSize - Camera.main.orthographicSize;
+        float sizeDelta = desSize - Camera.main.orthographicSize;
         if (duration == 0)
         {
             Camera.main.orthographicSize = desSize;
         }
         else
         {
-            float speed = v / duration;
+            float speed = sizeDelta / duration;
             while (duration > Time.deltaTime)
             {
                 duration -= Time.deltaTime;

@@ -133,7 +133,7 @@ public class ControlPanelCtrl : MonoBehaviour
         minimapSwitchBtn = TransformUtil.findChild<Button>(miniMapTrans, "Button");
         minimapSwitchBtn.onClick.AddListener(onBtnMapSwitch);
 
-        mimimapBtnSprite = minimapSwitchBtn.image.sprite;
+        minimapBtnSprite = minimapSwitchBtn.image.sprite;
         playerBtnSprite = minimapSwitchBtn.spriteState.pressedSprite;
     }
 
@@ -163,15 +163,15 @@ public class ControlPanelCtrl : MonoBehaviour
                 string name = (string)temp;
 
                 if ((temp = a.getDefinedProperty("playerScore")) == null) continue;
-                int scorce = (int)(uint)temp;
+                int score = (int)(uint)temp;
                 // The slot index is copied because the icon callbacks can run later, after
                 // actCount has moved on.
-                var tempIndex = actCount;
+                var rowIndex = actCount;
                 playerObjList[actCount].transform.FindChild("Text").GetComponent<Text>().text = string.Format(RoomManager.instance.getNameColor(a.id, false), name);
 
-                ResourceHelper.instance.getScoreIcon(scorce, (sprite) =>
+                ResourceHelper.instance.getScoreIcon(score, (sprite) =>
                 {
-                    playerObjList[tempIndex].transform.FindChild("img_score").GetComponent<Image>().sprite = sprite;
+                    playerObjList[rowIndex].transform.FindChild("img_score").GetComponent<Image>().sprite = sprite;
                 });
 
                 Slider sliderBlood = playerObjList[actCount].transform.FindChild("bar_blood_B").GetComponent<Slider>();
@@ -179,7 +179,7 @@ public class ControlPanelCtrl : MonoBehaviour
 
                 ResourceHelper.instance.getFightImg(RoomManager.instance.getHPbarNameForUI(a.id), (sprite) =>
                 {
-                    TransformUtil.findChild<Image>(playerObjList[tempIndex].transform, "bar_blood_B/Fill Area/Fill").sprite = sprite;
+                    TransformUtil.findChild<Image>(playerObjList[rowIndex].transform, "bar_blood_B/Fill Area/Fill").sprite = sprite;
                 });
                 playerObjList[actCount].SetActive(true);
                 actCount++;
@@ -204,26 +204,26 @@ public class ControlPanelCtrl : MonoBehaviour
 
     void loadGunIconSprite()
     {
-        string spriteName1 = "Art/UI/Icons/" + getGunSpriteName(true) + ".png";
-        ResourceLoader.loadResource(spriteName1, typeof(Sprite),
+        string mainGunIconPath = "Art/UI/Icons/" + getGunSpriteName(true) + ".png";
+        ResourceLoader.loadResource(mainGunIconPath, typeof(Sprite),
             (object sp) =>
             {
                 if (sp == null)
                 {
-                    Debug.Log("加载主炮图片失败 ：" + spriteName1);
+                    Debug.Log("加载主炮图片失败 ：" + mainGunIconPath);
                     return;
                 }
                 mainGunSprite = (Sprite)sp;
                 showBulletSprite();
             });
 
-        string spriteName2 = "Art/UI/Icons/" + getGunSpriteName(false) + ".png";
-        ResourceLoader.loadResource(spriteName2, typeof(Sprite),
+        string viceGunIconPath = "Art/UI/Icons/" + getGunSpriteName(false) + ".png";
+        ResourceLoader.loadResource(viceGunIconPath, typeof(Sprite),
             (object sp) =>
             {
                 if (sp == null)
                 {
-                    Debug.Log("加载副炮图片失败 ：" + spriteName2);
+                    Debug.Log("加载副炮图片失败 ：" + viceGunIconPath);
                     return;
                 }
                 vicGunSprite = (Sprite)sp;
@@ -904,11 +904,11 @@ public class ControlPanelCtrl : MonoBehaviour
         if (showPlayer)
         {
             minimapSwitchBtn.image.sprite = playerBtnSprite;
-            minimapSwitchBtn.spriteState = new SpriteState { pressedSprite = mimimapBtnSprite };
+            minimapSwitchBtn.spriteState = new SpriteState { pressedSprite = minimapBtnSprite };
         }
         else
         {
-            minimapSwitchBtn.image.sprite = mimimapBtnSprite;
+            minimapSwitchBtn.image.sprite = minimapBtnSprite;
             minimapSwitchBtn.spriteState = new SpriteState { pressedSprite = playerBtnSprite };
         }
     }
@@ -1037,7 +1037,7 @@ public class ControlPanelCtrl : MonoBehaviour
     private float flushPlayerInfoTime;//减少玩家刷新次数，减少性能消耗
 
     Button minimapSwitchBtn;
-    Sprite mimimapBtnSprite;
+    Sprite minimapBtnSprite;
     Sprite playerBtnSprite;
 
     Transform miniMapTrans;

@@ -763,34 +763,34 @@ public class Movable : MonoBehaviour {
 
         if (!isValid(destPos))
         {
-            Vector2 temp = Vector2.zero;
-            Vector2 dir2 = new Vector2(0, -1);
+            Vector2 groundPos = Vector2.zero;
+            Vector2 down = new Vector2(0, -1);
             Vector2 startPos = (Vector2)transform.position + new Vector2(0, -0.5f);
-            RaycastHit2D[] hits = Physics2D.RaycastAll(startPos, dir2, 1000, (1 << LayerMask.NameToLayer("Terrian")));
+            RaycastHit2D[] hits = Physics2D.RaycastAll(startPos, down, 1000, (1 << LayerMask.NameToLayer("Terrian")));
             foreach (RaycastHit2D hitInfo in hits)
 	        {
                 if (hitInfo.collider != null && hitInfo.collider.GetComponent<DestroyedObject>() != null)
                 {
-                    DestroyedObject obj = hitInfo.collider.GetComponent<DestroyedObject>();
-                    Vector2 v = obj.getTouchPoint(hitInfo.point);
-                    if (v == Vector2.zero)
+                    DestroyedObject terrain = hitInfo.collider.GetComponent<DestroyedObject>();
+                    Vector2 touchPoint = terrain.getTouchPoint(hitInfo.point);
+                    if (touchPoint == Vector2.zero)
                     {
                         continue;
                     }
 
                     // Keeps the highest valid surface hit below the tank, ignoring hits that
                     // return the zero marker.
-                    if (temp == Vector2.zero || temp.y < v.y)
+                    if (groundPos == Vector2.zero || groundPos.y < touchPoint.y)
                     {
-                        temp = v;
+                        groundPos = touchPoint;
                     }
                 }
 	        }
             
-            if (checkDrop(temp))
+            if (checkDrop(groundPos))
             {
                 // 放落
-                beginDrop(temp);
+                beginDrop(groundPos);
             }
            
 

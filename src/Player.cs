@@ -457,8 +457,8 @@ public class Player : MonoBehaviour
         // After this yield the tank may have died or the state may already be removed; a
         // persistent effect checks that again below.
         yield return res;
-        GameObject o = (GameObject)res.resource;
-        o.SetActive(false);
+        GameObject loadedEffect = (GameObject)res.resource;
+        loadedEffect.SetActive(false);
 
         float duration = TableDataManager.instance.getStateEffectDuration(stateID);
         // Three kinds of effect: one with a table duration lives that many seconds; play type 1 is
@@ -466,11 +466,11 @@ public class Player : MonoBehaviour
         // tracked in stateEffectDict.
         if (duration != 0)
         {
-            StartCoroutine(delayDestroyEffect(o, duration));
+            StartCoroutine(delayDestroyEffect(loadedEffect, duration));
         }
         else if (getStateEffectPlayType(stateID) == 1)
         {
-            StartCoroutine(delayDestroyEffect(o, 5));
+            StartCoroutine(delayDestroyEffect(loadedEffect, 5));
         }
         else
         {
@@ -479,12 +479,12 @@ public class Player : MonoBehaviour
             {
                 // Same state already has a live effect, or the tank died or lost the state while
                 // the prefab loaded, so the new load is dropped.
-                Destroy(o);
+                Destroy(loadedEffect);
                 yield break;
             }
-            GameObject effectObj = Instantiate(o) as GameObject;
+            GameObject effectObj = Instantiate(loadedEffect) as GameObject;
             effectObj.SetActive(true);
-            Destroy(o);
+            Destroy(loadedEffect);
 
             Transform  parent = null;
             int rota = TableDataManager.instance.getStateEffectRotate(stateID);
@@ -584,13 +584,13 @@ public class Player : MonoBehaviour
             
             if (parent != null)
             {
-                Transform obje =  parent.FindChild(stateID.ToString());
-                if ( obje!= null)
+                Transform effectTrans =  parent.FindChild(stateID.ToString());
+                if ( effectTrans!= null)
                 {
                     // Detached before Destroy, because Destroy takes effect at frame end and the
                     // child would otherwise still be found by name if the same state is added in
                     // this frame.
-                    obje.SetParent(null);
+                    effectTrans.SetParent(null);
                 }
                 stateEffectDict.Remove(stateID);
                 Destroy(effectObj);
@@ -615,10 +615,10 @@ public class Player : MonoBehaviour
         ResourceLoader res = new ResourceLoader(prefabName, typeof(GameObject));
 
         yield return res;
-        GameObject o = (GameObject)res.resource;
-        o.SetActive(false);
+        GameObject loadedEffect = (GameObject)res.resource;
+        loadedEffect.SetActive(false);
 
-        StartCoroutine(delayDestroyEffect(o, 5));
+        StartCoroutine(delayDestroyEffect(loadedEffect, 5));
 
     }
 

@@ -557,28 +557,28 @@ public class RoomManager : MonoBehaviour
     /// </summary>
     public bool isEnemy(uint playerID)
     {
-        TankController C1;
-        if (!players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out C1))
+        TankController mainRole;
+        if (!players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out mainRole))
         {
             // With no local tank, as for a watcher, every tank counts as an enemy.
             return true;
         }
 
-        TankController C2;
-        if (!players.TryGetValue((int) playerID, out C2))
+        TankController other;
+        if (!players.TryGetValue((int) playerID, out other))
         {
             return true;
         }
 
-        return !(C1.camp == C2.camp);
+        return !(mainRole.camp == other.camp);
     }
 
     public GameObject getMainRole()
     {
-        TankController C;
-        if (players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out C))
+        TankController mainRole;
+        if (players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out mainRole))
         {
-            return C.gameObject;
+            return mainRole.gameObject;
         }
 
         return null;
@@ -721,13 +721,13 @@ public class RoomManager : MonoBehaviour
             //取出在当前回合坦克
             foreach (int id in players.Keys)
             {
-                Entity tmp = KBEngine.KBEngineApp.app.findEntity(id);
-                if (tmp == null)
+                Entity entity = KBEngine.KBEngineApp.app.findEntity(id);
+                if (entity == null)
                     continue;
 
                 // The first tank whose isInTurn is 1 is focused; ids of zero or below are never
                 // focused.
-                if ((byte) tmp.getDefinedProperty("isInTurn") == 1)
+                if ((byte) entity.getDefinedProperty("isInTurn") == 1)
                 {
                     existInTurnTank = true;
                     tankID = id;

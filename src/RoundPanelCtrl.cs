@@ -190,21 +190,21 @@ public class RoundPanelCtrl : MonoBehaviour
         myselfTurnTip.SetActive(false);
         mateTurnTip.SetActive(false);
         enemyTurnTip.SetActive(false);
-        GameObject obj = null;
+        GameObject resultTip = null;
         if (isWin)
         {
-            obj = turnEndSucceed;
+            resultTip = turnEndSucceed;
             AkSoundEngine.PostEvent("Music_Victory", gameObject);
         }
         else
         {
-            obj = turnEndFailed;
+            resultTip = turnEndFailed;
             AkSoundEngine.PostEvent("Music_Defeat", gameObject);
         }
-        obj.SetActive(true);
+        resultTip.SetActive(true);
         
         yield return new WaitForSeconds(2);
-        obj.SetActive(false);
+        resultTip.SetActive(false);
         // Waits frame by frame for the asynchronously loaded balance panel.
         while (!balanceObj)
         {

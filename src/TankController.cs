@@ -282,12 +282,12 @@ public class TankController : MonoBehaviour {
 		// frame end.
 		for(int i = parent.childCount - 1; i >= 0; i--)
 		{
-			Transform tran = parent.GetChild(i);
-			if(tran == null){
+			Transform child = parent.GetChild(i);
+			if(child == null){
 				continue;
 			}
-			tran.parent = null;
-			Destroy(tran.gameObject);
+			child.parent = null;
+			Destroy(child.gameObject);
 		}
 	}
 

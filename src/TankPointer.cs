@@ -9,7 +9,7 @@ public class TankPointer : MonoBehaviour {
     public Sprite limitSprite;
    
     private Sprite normalSprite;
-    private SpriteRenderer s;
+    private SpriteRenderer firePointerRenderer;
 
     private Transform firePointer;
 
@@ -29,8 +29,8 @@ public class TankPointer : MonoBehaviour {
         tankCastSkill = transform.GetComponent<CastSkill>();
         movable = transform.GetComponent<Movable>();
         firePointer = transform.FindChild("body/Direction/FirePointer");
-        s = firePointer.GetComponent<SpriteRenderer>();
-        normalSprite = s.sprite;
+        firePointerRenderer = firePointer.GetComponent<SpriteRenderer>();
+        normalSprite = firePointerRenderer.sprite;
 
         fireTips = transform.FindChild("body/Direction");
         maxPointer = transform.FindChild("body/Direction/Max");
@@ -75,7 +75,7 @@ public class TankPointer : MonoBehaviour {
                 (tankCastSkill.angleState < CastSkill.AngleState.AngleState_Nothing && tankCastSkill.gunAngle <= tankCastSkill.minGunAngle))
             {
                 //火力最大值时，箭头颜色变化
-                s.sprite = limitSprite;
+                firePointerRenderer.sprite = limitSprite;
                 //新手  两列火箭炮 火力最大值显示指针时上报
                 if (RoomManager.instance.isGuideMode() && tankCastSkill.gunAngle >= tankCastSkill.MaxGunAngle)
                 {
@@ -86,12 +86,12 @@ public class TankPointer : MonoBehaviour {
             }
             else
             {
-                s.sprite = normalSprite;
+                firePointerRenderer.sprite = normalSprite;
             }
         }
         else
         {
-            s.sprite = normalSprite;
+            firePointerRenderer.sprite = normalSprite;
         }
 
         Vector3 newRotation;
@@ -133,6 +133,6 @@ public class TankPointer : MonoBehaviour {
     public void endAdjustGunAngle()
     {
         //火力最大时，指针变为红色，此时需恢复
-        s.sprite = normalSprite;
+        firePointerRenderer.sprite = normalSprite;
     }
 }

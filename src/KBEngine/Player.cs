@@ -171,8 +171,8 @@ namespace KBEngine
             List<System.Object> values = (List<System.Object>)infos["values"];
             for(int i=0; i<values.Count; i++)
             {
-                Dictionary<string, System.Object> tmpInfo = (Dictionary<string, System.Object>)values[i];
-                tanks.Add((UInt64)tmpInfo["tankDBID"], tmpInfo);
+                Dictionary<string, System.Object> tankInfo = (Dictionary<string, System.Object>)values[i];
+                tanks.Add((UInt64)tankInfo["tankDBID"], tankInfo);
             }
         }
  
