@@ -356,8 +356,7 @@ public class AiTankController : TankController
     private void adjustCasterDir(GameObject caster, GameObject suffer)
     {
         Movable mover = caster.GetComponent<Movable>();
-        bool isL = isLeft(caster, suffer);
-        if (isL)
+        if (isLeft(caster, suffer))
         {
             if (!mover.isMoveForward())
             {
@@ -386,8 +385,7 @@ public class AiTankController : TankController
         {
             angle = -angle;
         }
-        Vector2 ret = Quaternion.Euler(0, 0, angle) * mover.moveDir;
-        return ret;
+        return Quaternion.Euler(0, 0, angle) * mover.moveDir;
     }
 
     private bool isLeft(GameObject caster, GameObject suffer)

@@ -79,7 +79,7 @@ public class CameraController : MonoBehaviour
 				continue;
 			}
 			points.Add(tankCtrl.transform);
-			ids.Add((int)idObj);
+			ids.Add(id);
 		}
 		dragMode = false;
 		StartCoroutine(introducing(points, ids));

@@ -928,7 +928,7 @@ public class ControlPanelCtrl : MonoBehaviour
         {
             return;
         }
-        flushPlayerInfoTime = (float)Time.time;
+        flushPlayerInfoTime = Time.time;
         var list = RoomManager.instance.players.Values.OrderByDescending(a => RoomManager.instance.isSelf(a.playerID))
                    .ThenByDescending(b => RoomManager.instance.isTeamMember(b.playerID))
                    .ThenBy(c => c.playerID).ToList();

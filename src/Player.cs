@@ -519,9 +519,8 @@ public class Player : MonoBehaviour
     /// Places the effect at the tank once, then leaves it in world space; it does not follow the
     /// tank afterwards.
     /// </summary>
-    private IEnumerator delayDestroyEffect(GameObject o , float duration)
+    private IEnumerator delayDestroyEffect(GameObject effect , float duration)
     {
-        GameObject effect = o;
         effect.transform.position = transform.position;
         effect.transform.rotation = transform.rotation;
         effect.SetActive(true);

@@ -242,7 +242,7 @@ public class RoomManager : MonoBehaviour
         {
             // During reconnect the existing controller is reused, so the entity id must already be
             // in players or this lookup throws.
-            TankController player = players[(int) entity.id];
+            TankController player = players[entity.id];
             bool bAi = (uint) entity.getDefinedProperty("isCellAI") != 0 ? true : false;
             if (bAi)
             {
