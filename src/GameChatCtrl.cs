@@ -192,7 +192,7 @@ public class GameChatCtrl : ChatCtrlBase
 		info.audioData = audioStr;
 
 		//超出5条将最前面的移除
-		if (chatDataQueue.Count > 5) {
+		if (chatDataQueue.Count > stayCount) {
             chatDataQueue.Dequeue();
 		}
 		chatDataQueue.Enqueue(info);
