@@ -247,9 +247,9 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 
 		// Even index: the score sits at a section start and the end is the next entry. Odd index:
 		// the start is the entry before it. An even last index reads past the end of the list.
-		int level = i % 2;
+		int parity = i % 2;
 
-		if (level == 0) {
+		if (parity == 0) {
 
 			startScore = medalScoreList [i];
 			endScore = medalScoreList [i+1];

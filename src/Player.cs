@@ -641,7 +641,7 @@ public class Player : MonoBehaviour
         Transform bodyState = transform.FindChild("body/stateEffect");
         Transform selfState = transform.FindChild("stateEffect");
 
-        Transform TankHeadInfo = transform.FindChild("TankHeadInfo");
+        Transform headInfo = transform.FindChild("TankHeadInfo");
 
         bool enable = true;
         if (alpha == 0)
@@ -658,8 +658,8 @@ public class Player : MonoBehaviour
             bodyState.gameObject.SetActive(enable);
         if (selfState != null)
             selfState.gameObject.SetActive(enable);
-        if (TankHeadInfo != null)
-            TankHeadInfo.gameObject.SetActive(enable);
+        if (headInfo != null)
+            headInfo.gameObject.SetActive(enable);
 
         //hide minimap icon
         miniMapIcon.SetActive(alpha == 0 ? false : true);
