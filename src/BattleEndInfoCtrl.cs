@@ -247,9 +247,9 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 
 		// Even index: the score sits at a section start and the end is the next entry. Odd index:
 		// the start is the entry before it. An even last index reads past the end of the list.
-		int level = i % 2;
+		int parity = i % 2;
 
-		if (level == 0) {
+		if (parity == 0) {
 
 			startScore = medalScoreList [i];
 			endScore = medalScoreList [i+1];
@@ -482,8 +482,8 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 		// Hides the old medal's star row before the new medal's row is drawn.
 		hideOldStar (lastScore);
 
-		Image oldMedalImg = transform.FindChild ("Rank_Icon_new").GetComponent <Image>();
-		oldMedalImg.gameObject.SetActive (true);
+		Image newMedalImg = transform.FindChild ("Rank_Icon_new").GetComponent <Image>();
+		newMedalImg.gameObject.SetActive (true);
 
 
 		animator.setNewMedalAni(downStar);
@@ -491,9 +491,8 @@ public class BattleEndInfoCtrl : MonoBehaviour {
 		Sprite sprite = getMedalSprite (score);
 
 
-		// The new medal sprite goes on "Rank_Icon_new"; the variable's name says old, but it holds
-		// the new one.
-		oldMedalImg.sprite = sprite;
+		// The new medal sprite goes on "Rank_Icon_new".
+		newMedalImg.sprite = sprite;
 
 		StartCoroutine (delayPlayNewMedalAni (score,downStar));
 

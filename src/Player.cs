@@ -322,11 +322,11 @@ public class Player : MonoBehaviour
             return false;
         }
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
         for (int i = tc.tankEntity.tankStateList.Count-1; i >= 0; i--)
         {
             int stateID = (int)tc.tankEntity.tankStateList[i];
-            foreach (object item in skill.Values)
+            foreach (object item in stateTable.Values)
             {
                 StateDataInfo stateItem = (StateDataInfo)item;
                 if (stateItem.stateID == stateID)
@@ -354,11 +354,11 @@ public class Player : MonoBehaviour
             return null;
         }
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
         for (int i = tc.tankEntity.tankStateList.Count - 1; i >= 0; i--)
         {
             int stateID = (int)tc.tankEntity.tankStateList[i];
-            foreach (object item in skill.Values)
+            foreach (object item in stateTable.Values)
             {
                 StateDataInfo stateItem = (StateDataInfo)item;
                 if (stateItem.stateID == stateID)
@@ -457,8 +457,8 @@ public class Player : MonoBehaviour
         // After this yield the tank may have died or the state may already be removed; a
         // persistent effect checks that again below.
         yield return res;
-        GameObject o = (GameObject)res.resource;
-        o.SetActive(false);
+        GameObject loadedEffect = (GameObject)res.resource;
+        loadedEffect.SetActive(false);
 
         float duration = TableDataManager.instance.getStateEffectDuration(stateID);
         // Three kinds of effect: one with a table duration lives that many seconds; play type 1 is
@@ -466,11 +466,11 @@ public class Player : MonoBehaviour
         // tracked in stateEffectDict.
         if (duration != 0)
         {
-            StartCoroutine(delayDestroyEffect(o, duration));
+            StartCoroutine(delayDestroyEffect(loadedEffect, duration));
         }
         else if (getStateEffectPlayType(stateID) == 1)
         {
-            StartCoroutine(delayDestroyEffect(o, 5));
+            StartCoroutine(delayDestroyEffect(loadedEffect, 5));
         }
         else
         {
@@ -479,12 +479,12 @@ public class Player : MonoBehaviour
             {
                 // Same state already has a live effect, or the tank died or lost the state while
                 // the prefab loaded, so the new load is dropped.
-                Destroy(o);
+                Destroy(loadedEffect);
                 yield break;
             }
-            GameObject effectObj = Instantiate(o) as GameObject;
+            GameObject effectObj = Instantiate(loadedEffect) as GameObject;
             effectObj.SetActive(true);
-            Destroy(o);
+            Destroy(loadedEffect);
 
             Transform  parent = null;
             int rota = TableDataManager.instance.getStateEffectRotate(stateID);
@@ -519,9 +519,8 @@ public class Player : MonoBehaviour
     /// Places the effect at the tank once, then leaves it in world space; it does not follow the
     /// tank afterwards.
     /// </summary>
-    private IEnumerator delayDestroyEffect(GameObject o , float duration)
+    private IEnumerator delayDestroyEffect(GameObject effect , float duration)
     {
-        GameObject effect = o;
         effect.transform.position = transform.position;
         effect.transform.rotation = transform.rotation;
         effect.SetActive(true);
@@ -535,9 +534,9 @@ public class Player : MonoBehaviour
     private int getStateEffectPlayType(uint stateID)
     {
         string tableType = "StateDataTable";
-        Dictionary<int, object> skill = TableDataManager.instance.getTableData(tableType);
+        Dictionary<int, object> stateTable = TableDataManager.instance.getTableData(tableType);
 
-        foreach (object item in skill.Values)
+        foreach (object item in stateTable.Values)
         {
             StateDataInfo stateitem = (StateDataInfo)item;
             if (stateitem.stateID == stateID)
@@ -584,13 +583,13 @@ public class Player : MonoBehaviour
             
             if (parent != null)
             {
-                Transform obje =  parent.FindChild(stateID.ToString());
-                if ( obje!= null)
+                Transform effectTrans =  parent.FindChild(stateID.ToString());
+                if ( effectTrans!= null)
                 {
                     // Detached before Destroy, because Destroy takes effect at frame end and the
                     // child would otherwise still be found by name if the same state is added in
                     // this frame.
-                    obje.SetParent(null);
+                    effectTrans.SetParent(null);
                 }
                 stateEffectDict.Remove(stateID);
                 Destroy(effectObj);
@@ -615,10 +614,10 @@ public class Player : MonoBehaviour
         ResourceLoader res = new ResourceLoader(prefabName, typeof(GameObject));
 
         yield return res;
-        GameObject o = (GameObject)res.resource;
-        o.SetActive(false);
+        GameObject loadedEffect = (GameObject)res.resource;
+        loadedEffect.SetActive(false);
 
-        StartCoroutine(delayDestroyEffect(o, 5));
+        StartCoroutine(delayDestroyEffect(loadedEffect, 5));
 
     }
 
@@ -642,7 +641,7 @@ public class Player : MonoBehaviour
         Transform bodyState = transform.FindChild("body/stateEffect");
         Transform selfState = transform.FindChild("stateEffect");
 
-        Transform TankHeadInfo = transform.FindChild("TankHeadInfo");
+        Transform headInfo = transform.FindChild("TankHeadInfo");
 
         bool enable = true;
         if (alpha == 0)
@@ -659,8 +658,8 @@ public class Player : MonoBehaviour
             bodyState.gameObject.SetActive(enable);
         if (selfState != null)
             selfState.gameObject.SetActive(enable);
-        if (TankHeadInfo != null)
-            TankHeadInfo.gameObject.SetActive(enable);
+        if (headInfo != null)
+            headInfo.gameObject.SetActive(enable);
 
         //hide minimap icon
         miniMapIcon.SetActive(alpha == 0 ? false : true);

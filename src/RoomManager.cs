@@ -242,7 +242,7 @@ public class RoomManager : MonoBehaviour
         {
             // During reconnect the existing controller is reused, so the entity id must already be
             // in players or this lookup throws.
-            TankController player = players[(int) entity.id];
+            TankController player = players[entity.id];
             bool bAi = (uint) entity.getDefinedProperty("isCellAI") != 0 ? true : false;
             if (bAi)
             {
@@ -557,28 +557,28 @@ public class RoomManager : MonoBehaviour
     /// </summary>
     public bool isEnemy(uint playerID)
     {
-        TankController C1;
-        if (!players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out C1))
+        TankController mainRole;
+        if (!players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out mainRole))
         {
             // With no local tank, as for a watcher, every tank counts as an enemy.
             return true;
         }
 
-        TankController C2;
-        if (!players.TryGetValue((int) playerID, out C2))
+        TankController other;
+        if (!players.TryGetValue((int) playerID, out other))
         {
             return true;
         }
 
-        return !(C1.camp == C2.camp);
+        return !(mainRole.camp == other.camp);
     }
 
     public GameObject getMainRole()
     {
-        TankController C;
-        if (players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out C))
+        TankController mainRole;
+        if (players.TryGetValue(KBEngine.KBEngineApp.app.entity_id, out mainRole))
         {
-            return C.gameObject;
+            return mainRole.gameObject;
         }
 
         return null;
@@ -721,13 +721,13 @@ public class RoomManager : MonoBehaviour
             //取出在当前回合坦克
             foreach (int id in players.Keys)
             {
-                Entity tmp = KBEngine.KBEngineApp.app.findEntity(id);
-                if (tmp == null)
+                Entity entity = KBEngine.KBEngineApp.app.findEntity(id);
+                if (entity == null)
                     continue;
 
                 // The first tank whose isInTurn is 1 is focused; ids of zero or below are never
                 // focused.
-                if ((byte) tmp.getDefinedProperty("isInTurn") == 1)
+                if ((byte) entity.getDefinedProperty("isInTurn") == 1)
                 {
                     existInTurnTank = true;
                     tankID = id;
@@ -753,15 +753,15 @@ public class RoomManager : MonoBehaviour
             return false;
         }
 
-        object experience = KBEngineApp.app.player().getDefinedProperty("hasFinishGuide");
+        object hasFinishGuide = KBEngineApp.app.player().getDefinedProperty("hasFinishGuide");
 
-        if (experience == null)
+        if (hasFinishGuide == null)
         {
             return false;
         }
 
         // A missing flag counts as guide finished; any value other than 1 means guide mode.
-        return (byte) experience == 1 ? false : true;
+        return (byte) hasFinishGuide == 1 ? false : true;
     }
 
     /// <summary>

@@ -152,19 +152,19 @@ public class RoundPanelCtrl : MonoBehaviour
         {
             return null;
         }
-        Entity newRole;
-        if (!KBEngineApp.app.entities.TryGetValue(id, out newRole))
+        Entity turnRole;
+        if (!KBEngineApp.app.entities.TryGetValue(id, out turnRole))
         {
             return null;
         }
 
-        if (mainRole == newRole)
+        if (mainRole == turnRole)
         {
             return myselfTurnTip;
         }
 
         // Same camp means teammate; any other camp is shown as enemy.
-        if ((byte)mainRole.getDefinedProperty("camp") == (byte)newRole.getDefinedProperty("camp"))
+        if ((byte)mainRole.getDefinedProperty("camp") == (byte)turnRole.getDefinedProperty("camp"))
         {
             return mateTurnTip;
         }
@@ -190,21 +190,21 @@ public class RoundPanelCtrl : MonoBehaviour
         myselfTurnTip.SetActive(false);
         mateTurnTip.SetActive(false);
         enemyTurnTip.SetActive(false);
-        GameObject obj = null;
+        GameObject resultTip = null;
         if (isWin)
         {
-            obj = turnEndSucceed;
+            resultTip = turnEndSucceed;
             AkSoundEngine.PostEvent("Music_Victory", gameObject);
         }
         else
         {
-            obj = turnEndFailed;
+            resultTip = turnEndFailed;
             AkSoundEngine.PostEvent("Music_Defeat", gameObject);
         }
-        obj.SetActive(true);
+        resultTip.SetActive(true);
         
         yield return new WaitForSeconds(2);
-        obj.SetActive(false);
+        resultTip.SetActive(false);
         // Waits frame by frame for the asynchronously loaded balance panel.
         while (!balanceObj)
         {
