@@ -36,8 +36,7 @@ public class GameInit : InitBase
 			UIManager.instance.showUI("Fight/RoundPanel");
 		}
 
-		// Panels are queued before base.Awake, which presumably uses preLoadPanel to set up its
-		// task counts.
+		// Panels are queued before base.Awake, which counts preLoadPanel into its task total.
 		base.Awake();
 
 		// One task waits for the server's onGameStart, so loading does not finish until the battle

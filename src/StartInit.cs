@@ -42,7 +42,7 @@ public class StartInit : InitBase
             Global.instance.gameObject.AddComponent<Voice>();
         }
 
-        // Panel lists are set before base.Awake, which presumably consumes them.
+        // Panel lists are set before base.Awake, which counts them as tasks.
         base.Awake();
     }
 
