@@ -117,7 +117,7 @@ public class DailytaskTipsPanelCtrl : MonoBehaviour
             }
             for (int i = taskItemBGObj.transform.childCount; i < taskNum; ++i)
             {
-                GameObject newobj = GameObject.Instantiate(taskItemPerfab) as GameObject;//--实例化游戏对象
+                GameObject newobj = GameObject.Instantiate(taskItemPerfab);//--实例化游戏对象
                 newobj.transform.SetParent(taskItemBGObj.transform);
                 newobj.transform.name = taskItemPerfab.name + i.ToString();
                 newobj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);

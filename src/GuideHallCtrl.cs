@@ -165,7 +165,7 @@ public class GuideHallCtrl : MonoBehaviour
         }
 
         // 判断当前场景是否已经存在
-        RoomInfoPanelCtrl panel = UIManager.instance.getPanelInBase<RoomInfoPanelCtrl>() as RoomInfoPanelCtrl;
+        RoomInfoPanelCtrl panel = UIManager.instance.getPanelInBase<RoomInfoPanelCtrl>();
         if(panel)
         {
             roomInfoObj = panel.gameObject;

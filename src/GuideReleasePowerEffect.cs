@@ -48,7 +48,7 @@ public class GuideReleasePowerEffect : GuideBase
             GameObject.Destroy(effectObj);
         }
 
-        effectObj = GameObject.Instantiate(effectPerfab) as GameObject;
+        effectObj = GameObject.Instantiate(effectPerfab);
         effectObj.transform.SetParent(uiPowerObj.transform, false);
     }
 

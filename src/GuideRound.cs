@@ -101,7 +101,7 @@ public class GuideRound : GuideBase
     void loadGuideBalancePanel()
     {
         // 首先判断界面是否已经存在了
-        BalancePanelCtrl panel = UIManager.instance.getPanelInBase<BalancePanelCtrl>() as BalancePanelCtrl;
+        BalancePanelCtrl panel = UIManager.instance.getPanelInBase<BalancePanelCtrl>();
         if(panel != null)
         {
             balanceObj = panel.gameObject;

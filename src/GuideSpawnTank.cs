@@ -80,7 +80,7 @@ public class GuideSpawnTank : GuideBase
         // 添加朝向目标
         TankArrow arrow = go.AddComponent<TankArrow>();
 
-        GuideHeadInfo headinfo = go.AddComponent<GuideHeadInfo>() as GuideHeadInfo;
+        GuideHeadInfo headinfo = go.AddComponent<GuideHeadInfo>();
         TankPointer pointer = go.AddComponent<TankPointer>();
 
         RoomManager.instance.addPlayer(tankController);

@@ -57,7 +57,7 @@ public class GuideText : GuideBase
 		{
 			return;
 		}
-		cloneObj = Instantiate(srcObj)as GameObject;
+		cloneObj = Instantiate(srcObj);
 		cloneObj.transform.SetParent(wantObj.transform, false);
 		cloneObj.transform.localPosition = pos;
 		

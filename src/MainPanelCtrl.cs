@@ -1161,7 +1161,7 @@ public class MainPanelCtrl : MonoBehaviour{
         // updateShopInfo.
         if (shopTabType != null)
         {
-            shopPanelCtrl.toggleShopInfo((ShopTabType)shopTabType.Value, goldVerticalNormalizedPosition);
+            shopPanelCtrl.toggleShopInfo(shopTabType.Value, goldVerticalNormalizedPosition);
             shopTabType = null;
         }
     }

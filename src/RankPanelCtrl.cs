@@ -228,7 +228,7 @@ public class RankPanelCtrl : MonoBehaviour
                 if (cell == null)
                 {
                     cell = new ScrollListCell();
-                    cell.node = GameObject.Instantiate(scrollList.cellTemplate.node) as GameObject;
+                    cell.node = GameObject.Instantiate(scrollList.cellTemplate.node);
                 }
                 onUpdateItem(cell.node, idx);
                 return cell;
