@@ -53,8 +53,7 @@ public class GuideCastSkill : GuideBase
         // otherwise Sqrt returns NaN. A zero denominator, from dx of 0 or aiming straight at the
         // target, divides by zero.
         float t = 0.5f * a * dx * dx / (v.x * v.x * dy - v.x * v.y * dx);        
-        float p = Mathf.Sqrt(t);
-        return p;
+        return Mathf.Sqrt(t);
     }
 
     private float getAcc()
@@ -91,8 +90,7 @@ public class GuideCastSkill : GuideBase
         {
             angle = -angle;
         }
-        Vector2 v = Quaternion.Euler(0f, 0f, angle) * mover.moveDir;
-        return v;        
+        return Quaternion.Euler(0f, 0f, angle) * mover.moveDir;
     }
 
     private bool isLeft(GameObject caster, GameObject suffer)

@@ -198,8 +198,7 @@ public class GuideControlPanelCtrl : MonoBehaviour
             return string.Empty;
         }
 
-        object data = table[player.guideTankID];
-        TankDataInfo tankInfo = (TankDataInfo)data;
+        TankDataInfo tankInfo = (TankDataInfo)table[player.guideTankID];
         return mainGun ? tankInfo.mainGunIcon : tankInfo.vicGunIcon;
     }
 

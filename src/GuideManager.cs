@@ -115,7 +115,6 @@ public class GuideManager : MonoBehaviour
             return null;
         }
 
-        GuideBase guide = guideObj.GetComponent<GuideBase>();
-        return guide;
+        return guideObj.GetComponent<GuideBase>();
     }
 }

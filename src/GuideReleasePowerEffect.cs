@@ -93,8 +93,7 @@ public class GuideReleasePowerEffect : GuideBase
         // Projectile launch speed from the aim direction and target offset using y = x·tan −
         // g·x²/(2v²cos²); with g negative, v² = 0.5·g·dx² / (dir.x²·dy − dir.x·dir.y·dx).
         float value = 0.5f * getAcc() * deltaX * deltaX / (dir.x * dir.x * deltaY - dir.x * dir.y * deltaX);
-        float realV = Mathf.Sqrt(value);
-        return realV;
+        return Mathf.Sqrt(value);
     }
 
     Vector2 getReleaseDir()
@@ -117,9 +116,7 @@ public class GuideReleasePowerEffect : GuideBase
             Ero = -Ero;
         }
 
-        Vector2 ret = Quaternion.Euler(0f, 0f, Ero) * dir;
-
-        return ret;
+        return Quaternion.Euler(0f, 0f, Ero) * dir;
     }
 
     bool isLeft()

@@ -38,8 +38,7 @@ public class GuideSpawnTank : GuideBase
         ResourceLoader res = new ResourceLoader(resName, typeof(GameObject), spawnPos, Quaternion.Euler(rotation));
         yield return res;
 
-        GameObject obj = (GameObject)res.resource;
-        GameObject go = obj;
+        GameObject go = (GameObject)res.resource;
         CastSkill castSkill = go.AddComponent<CastSkill>();
         Movable movable = go.AddComponent<Movable>();
         TankController tankController = go.AddComponent<TankController>();

@@ -208,10 +208,7 @@ public class TaskInfoMgr : MonoBehaviour
 
     public int getAllDailyNum(bool bCur = true)
     {
-        int total = 0;
-            total = dailyTaskList.Count;
-        
-        return total;
+        return dailyTaskList.Count;
     }
 
     /// <summary>
