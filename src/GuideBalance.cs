@@ -67,8 +67,8 @@ public class GuideBalance : GuideBase {
 		aiProperty["tankID"] = aiTankID;
 		aiProperty["score"] = 0;
 		string aiName = "Enemy";
-		// Language 0 selects the Chinese enemy name; any other value, or no config, uses English.
-		if(GlobalConfig.instance != null && GlobalConfig.instance.Language == 0)
+		// zh_CN selects the Chinese enemy name; any other language, or no config, uses English.
+		if(GlobalConfig.instance != null && GlobalConfig.instance.Language == LanguageType.zh_CN)
 			aiName = "敌人";
 
 		aiProperty["name"] = aiName;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using TDTank;
 
 public class MainBtnTipCtrl : MonoBehaviour {
     
@@ -13,19 +14,19 @@ public class MainBtnTipCtrl : MonoBehaviour {
         string text = string.Empty;
         switch (iType)
         {
-            case 0:
+            case (int)Main_Btn_Tip_Type.ShowScore:
                 text = "Main.Score";
                 break;
-            case 1:
+            case (int)Main_Btn_Tip_Type.ShowStarBox:
                 if (!string.IsNullOrEmpty(args) && args== "1")
                     text = "Main.BoxFull";
                 else
                     text = "Main.Box";
                 break;
-            case 2:
+            case (int)Main_Btn_Tip_Type.ShowMoney:
                 text = "Main.Gold";
                 break;
-            case 3:
+            case (int)Main_Btn_Tip_Type.ShowDiamond:
                 text = "Main.Diamond";
                 break;
             default:

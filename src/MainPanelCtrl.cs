@@ -37,7 +37,7 @@ public class MainPanelCtrl : MonoBehaviour{
     private GameObject goldObj;
     private GameObject scoreObj;
 
-    private GameObject[] starObjList = new GameObject[3];
+    private GameObject[] starObjList = new GameObject[taskStarMax];
     private GameObject[] boxObjList = new GameObject[3];
     private GameObject starAnimObj;
     private Slider playerExpSlider;
@@ -274,7 +274,7 @@ public class MainPanelCtrl : MonoBehaviour{
         
 
         //每日登陆
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < taskStarMax; i++)
         {
             starObjList[i] = topPanelObj.transform.FindChild("bar_taskreward/img_star" + i).gameObject;
         }

@@ -156,11 +156,11 @@ public class RankPanelCtrl : MonoBehaviour
         KBEngine.Event.fireIn("requestRank", new object[] { (int)curRankType});
         Debug.Log("requestrank_" + curRankType);
 
-        // The first request of any kind also fetches the friend list (type 1), so it is ready
-        // before that tab is opened.
+        // The first request of any kind also fetches the friend list, so it is ready before that
+        // tab is opened.
         if (lastUpdateFriendTime == 0)
         {
-            KBEngine.Event.fireIn("requestRank", new object[] { 1 });
+            KBEngine.Event.fireIn("requestRank", new object[] { (int)RankType.RankType_Friend });
             lastUpdateFriendTime = timeCur;
         }
     }
