@@ -116,8 +116,8 @@ public class GuideControlPanelCtrl : MonoBehaviour
         for (uint i = 0; i < 4; ++i)
         {
             string itemName = "bg_bottom/bt_useitem" + i + "/bg_icon/icon_item";
-            Transform tmp = transform.FindChild(itemName).transform;
-            Image img = tmp.GetComponent<Image>();
+            Transform icon = transform.FindChild(itemName).transform;
+            Image img = icon.GetComponent<Image>();
             Color color = img.color;
             color.a = 0f;
             img.color = color;

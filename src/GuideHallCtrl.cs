@@ -82,8 +82,8 @@ public class GuideHallCtrl : MonoBehaviour
         // the clone keeps the prefab name so later Find calls by name still match it.
         if (createRoomObj == null)
         {
-            Transform baseUIRoot1 = UIManager.instance.getBaseUIRoot();
-            Transform panelTrans = baseUIRoot1.Find("CreateRoomPanel");
+            Transform baseUIRoot = UIManager.instance.getBaseUIRoot();
+            Transform panelTrans = baseUIRoot.Find("CreateRoomPanel");
             if(panelTrans != null)
             {
                 createRoomObj = panelTrans.gameObject;
@@ -106,15 +106,15 @@ public class GuideHallCtrl : MonoBehaviour
     void addGuideTable()
     {
         // 首先创建游戏房间
-        GameObject createRoom = GameObject.Instantiate(roomItemPerfab);
-        createRoom.transform.SetParent(roomListObj.transform);
+        GameObject practiceRoom = GameObject.Instantiate(roomItemPerfab);
+        practiceRoom.transform.SetParent(roomListObj.transform);
 
         // 设置名称
         string tableName = "Practice Room";
         // The object keeps the English name whatever the language; only the shown text switches to
         // Chinese.
-        createRoom.transform.name = tableName;
-        createRoom.transform.localScale = new Vector3(1f, 1f, 1f);
+        practiceRoom.transform.name = tableName;
+        practiceRoom.transform.localScale = new Vector3(1f, 1f, 1f);
 
         if(GlobalConfig.instance != null)
         {
@@ -124,20 +124,20 @@ public class GuideHallCtrl : MonoBehaviour
             }
         }
         // Display text is capped at 30 characters.
-        createRoom.transform.FindChild("txt_name").GetComponent<Text>().text = (tableName.Length > 30) ? tableName.Substring(0, 30) : tableName;
+        practiceRoom.transform.FindChild("txt_name").GetComponent<Text>().text = (tableName.Length > 30) ? tableName.Substring(0, 30) : tableName;
 
-        createRoom.transform.FindChild("txt_bg").gameObject.SetActive(false);
-        createRoom.transform.FindChild("img_state").gameObject.SetActive(false);
-        createRoom.transform.FindChild("txt_num").gameObject.SetActive(false);
-        createRoom.transform.FindChild("img_lock").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("txt_bg").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("img_state").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("txt_num").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("img_lock").gameObject.SetActive(false);
 
-        createRoom.transform.FindChild("img_scorelow").gameObject.SetActive(false); 
+        practiceRoom.transform.FindChild("img_scorelow").gameObject.SetActive(false); 
 
-        createRoom.transform.FindChild("img_scorehigh").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("img_scorehigh").gameObject.SetActive(false);
 
-        createRoom.transform.FindChild("img_to").gameObject.SetActive(false);
+        practiceRoom.transform.FindChild("img_to").gameObject.SetActive(false);
 
-        Button roomButton = createRoom.GetComponent<Button>();
+        Button roomButton = practiceRoom.GetComponent<Button>();
         // Clears any listeners the prefab brought so a click only starts the tutorial room.
         roomButton.onClick.RemoveAllListeners();
         roomButton.onClick.AddListener(() => 

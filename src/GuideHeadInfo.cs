@@ -51,7 +51,7 @@ public class GuideHeadInfo : MonoBehaviour
 
 
     //有hp改变的时候调用
-    public void subHp(float hp, bool fireEvent, Transform t1, Transform t2)
+    public void subHp(float hp, bool fireEvent, Transform attacker, Transform suffer)
     {
         string eventName;
         if (curHp > hp)
@@ -78,7 +78,7 @@ public class GuideHeadInfo : MonoBehaviour
         if (hurtInst == null) return;
         hurtInst.SetActive(true);
         GuideHurtFlutter flutter = hurtInst.AddComponent<GuideHurtFlutter>();
-        flutter.showFlutter((int)hp, t1, t2);
+        flutter.showFlutter((int)hp, attacker, suffer);
         hurtInst.AddComponent<AutoDestroy>();
     }
 

@@ -68,8 +68,8 @@ public class GuideManager : MonoBehaviour
         // 判断是否进入另一关
         if(guide != null &&  guide.nextSection)
         {
-            int curSection = GuideSectionManager.instance.curSection + 1;
-            GuideSectionManager.instance.nextSection(curSection);
+            int nextSectionID = GuideSectionManager.instance.curSection + 1;
+            GuideSectionManager.instance.nextSection(nextSectionID);
         }
         else if(guide != null)
         {

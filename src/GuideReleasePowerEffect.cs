@@ -108,15 +108,15 @@ public class GuideReleasePowerEffect : GuideBase
 
         Movable move = caster.GetComponent<Movable>();
         CastSkill cast = caster.GetComponent<CastSkill>();
-        float Ero = move.horizonalAngle + cast.gunAngle;
+        float angle = move.horizonalAngle + cast.gunAngle;
 
         // Aiming left mirrors the angle so the barrel still rotates upward.
         if(dir != Vector2.right)
         {
-            Ero = -Ero;
+            angle = -angle;
         }
 
-        return Quaternion.Euler(0f, 0f, Ero) * dir;
+        return Quaternion.Euler(0f, 0f, angle) * dir;
     }
 
     bool isLeft()

@@ -52,24 +52,24 @@ public class GuideText : GuideBase
 		{
 			return;
 		}
-		GameObject wantObj = GameObject.Find(uiName);
-		if(wantObj == null)
+		GameObject parentObj = GameObject.Find(uiName);
+		if(parentObj == null)
 		{
 			return;
 		}
 		cloneObj = Instantiate(srcObj);
-		cloneObj.transform.SetParent(wantObj.transform, false);
+		cloneObj.transform.SetParent(parentObj.transform, false);
 		cloneObj.transform.localPosition = pos;
 		
 		cloneObj.SetActive(true);
 		
 		// Every template must hold an "infoTips" child; a missing one throws here.
 		var text = cloneObj.transform.FindChild("infoTips").GetComponent<Text>();
-		var letext = text_EN;
+		var shownText = text_EN;
 		if(GlobalConfig.instance.Language == LanguageType.zh_CN)
-			letext = text_CN;
+			shownText = text_CN;
 		// Inspector strings hold a literal backslash-n, turned here into real line breaks.
-		text.text = letext.Replace("\\n","\n");
+		text.text = shownText.Replace("\\n","\n");
 	}
 
 	GameObject getTextDialogObj()
