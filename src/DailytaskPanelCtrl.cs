@@ -83,7 +83,7 @@ public class DailytaskPanelCtrl : MonoBehaviour
                 break;
             }
             uint taskKey = preId;
-            DailyTaskData taskData = dailyTask.Find(id => id.taskDate == taskKey);
+            DailyTaskData taskData = dailyTask.Find(task => task.taskDate == taskKey);
             Transform taskObj = taskItemBGObj.transform.GetChild(index);
             // Find returns a default struct when no task matches, so taskDate 0 marks a missing
             // task and its slot is hidden.
@@ -279,7 +279,7 @@ public class DailytaskPanelCtrl : MonoBehaviour
         List<DailyTaskData> dailyTask = TaskInfoMgr.Instance.getDailyTask();
         // A key not in the list makes childIndex equal to the list length, so no slot is hidden
         // and the animation starts past the last slot.
-        DailyTaskData taskData = dailyTask.Find(id => id.taskDate == taskKey);
+        DailyTaskData taskData = dailyTask.Find(task => task.taskDate == taskKey);
         int dailyId = taskData.taskID;
         int childIndex = 0;
         List<uint> visibleList = TaskInfoMgr.Instance.getLastDailyTask();
@@ -333,17 +333,17 @@ public class DailytaskPanelCtrl : MonoBehaviour
         RectTransform sizeObj = taskItemBGObj.GetComponent<RectTransform>();
         int maxDailyTask = 3; //-- 最多任务数量
         float itemWidth = 250.0f;
-        float tempY = 200.0f;
+        float posY = 200.0f;
         if (taskItemBGObj.transform.childCount > 0)
         {
             Transform childObj = taskItemBGObj.transform.GetChild(0);
             itemWidth = childObj.GetComponent<RectTransform>().sizeDelta.x;
-            tempY = childObj.localPosition.y;
+            posY = childObj.localPosition.y;
         }
         float gapWidth = (sizeObj.sizeDelta.x - maxDailyTask * itemWidth) / (maxDailyTask + 1);
         // Same x layout as adjustItemPos, so the animation starts over the claimed slot.
         float posX = (gapWidth + itemWidth) * childIndex + gapWidth - (sizeObj.sizeDelta.x - itemWidth) * 0.5f;
 
-        return new Vector2(posX, tempY);
+        return new Vector2(posX, posY);
     }
 }

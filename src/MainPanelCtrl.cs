@@ -608,13 +608,13 @@ public class MainPanelCtrl : MonoBehaviour{
 
     private void onBtnGiftBag()
     {
-        Transform fatherTran = UIManager.instance.getBaseUIRoot();
-        Transform tmpTran = fatherTran.Find("GiftBagPanel");
+        Transform baseUIRoot = UIManager.instance.getBaseUIRoot();
+        Transform giftBagPanel = baseUIRoot.Find("GiftBagPanel");
         // An existing gift bag panel under the base root is shown again; otherwise a new one is
         // loaded under the tip root.
-        if (tmpTran != null)
+        if (giftBagPanel != null)
         {
-            tmpTran.gameObject.SetActive(true);
+            giftBagPanel.gameObject.SetActive(true);
         }
         else
         {
@@ -653,9 +653,9 @@ public class MainPanelCtrl : MonoBehaviour{
 
         // The current text is parsed as an int and the increase is added to it. A value that does
         // not parse, or does not fit in an int, counts as 0.
-        int iGetText = 0;
-        int.TryParse(text.text, out iGetText);
-        text.text = ((ulong)iGetText + diamond).ToString();
+        int shownDiamond = 0;
+        int.TryParse(text.text, out shownDiamond);
+        text.text = ((ulong)shownDiamond + diamond).ToString();
 
     }
     public void onStarUpdate()

@@ -174,15 +174,15 @@ public class MsgboxManager : MonoBehaviour
     public void onInviteToGame(ulong playerID,uint roomID)
     {
         List<friendDataInfo> infos = ChatManager.instance.getFriendInfo ();
-        friendDataInfo info = infos.Find ((friendDataInfo id) => {
-            return id.friendID == playerID;
+        friendDataInfo info = infos.Find ((friendDataInfo friend) => {
+            return friend.friendID == playerID;
         });
 
         // Find returns a default entry when there is no match, so this check gives an empty name
         // for someone who is not a friend.
-        string field = info.friendID == playerID ? info.name : string.Empty;
+        string friendName = info.friendID == playerID ? info.name : string.Empty;
 
-        UnityAction cab = delegate() {
+        UnityAction accept = delegate() {
             callbackInviteToGame (playerID, roomID, true);
         };
 
@@ -193,7 +193,7 @@ public class MsgboxManager : MonoBehaviour
         // The two button captions are passed as one string, joined by ':'.
         string txts = LocalUtil.getText ("Common.accept") + ":" + LocalUtil.getText ("Common.reject");
 
-        setMsgboxInfo (txts, LocalUtil.getText("Common.Tip"), LocalUtil.getText ("Room.inviteGame", field), cab, cancle);
+        setMsgboxInfo (txts, LocalUtil.getText("Common.Tip"), LocalUtil.getText ("Room.inviteGame", friendName), accept, cancle);
         // When the 20 s countdown runs out, the invite is sent as declined.
         setMsgboxCountDown(20, cancle);
     }

@@ -44,8 +44,8 @@ public class MsgboxPanelCtrl : MonoBehaviour
     private void Awake()
     {
         gameObject.AddComponent<DisableEasytouch>();
-        AutoSortLayer ld = GetComponent<AutoSortLayer>();
-        if (ld == null)
+        AutoSortLayer sortLayer = GetComponent<AutoSortLayer>();
+        if (sortLayer == null)
         {
             gameObject.AddComponent<AutoSortLayer>();
         }

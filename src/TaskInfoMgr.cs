@@ -168,7 +168,7 @@ public class TaskInfoMgr : MonoBehaviour
         Dictionary<int, object> TaskLevelInfoDict = TableDataManager.instance.getTableData("DailyTaskTable");
 
         List<DailyTaskData> dailyTaskInfo = new List<DailyTaskData>();
-        List<uint> nTaskIDList = new List<uint>();
+        List<uint> taskKeyList = new List<uint>();
         for (int i = 0; i < taskArr.Length; i++)
         {
             string[] arrElement = taskArr[i].Split(':');
@@ -182,7 +182,7 @@ public class TaskInfoMgr : MonoBehaviour
             // finished.
             task.needNum = task.finishNum;
 
-            nTaskIDList.Add(task.taskDate);
+            taskKeyList.Add(task.taskDate);
             if (TaskLevelInfoDict.ContainsKey(task.taskID))
             {
                 object objDailyTaskInfo;
@@ -196,14 +196,14 @@ public class TaskInfoMgr : MonoBehaviour
 
         // Tasks are ordered by their first field ascending; equal values make Find return the same
         // task repeatedly.
-        nTaskIDList.Sort();
-        foreach (uint nTaskID in nTaskIDList)
+        taskKeyList.Sort();
+        foreach (uint taskKey in taskKeyList)
         {
-            uint nTempID = nTaskID;
-            dailyTaskList.Add(dailyTaskInfo.Find(id => id.taskDate == nTempID));
+            uint key = taskKey;
+            dailyTaskList.Add(dailyTaskInfo.Find(task => task.taskDate == key));
         }
         dailyTaskInfo.Clear();
-        nTaskIDList.Clear();
+        taskKeyList.Clear();
     }
 
     public int getAllDailyNum(bool bCur = true)
