@@ -54,7 +54,7 @@ public class Global : MonoBehaviour
         gameObject.AddComponent<QuickSDKEventHandle>();
         gameObject.AddComponent<WeightsMgr>();
 
-        initBugFly();
+        initBugly();
 
 		StartCoroutine (init ());
 
@@ -74,7 +74,7 @@ public class Global : MonoBehaviour
       GameStateManager.instance.changeState(GameState.Login);
 	}
 
-    void initBugFly()
+    void initBugly()
     {
         BuglyAgent.ConfigDebugMode(true);
         BuglyAgent.InitWithAppId("YOUR_BUGLY_APP_ID");
