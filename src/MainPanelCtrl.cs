@@ -435,7 +435,7 @@ public class MainPanelCtrl : MonoBehaviour{
     }
 
     //初始化大厅背景模糊
-    private void createVogueBG()
+    private void createBlurBG()
     {
         // The Canvas with overrideSorting puts the blur on the "main" sorting layer, whatever its
         // order in the hierarchy.
@@ -492,7 +492,7 @@ public class MainPanelCtrl : MonoBehaviour{
         {
             if (isEnable)
             {
-                createVogueBG();
+                createBlurBG();
             }
             else
             {
