@@ -77,7 +77,7 @@ public class GuideControlPanelCtrl : MonoBehaviour
         txtGunAngle = transform.Find("bg_remote/tank_angle/txt_angle").GetComponent<Text>();
 
         btMainBullet = panel.Find("bt_maingun").GetComponent<Button>();
-        btViceBullet = panel.Find("bt_vicegun").GetComponent<Button>(); ;
+        btViceBullet = panel.Find("bt_vicegun").GetComponent<Button>();
 
         transform.FindChild("minimap").gameObject.SetActive(false);
         transform.FindChild("bt_quit").gameObject.SetActive(false);
