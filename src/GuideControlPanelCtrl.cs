@@ -77,7 +77,7 @@ public class GuideControlPanelCtrl : MonoBehaviour
         txtGunAngle = transform.Find("bg_remote/tank_angle/txt_angle").GetComponent<Text>();
 
         btMainBullet = panel.Find("bt_maingun").GetComponent<Button>();
-        btViceBullet = panel.Find("bt_vicegun").GetComponent<Button>(); ;
+        btViceBullet = panel.Find("bt_vicegun").GetComponent<Button>();
 
         transform.FindChild("minimap").gameObject.SetActive(false);
         transform.FindChild("bt_quit").gameObject.SetActive(false);
@@ -116,8 +116,8 @@ public class GuideControlPanelCtrl : MonoBehaviour
         for (uint i = 0; i < 4; ++i)
         {
             string itemName = "bg_bottom/bt_useitem" + i + "/bg_icon/icon_item";
-            Transform tmp = transform.FindChild(itemName).transform;
-            Image img = tmp.GetComponent<Image>();
+            Transform icon = transform.FindChild(itemName).transform;
+            Image img = icon.GetComponent<Image>();
             Color color = img.color;
             color.a = 0f;
             img.color = color;
@@ -198,8 +198,7 @@ public class GuideControlPanelCtrl : MonoBehaviour
             return string.Empty;
         }
 
-        object data = table[player.guideTankID];
-        TankDataInfo tankInfo = (TankDataInfo)data;
+        TankDataInfo tankInfo = (TankDataInfo)table[player.guideTankID];
         return mainGun ? tankInfo.mainGunIcon : tankInfo.vicGunIcon;
     }
 

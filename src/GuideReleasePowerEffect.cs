@@ -48,7 +48,7 @@ public class GuideReleasePowerEffect : GuideBase
             GameObject.Destroy(effectObj);
         }
 
-        effectObj = GameObject.Instantiate(effectPerfab) as GameObject;
+        effectObj = GameObject.Instantiate(effectPerfab);
         effectObj.transform.SetParent(uiPowerObj.transform, false);
     }
 
@@ -93,8 +93,7 @@ public class GuideReleasePowerEffect : GuideBase
         // Projectile launch speed from the aim direction and target offset using y = x·tan −
         // g·x²/(2v²cos²); with g negative, v² = 0.5·g·dx² / (dir.x²·dy − dir.x·dir.y·dx).
         float value = 0.5f * getAcc() * deltaX * deltaX / (dir.x * dir.x * deltaY - dir.x * dir.y * deltaX);
-        float realV = Mathf.Sqrt(value);
-        return realV;
+        return Mathf.Sqrt(value);
     }
 
     Vector2 getReleaseDir()
@@ -109,17 +108,15 @@ public class GuideReleasePowerEffect : GuideBase
 
         Movable move = caster.GetComponent<Movable>();
         CastSkill cast = caster.GetComponent<CastSkill>();
-        float Ero = move.horizonalAngle + cast.gunAngle;
+        float angle = move.horizonalAngle + cast.gunAngle;
 
         // Aiming left mirrors the angle so the barrel still rotates upward.
         if(dir != Vector2.right)
         {
-            Ero = -Ero;
+            angle = -angle;
         }
 
-        Vector2 ret = Quaternion.Euler(0f, 0f, Ero) * dir;
-
-        return ret;
+        return Quaternion.Euler(0f, 0f, angle) * dir;
     }
 
     bool isLeft()

@@ -38,8 +38,7 @@ public class GuideSpawnTank : GuideBase
         ResourceLoader res = new ResourceLoader(resName, typeof(GameObject), spawnPos, Quaternion.Euler(rotation));
         yield return res;
 
-        GameObject obj = (GameObject)res.resource;
-        GameObject go = obj;
+        GameObject go = (GameObject)res.resource;
         CastSkill castSkill = go.AddComponent<CastSkill>();
         Movable movable = go.AddComponent<Movable>();
         TankController tankController = go.AddComponent<TankController>();
@@ -80,7 +79,7 @@ public class GuideSpawnTank : GuideBase
         // 添加朝向目标
         TankArrow arrow = go.AddComponent<TankArrow>();
 
-        GuideHeadInfo headinfo = go.AddComponent<GuideHeadInfo>() as GuideHeadInfo;
+        GuideHeadInfo headinfo = go.AddComponent<GuideHeadInfo>();
         TankPointer pointer = go.AddComponent<TankPointer>();
 
         RoomManager.instance.addPlayer(tankController);

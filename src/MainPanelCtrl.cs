@@ -37,7 +37,7 @@ public class MainPanelCtrl : MonoBehaviour{
     private GameObject goldObj;
     private GameObject scoreObj;
 
-    private GameObject[] starObjList = new GameObject[3];
+    private GameObject[] starObjList = new GameObject[taskStarMax];
     private GameObject[] boxObjList = new GameObject[3];
     private GameObject starAnimObj;
     private Slider playerExpSlider;
@@ -274,7 +274,7 @@ public class MainPanelCtrl : MonoBehaviour{
         
 
         //每日登陆
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < taskStarMax; i++)
         {
             starObjList[i] = topPanelObj.transform.FindChild("bar_taskreward/img_star" + i).gameObject;
         }
@@ -435,7 +435,7 @@ public class MainPanelCtrl : MonoBehaviour{
     }
 
     //初始化大厅背景模糊
-    private void createVogueBG()
+    private void createBlurBG()
     {
         // The Canvas with overrideSorting puts the blur on the "main" sorting layer, whatever its
         // order in the hierarchy.
@@ -492,7 +492,7 @@ public class MainPanelCtrl : MonoBehaviour{
         {
             if (isEnable)
             {
-                createVogueBG();
+                createBlurBG();
             }
             else
             {
@@ -608,13 +608,13 @@ public class MainPanelCtrl : MonoBehaviour{
 
     private void onBtnGiftBag()
     {
-        Transform fatherTran = UIManager.instance.getBaseUIRoot();
-        Transform tmpTran = fatherTran.Find("GiftBagPanel");
+        Transform baseUIRoot = UIManager.instance.getBaseUIRoot();
+        Transform giftBagPanel = baseUIRoot.Find("GiftBagPanel");
         // An existing gift bag panel under the base root is shown again; otherwise a new one is
         // loaded under the tip root.
-        if (tmpTran != null)
+        if (giftBagPanel != null)
         {
-            tmpTran.gameObject.SetActive(true);
+            giftBagPanel.gameObject.SetActive(true);
         }
         else
         {
@@ -653,9 +653,9 @@ public class MainPanelCtrl : MonoBehaviour{
 
         // The current text is parsed as an int and the increase is added to it. A value that does
         // not parse, or does not fit in an int, counts as 0.
-        int iGetText = 0;
-        int.TryParse(text.text, out iGetText);
-        text.text = ((ulong)iGetText + diamond).ToString();
+        int shownDiamond = 0;
+        int.TryParse(text.text, out shownDiamond);
+        text.text = ((ulong)shownDiamond + diamond).ToString();
 
     }
     public void onStarUpdate()
@@ -1161,7 +1161,7 @@ public class MainPanelCtrl : MonoBehaviour{
         // updateShopInfo.
         if (shopTabType != null)
         {
-            shopPanelCtrl.toggleShopInfo((ShopTabType)shopTabType.Value, goldVerticalNormalizedPosition);
+            shopPanelCtrl.toggleShopInfo(shopTabType.Value, goldVerticalNormalizedPosition);
             shopTabType = null;
         }
     }
