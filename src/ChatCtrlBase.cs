@@ -452,7 +452,7 @@ public class ChatCtrlBase : MonoBehaviour
         }
         // Instantiate copies the inactive state of the prefab, so the copy is activated
         // explicitly.
-        var go = Instantiate(contentItemPrefab) as GameObject;
+        var go = Instantiate(contentItemPrefab);
         var item = go.AddComponent<ChatContentItem>();
         item.gameObject.SetActive(true);
         item.transform.SetParent(scrollRect.content.transform);

@@ -215,8 +215,8 @@ public class FriendPanelCtrl : MonoBehaviour
         {
             return;
         }
-        backupScore = (int)score;
-        ResourceHelper.instance.getScoreIcon((int)score, (sprite)=> {
+        backupScore = score;
+        ResourceHelper.instance.getScoreIcon(score, (sprite)=> {
             scoreImage.sprite = sprite;
         });
     }

@@ -647,7 +647,7 @@ public class HallPanelCtrl : MonoBehaviour
             roomInputCtrl.gameObject.SetActive(true);
         else
         {
-            GameObject panelTmp = GameObject.Instantiate(inputPerfab) as GameObject;
+            GameObject panelTmp = GameObject.Instantiate(inputPerfab);
             panelTmp.transform.SetParent(UIManager.instance.getTipUIRoot());
             panelTmp.transform.localPosition = Vector3.zero;
             panelTmp.transform.localScale = Vector3.one;

@@ -117,7 +117,7 @@ public class ShopPanelCtrl : MonoBehaviour
                 if (cell == null)
                 {
                     cell = new ScrollGridCell();
-                    cell.node = (GameObject)GameObject.Instantiate(scrollGoldView.cellTemplate.node);
+                    cell.node = GameObject.Instantiate(scrollGoldView.cellTemplate.node);
                 }
                 //更新金币cell数据
                 updateGoldCell(cell.node, idx);
@@ -204,7 +204,7 @@ public class ShopPanelCtrl : MonoBehaviour
                 if (null == cell)
                 {
                     cell = new ScrollGridCell();
-                    cell.node = (GameObject)GameObject.Instantiate(scrollTankView.cellTemplate.node);
+                    cell.node = GameObject.Instantiate(scrollTankView.cellTemplate.node);
                 }
                 //更新坦克cell数据
                 updateTankCell(cell.node, idx);
@@ -245,7 +245,7 @@ public class ShopPanelCtrl : MonoBehaviour
                 if (null == cell)
                 {
                     cell = new ScrollGridCell();
-                    cell.node = (GameObject)GameObject.Instantiate(scrollItemView.cellTemplate.node);
+                    cell.node = GameObject.Instantiate(scrollItemView.cellTemplate.node);
                 }
                 //更新道具cell数据
                 onUpdateItem(cell.node, idx);
@@ -878,7 +878,7 @@ public class ShopPanelCtrl : MonoBehaviour
             // Keys are slot indexes (0 to 3) and values are item IDs. Out-of-range slots and zero
             // IDs are skipped.
             uint btnIdx = item.Key;
-            if ((uint)btnIdx >= (uint)listBuyedItem.Length || item.Value <= 0)
+            if (btnIdx >= (uint)listBuyedItem.Length || item.Value <= 0)
             {
                 continue;
             }

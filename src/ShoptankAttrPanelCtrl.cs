@@ -85,24 +85,24 @@ public class ShoptankAttrPanelCtrl : MonoBehaviour {
 
 		Slider slider = tankObj.transform.Find("slider0").GetComponent<Slider>();
 		slider.interactable = false;
-		slider.value = attrInfo.hp/(float)tankMax.hpMax;
+		slider.value = attrInfo.hp/tankMax.hpMax;
 		slider = tankObj.transform.Find("slider1").GetComponent<Slider>();
 		slider.interactable = false;
-		slider.value = attrInfo.moveDist/(float)tankMax.moveDistMax;
+		slider.value = attrInfo.moveDist/tankMax.moveDistMax;
 		slider = tankObj.transform.Find("slider2").GetComponent<Slider>();
 		slider.interactable = false;
 		// The angle bar shows the aiming range, not one angle: a tank spanning 10 to 55 against a
 		// max of 90 fills (55-10)/90 = 0.5.
-		slider.value = (attrInfo.maxGunAngle-attrInfo.minGunAngle)/(float)tankMax.gunAngleMax;
+		slider.value = (attrInfo.maxGunAngle-attrInfo.minGunAngle)/tankMax.gunAngleMax;
 		slider = tankObj.transform.Find("slider3").GetComponent<Slider>();
 		slider.interactable = false;
-		slider.value = attrInfo.mainGunHurt/(float)tankMax.mainGunHurtMax;
+		slider.value = attrInfo.mainGunHurt/tankMax.mainGunHurtMax;
 		slider = tankObj.transform.Find("slider4").GetComponent<Slider>();
 		slider.interactable = false;
-		slider.value = attrInfo.vicGunHurt/(float)tankMax.vicGunHurtMax;
+		slider.value = attrInfo.vicGunHurt/tankMax.vicGunHurtMax;
 		slider = tankObj.transform.Find("slider5").GetComponent<Slider>();
 		slider.interactable = false;
-		slider.value = attrInfo.maxPower/(float)tankMax.maxPowerMax;
+		slider.value = attrInfo.maxPower/tankMax.maxPowerMax;
 
 		updateBtnInfo();
 		updateTankAnimotion(tankID);

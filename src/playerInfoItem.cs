@@ -286,7 +286,7 @@ public class playerInfoItem : MonoBehaviour
 
 		if(tankID <= 0)
 		{
-			GameObject go = GameObject.Instantiate(randomTankObj) as GameObject;
+			GameObject go = GameObject.Instantiate(randomTankObj);
 			go.transform.name = randomTankObj.name;
 			go.transform.SetParent(tankTrans);
 			go.transform.localPosition = new Vector3(0, -60, -0.01f);
