@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using KBEngine;
 using LitJson;
+using StarForce;
 using UnityEngine;
 using UnityEngine.UI;
 using Event = KBEngine.Event;
@@ -1219,7 +1220,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		updateTankInfo();
 		updateCampInfo();
 		updateTankAttr();
-		Event.fireIn("tableStateChange",5);
+		Event.fireIn("tableStateChange",(int)ENTITY_STATE.ENTITY_STATE_FREE);
 	}
 
 	// 选择地图面板
@@ -1408,7 +1409,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		tankListObj.SetActive(false);
 		chatCtrl.gameObject.SetActive(true);
 		roomTrans.gameObject.SetActive(true);
-		Event.fireIn("tableStateChange", 2);
+		Event.fireIn("tableStateChange", (int)ENTITY_STATE.ENTITY_STATE_READY);
 		List<roomPlayerData> listPlayer = RoomInfoMgr.Instance.roomPlayerList;
 		int myid = KBEngineApp.app.entity_id;
 		// 判断 玩家的坦克和阵营是否被改变

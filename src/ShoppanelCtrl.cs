@@ -348,7 +348,7 @@ public class ShopPanelCtrl : MonoBehaviour
         // Tabs follow the order tank, item, gold, which is also the index order of storeTypeObj,
         // typeTabObj and spriteNormal. Only the current tab's page stays active, and every other
         // tab gets back its normal sprite.
-        for (ShopTabType eItem = ShopTabType.ShopTabType_tank; (int)eItem < 3; eItem += 1)
+        for (ShopTabType eItem = ShopTabType.ShopTabType_tank; eItem < ShopTabType.ShopTabType_max; eItem += 1)
         {
             if (eItem >= (ShopTabType)storeTypeObj.Length)
             {

@@ -494,11 +494,11 @@ public class playerInfoItem : MonoBehaviour
 		{
 			switch(state)
 			{
-			case 3:
+			case (int)playerState.playerState_Game:
 				return roomInfoPanel.spriteStateGameing;
-			case 4:
+			case (int)playerState.playerState_watch:
 				return roomInfoPanel.spriteStateWatch;
-			case 5:
+			case (int)playerState.playerState_perparing:
 				return roomInfoPanel.spriteStatePreparing;
 			default:
 				return bReady ? roomInfoPanel.spriteStateReady : null;
