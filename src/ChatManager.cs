@@ -71,10 +71,9 @@ public class ChatManager : MonoBehaviour
 				string regex = "^((?!"+dirtyContent+").(?<!" +dirtyContent + "))*$";
 				checkDirtyRegex = new Regex(regex, RegexOptions.IgnoreCase);
 
-				var replace = dirtyContent;
 				// Words are joined raw, so regex metacharacters in the word file act as regex
 				// syntax, not as literal text.
-				replaceDirtyRegex = new Regex(replace, RegexOptions.IgnoreCase);
+				replaceDirtyRegex = new Regex(dirtyContent, RegexOptions.IgnoreCase);
 			}
 		}), new Vector3(),new Quaternion());
 

@@ -373,8 +373,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 			var room = RoomInfoMgr.Instance.curRoomInfo;
 			if(RoomManager.instance.isGuideMode())
 			{
-				var guideEvent = "guide_event_ready_to_enter_scene";
-				GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+				GuideSectionManager.instance.fireOutGuideEvent("guide_event_ready_to_enter_scene");
 				PlayerInfoMgr.Instance.playerEnterType = PlayerEnterGaming.PlayerEnterGaming_guide;
 				GameStateManager.instance.showLoadingPanel();
 				return;
@@ -647,8 +646,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 
 	private void guideJoinRoom()
 	{
-		var guideEvent = "guide_event_join_room";
-		GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+		GuideSectionManager.instance.fireOutGuideEvent("guide_event_join_room");
 	}
 
 	//刷新其它信息
@@ -1112,8 +1110,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 	{
 		if(RoomManager.instance.isGuideMode())
 		{
-			var guideEvent = "guide_event_open_select_tank_ui";
-			GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+			GuideSectionManager.instance.fireOutGuideEvent("guide_event_open_select_tank_ui");
 		}
 		List<roomPlayerData> listPlayer = RoomInfoMgr.Instance.roomPlayerList;
 		roomInfoData roominfo = RoomInfoMgr.Instance.curRoomInfo;
@@ -1203,8 +1200,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 
 		if(RoomManager.instance.isGuideMode())
 		{
-			var guideEvent = "guide_event_select_camp";
-			GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+			GuideSectionManager.instance.fireOutGuideEvent("guide_event_select_camp");
 		}
 	}
 
@@ -1387,8 +1383,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		updateSelectBt();
 		if(RoomManager.instance.isGuideMode())
 		{
-			var guideEvent = "guide_event_select_tank";
-			GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+			GuideSectionManager.instance.fireOutGuideEvent("guide_event_select_tank");
 		}
 	}
 
@@ -1441,8 +1436,7 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 		// In guide mode the change is simulated locally and never sent.
 		if(RoomManager.instance.isGuideMode())
 		{
-			var guideEvent = "guide_event_finish_select_tank";
-			GuideSectionManager.instance.fireOutGuideEvent(guideEvent);
+			GuideSectionManager.instance.fireOutGuideEvent("guide_event_finish_select_tank");
 			RoomInfoMgr.Instance.simulateGuidePlayerData(tankID, camp);
 			return;
 		}

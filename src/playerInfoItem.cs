@@ -396,8 +396,7 @@ public class playerInfoItem : MonoBehaviour
 			uint seconds = inviteInfo.inviteTime+20 - serverTime;
 			if(inviteInfo.inviteTime+20 > serverTime)
 			{
-				string curCount = LocalUtil.getText("Room.Countdown", seconds);
-				txtCountDown.text = curCount;
+				txtCountDown.text = LocalUtil.getText("Room.Countdown", seconds);
 				bWait = true;
 			}
 			else
