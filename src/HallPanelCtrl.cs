@@ -299,8 +299,8 @@ public class HallPanelCtrl : MonoBehaviour
 
         bool canEnter = true;
         // The player's current score is checked against the table's range before anything is sent.
-        uint limit = (uint)(int)KBEngine.KBEngineApp.app.player().getDefinedProperty("score");
-        if (!(enterRommData.Value.isInRange(limit)))
+        uint playerScore = (uint)(int)KBEngine.KBEngineApp.app.player().getDefinedProperty("score");
+        if (!(enterRommData.Value.isInRange(playerScore)))
         {
             tPrompt = LocalUtil.getText("Hall.EnterTipScore");
             canEnter = false;
@@ -502,10 +502,10 @@ public class HallPanelCtrl : MonoBehaviour
     {
         if (createRoomObj == null)
         {
-            CreateRoomPanelCtrl friendCtrl = UIManager.instance.getPanelInTip<CreateRoomPanelCtrl>();
-            if (friendCtrl != null)
+            CreateRoomPanelCtrl createRoomCtrl = UIManager.instance.getPanelInTip<CreateRoomPanelCtrl>();
+            if (createRoomCtrl != null)
             {
-                createRoomObj = friendCtrl.gameObject;
+                createRoomObj = createRoomCtrl.gameObject;
             }
             else
             {

@@ -178,15 +178,15 @@ public class RoomInfoMgr : MonoBehaviour
         curRoomInfo.name = (string)tableInfo["name"];
         curRoomInfo.password = (string)tableInfo["password"];
 
-        List<object> seat = (List<object>)tableInfo["seats"];
+        List<object> entries = (List<object>)tableInfo["seats"];
         // Each seat entry must be a boxed int or the foreach cast throws.
-        foreach(int pos in seat)
+        foreach(int pos in entries)
         {
             roomSeats.Add(pos);
         }
         
-        seat = (List<object>)tableInfo["players"];
-        foreach (object info in seat)
+        entries = (List<object>)tableInfo["players"];
+        foreach (object info in entries)
         {
             Dictionary<string, object> playerInfo = (Dictionary<string, object>)info;
             roomPlayerData playerData = new roomPlayerData();
@@ -201,8 +201,8 @@ public class RoomInfoMgr : MonoBehaviour
             roomPlayerList.Add(playerData);
         }
 
-        seat = (List<object>)tableInfo["inviteplayers"];
-        foreach (object info in seat)
+        entries = (List<object>)tableInfo["inviteplayers"];
+        foreach (object info in entries)
         {
             Dictionary<string, object> invitePlayerInfo = (Dictionary<string, object>)info;
             roomInviteInfo roomInvite = new roomInviteInfo();
@@ -225,14 +225,14 @@ public class RoomInfoMgr : MonoBehaviour
 
     public bool playerInRoom(ulong playerID)
     {
-        bool find1 = roomPlayerList.Exists(id => { 
-            return id.DBID == playerID;
+        bool isSeated = roomPlayerList.Exists(player => { 
+            return player.DBID == playerID;
         });
-        bool find2 = inviteSeatInfo.Exists(id =>
+        bool isInvited = inviteSeatInfo.Exists(invite =>
         {
-            return id.playerDBID == playerID;
+            return invite.playerDBID == playerID;
         });
-        return  find1 || find2;
+        return  isSeated || isInvited;
     }
 
     public void getTankID(out int tankid, out int camp)

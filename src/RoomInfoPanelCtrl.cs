@@ -213,8 +213,8 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 
 		// The tip is skipped once the player's userconfig JSON has the AIGuide key, whatever its
 		// value. aiGuideTipComplete writes that key.
-		string str = (string)KBEngineApp.app.player().getDefinedProperty("userconfig");
-		var jsonData = JsonMapper.ToObject(str);
+		string userConfig = (string)KBEngineApp.app.player().getDefinedProperty("userconfig");
+		var jsonData = JsonMapper.ToObject(userConfig);
 		if(jsonData.ContainsKey(aiGuidekey))
 		{
 			return false;
@@ -246,72 +246,72 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 	// 读取座位等状态背景
 	void loadLocalImage()
 	{
-		string locPlayerNull = LocalImgUtil.getText("Room.seatNull");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		string imageName = LocalImgUtil.getText("Room.seatNull");
+		if(!string.IsNullOrEmpty(imageName))
 		{
 			// Sprites arrive asynchronously and in any order. After each one, the seat items
 			// re-check their background.
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spritePlayerNull = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.seatDisable");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.seatDisable");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spritePlayerDisable = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.stateReady");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.stateReady");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spriteStateReady = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.stateGameing");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.stateGameing");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spriteStateGameing = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.stateWatch");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.stateWatch");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spriteStateWatch = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.statePrepar");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.statePrepar");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),go =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),go =>
 			{
 				this.spriteStatePreparing = go as Sprite;
 				this.updateLoadSeatBG();
 			});
 		}
 
-		locPlayerNull = LocalImgUtil.getText("Room.randomMap");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.randomMap");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),(object go) =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),(object go) =>
 			{
 				spriteRandomMap = go as Sprite;
 				Transform trans = transform.Find("bg_room_pew/bt_map_item/img_mapicon");
@@ -331,10 +331,10 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 			});
 		}
 		
-		locPlayerNull = LocalImgUtil.getText("Room.randomName");
-		if(!string.IsNullOrEmpty(locPlayerNull))
+		imageName = LocalImgUtil.getText("Room.randomName");
+		if(!string.IsNullOrEmpty(imageName))
 		{
-			ResourceLoader.loadResource("Art/UI/"+locPlayerNull+".png",typeof(Sprite),(object go) =>
+			ResourceLoader.loadResource("Art/UI/"+imageName+".png",typeof(Sprite),(object go) =>
 			{
 				spriteRandomName = go as Sprite;
 			});
@@ -1189,13 +1189,13 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 	{
 		// Only the last character of the name is used, so this works for single-digit camp
 		// objects. Example: img_camp3 gives camp 4.
-		string s = go.name.Substring(go.name.Length - 1, 1);
-		int i = int.Parse(s);
-		if(i < 0 || i >= campObjList.Count)
+		string digit = go.name.Substring(go.name.Length - 1, 1);
+		int campIndex = int.Parse(digit);
+		if(campIndex < 0 || campIndex >= campObjList.Count)
 		{
 			return;
 		}
-		selectCamp = i + 1;
+		selectCamp = campIndex + 1;
 		updateCampInfo();
 
 		if(RoomManager.instance.isGuideMode())
@@ -1322,18 +1322,18 @@ public class RoomInfoPanelCtrl : MonoBehaviour
 	// 邀请好友
 	private void onBtnInviteFriend()
 	{
-		int num = 0;
+		int freeSeatCount = 0;
 		List<int> listRoomSeat = RoomInfoMgr.Instance.roomSeats;
 		for (int i = 0; i < listRoomSeat.Count; i++)
 		{
 			// Both empty and closed seats count as room for an invite here.
 			if (listRoomSeat[i] == seatStateNull || listRoomSeat[i] == seatStateClose)
 			{
-				num++;
+				freeSeatCount++;
 			}
 		}
 		// 没有空位
-		if (num == 0)
+		if (freeSeatCount == 0)
 		{
 			return;
 		}

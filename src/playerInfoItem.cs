@@ -323,7 +323,7 @@ public class playerInfoItem : MonoBehaviour
 	{
 		List<roomInviteInfo> inviteList = RoomInfoMgr.Instance.inviteSeatInfo;
 		// Matched by seat position, not player id.
-		bool bInvitePlayer = inviteList.Exists((roomInviteInfo id)=>{return id.seatPos == curSeatID; });
+		bool bInvitePlayer = inviteList.Exists((roomInviteInfo invite)=>{return invite.seatPos == curSeatID; });
 		if(!bInvitePlayer)
 		{
 			if(!inviteObj.activeInHierarchy)
@@ -462,18 +462,18 @@ public class playerInfoItem : MonoBehaviour
 		inviteObj.SetActive(false);
 		txtCountDown.gameObject.SetActive(false);
 
-		Sprite spritePlayerNormal = null;
+		Sprite spriteEmptySeat = null;
 		RoomInfoPanelCtrl roomInfoPanel = UIManager.instance.getPanelInBase<RoomInfoPanelCtrl>();
 		if(roomInfoPanel != null)
 		{
-			spritePlayerNormal = roomInfoPanel.spritePlayerNull;
+			spriteEmptySeat = roomInfoPanel.spritePlayerNull;
 		}
 		Image bgImg = this.transform.FindChild("img_bg").GetComponent<Image>();
 		// The background resets only while it still shows the waiting sprite, so a seat already
 		// filled keeps its own background.
 		if(bgImg != null && bgImg.sprite != null && bgImg.sprite.name == spritePlayerWaitFriend.name)
 		{
-			bgImg.sprite = spritePlayerNormal;
+			bgImg.sprite = spriteEmptySeat;
 		}
 
 		SkeletonGraphic spineGraphic = inviteObj.transform.Find("anim_invite").GetComponent<SkeletonGraphic>();
