@@ -397,7 +397,7 @@ public class ChatManager : MonoBehaviour
 		{
 			for (int i = 0; i < friendInfos.Count; i++)
 			{
-				// friendDataInfo is copied out, changed and written back, which suggests a struct;
+				// friendDataInfo is a struct, so it is copied out, changed and written back;
 				// a non-numeric key makes ulong.Parse throw.
 				if (friendInfos[i].friendID == ulong.Parse(keyvalue.Key)) //查表匹配好友列表数据
 				{

@@ -16,7 +16,7 @@ public class Voice : MonoBehaviour {
     #region 录音设置
 
     /// <summary>
-    /// Every method in this class is an empty stub: calls are accepted and do nothing.
+    /// Every method in this class is empty: calls are accepted and do nothing.
     /// </summary>
     void Update()
     {
