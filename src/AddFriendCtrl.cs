@@ -32,8 +32,8 @@ public class AddFriendCtrl : MonoBehaviour {
         // Groups the ID in thousands, e.g. 123456789 becomes 123,456,789, and each comma is then
         // swapped for a fully transparent apostrophe so digits stay spaced without visible
         // separators.
-        string _name = string.Format("{0:N0}", ChatManager.instance.showID);
-        this.txtMyID.text = LocalUtil.getText("Firend.Code", _name.Replace(",", "<color=#00000000>'</color>"));
+        string _showID = string.Format("{0:N0}", ChatManager.instance.showID);
+        this.txtMyID.text = LocalUtil.getText("Firend.Code", _showID.Replace(",", "<color=#00000000>'</color>"));
     }
     void onAddFriendOk()
     {

@@ -312,16 +312,16 @@ public class ChatManager : MonoBehaviour
 	private void checkFriendChat()
 	{
 		// Keys are collected first because removing from a Dictionary while enumerating it throws.
-		List<ulong> temp = new List<ulong>();
+		List<ulong> staleIDs = new List<ulong>();
 		foreach (var info in chatP2Ps)
 		{
-			bool isExist = friendInfos.Exists(id => info.Key == id.friendID);
+			bool isExist = friendInfos.Exists(friend => info.Key == friend.friendID);
 			if (!isExist)
 			{
-				temp.Add(info.Key);
+				staleIDs.Add(info.Key);
 			}
 		}
-		foreach (var id in temp)
+		foreach (var id in staleIDs)
 		{
 			chatP2Ps.Remove(id);
 		}
@@ -353,22 +353,22 @@ public class ChatManager : MonoBehaviour
 		friendInfos.Clear();
 		// Casts assume the server sends "values" as a list of dictionaries with uint fields; any
 		// other shape throws InvalidCastException.
-		List<object> sub = (List<object>)infos["values"];
+		List<object> values = (List<object>)infos["values"];
 
 		//将数据保存入列表
-		for (int i = 0; i < sub.Count; i++)
+		for (int i = 0; i < values.Count; i++)
 		{
-			Dictionary<string, object> subTemp = (Dictionary<string, object>) sub[i];
-			friendDataInfo temp = new friendDataInfo();
+			Dictionary<string, object> entry = (Dictionary<string, object>) values[i];
+			friendDataInfo friend = new friendDataInfo();
 			// Every friend starts offline until onFriendOnlineScoreState or onFriendStateChange
 			// updates them.
-			temp.state = playerState.playerState_off;
-			temp.isApply = (uint) subTemp["isApply"] != 0;
-			temp.applyTime = (uint) subTemp["applyTime"];
-			temp.name = (string) subTemp["friendName"];
-			temp.friendID = (uint) subTemp["friendID"];
-			if (string.IsNullOrEmpty(temp.name)) temp.name = LocalUtil.getText("Friend.NewPlayer");
-			friendInfos.Add(temp);
+			friend.state = playerState.playerState_off;
+			friend.isApply = (uint) entry["isApply"] != 0;
+			friend.applyTime = (uint) entry["applyTime"];
+			friend.name = (string) entry["friendName"];
+			friend.friendID = (uint) entry["friendID"];
+			if (string.IsNullOrEmpty(friend.name)) friend.name = LocalUtil.getText("Friend.NewPlayer");
+			friendInfos.Add(friend);
 		}
 
 		// Private chats with anyone who is no longer in the new list are dropped here.
@@ -387,13 +387,13 @@ public class ChatManager : MonoBehaviour
 	//回调更新好友在线分数信息
 	public void onFriendOnlineScoreState(string infos)
 	{
-		JsonData ta = JsonMapper.ToObject(infos);
-		if (ta == null) return;
-		Dictionary<string, JsonData> subTemp = TableDataManager.instance.getDictData(ta);
-		if (subTemp == null) return;
+		JsonData json = JsonMapper.ToObject(infos);
+		if (json == null) return;
+		Dictionary<string, JsonData> friendStates = TableDataManager.instance.getDictData(json);
+		if (friendStates == null) return;
 		
 		//将数据保存入列表
-		foreach (var keyvalue in subTemp)
+		foreach (var keyvalue in friendStates)
 		{
 			for (int i = 0; i < friendInfos.Count; i++)
 			{
@@ -690,14 +690,14 @@ public class ChatManager : MonoBehaviour
 		if (itemInfo == null)
 		   return;
 
-		JsonData temp = JsonMapper.ToObject(itemInfo);
-		Dictionary<string, JsonData> itemTemp = TableDataManager.instance.getDictData(temp);
+		JsonData json = JsonMapper.ToObject(itemInfo);
+		Dictionary<string, JsonData> slots = TableDataManager.instance.getDictData(json);
 		Dictionary<uint, uint> itemList = new Dictionary<uint, uint>();
 
 		//将数据保存入列表
-		if (itemTemp != null)
+		if (slots != null)
 		{
-			foreach (var keyvalue in itemTemp)
+			foreach (var keyvalue in slots)
 			{
 				// Package keys are 1-based slot numbers, so key "1" becomes slot 0; a key of "0"
 				// would underflow to uint.MaxValue.
@@ -785,13 +785,13 @@ public class ChatManager : MonoBehaviour
 			return;
 
 		if (friendInfos == null) return;
-		Func<friendDataInfo , bool> weExpress = a => { return a.friendID == dbid; };
-		if (!friendInfos.Any(weExpress ))return;
+		Func<friendDataInfo , bool> isThisFriend = a => { return a.friendID == dbid; };
+		if (!friendInfos.Any(isThisFriend ))return;
 		
-		int index = friendInfos.FindIndex(a => weExpress(a));
-		friendDataInfo temp = friendInfos[index];
-		temp.score = score;
-		friendInfos[index] = temp;
+		int index = friendInfos.FindIndex(a => isThisFriend(a));
+		friendDataInfo friend = friendInfos[index];
+		friend.score = score;
+		friendInfos[index] = friend;
 	}
 	public void addVoiceChatSendInfo(string sendFun, uint recvID, uint sendChannel, string sendName, string content, string voiceFile)
 	{

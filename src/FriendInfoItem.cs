@@ -202,8 +202,8 @@ public class FriendInfoItem : MonoBehaviour
         {
             // Only hall friends that the room manager allows to be invited show the button; a
             // missing manager hides it.
-            var hasSelfRoomInfo = state == playerState.playerState_hall && RoomInfoMgr.Instance != null && RoomInfoMgr.Instance.enableInvite(id);
-            if (hasSelfRoomInfo)
+            var canInvite = state == playerState.playerState_hall && RoomInfoMgr.Instance != null && RoomInfoMgr.Instance.enableInvite(id);
+            if (canInvite)
             {
                 showViewBtn();
             }

@@ -117,10 +117,10 @@ public class FriendPanelCtrl : MonoBehaviour
         {
             // A sender with unread messages is remembered so updateFriendInfoItem can open the
             // chat when that friend's row is built. Room invites take precedence.
-            ulong chatWithId = ChatManager.instance.getLastUnviewMsg();
-            if (chatWithId > 0)
+            ulong unreadSenderID = ChatManager.instance.getLastUnviewMsg();
+            if (unreadSenderID > 0)
             {
-                chatWithID = chatWithId;
+                chatWithID = unreadSenderID;
             }
         }
     }
@@ -228,7 +228,7 @@ public class FriendPanelCtrl : MonoBehaviour
             ulong chatPlayer = friendChatCtrl.friendID;
 
             var infoList = ChatManager.instance.getFriendInfo();
-            var hasData = infoList.Exists(id => id.friendID == chatPlayer);
+            var hasData = infoList.Exists(friend => friend.friendID == chatPlayer);
             // The chat closes when its friend is gone from the friend data, for example after a
             // delete.
             if (!hasData)
@@ -364,10 +364,10 @@ public class FriendPanelCtrl : MonoBehaviour
         // Kept to select the row of the open chat again once the list is rebuilt.
         ulong curChatID = getCurChatID();
         setCurSelectedItem(null);
-        foreach (var i in curFriendInfoItemList)
+        foreach (var item in curFriendInfoItemList)
         {
-            i.gameObject.SetActive(false);
-            cacheFriendInfoItemQueue.Enqueue(i);
+            item.gameObject.SetActive(false);
+            cacheFriendInfoItemQueue.Enqueue(item);
         }
         curFriendInfoItemList.Clear();
         var infoList = ChatManager.instance.getFriendInfo().Where(a => !a.isApply).ToList();
@@ -650,7 +650,7 @@ public class FriendPanelCtrl : MonoBehaviour
     public void onBtnViewFriend(ulong playerID)
     {
         var friendList = ChatManager.instance.getFriendInfo();
-        bool hasFriend = friendList.Exists(id => id.friendID == playerID && id.state == playerState.playerState_Game);
+        bool hasFriend = friendList.Exists(friend => friend.friendID == playerID && friend.state == playerState.playerState_Game);
         if (hasFriend)
         {
         }
