@@ -8,16 +8,16 @@ public class PushExpend : MonoBehaviour
     void Start()
     {
         // Captured once at Start, so a scale set later by other code is overwritten on release.
-        Vector3 scale1 = transform.localScale;
+        Vector3 normalScale = transform.localScale;
         EventTriggerListener.Get(this.gameObject).onDown += delegate(GameObject go)
         {
             // Scales from the captured size, not the current one, so repeated presses never grow
             // the button further.
-            this.transform.localScale = scale1 * scale;
+            this.transform.localScale = normalScale * scale;
         };
         EventTriggerListener.Get(this.gameObject).onUp += delegate(GameObject go)
         {
-            this.transform.localScale = scale1;
+            this.transform.localScale = normalScale;
         };
     }
 	

@@ -130,24 +130,24 @@ public class ShopPanelCtrl : MonoBehaviour
     private void initShopCtrl()
     {
 
-        uint btnIdx = 0;
-        uint btnIdx1 = 1;
-        uint btnIdx2 = 2;
+        uint tankTab = 0;
+        uint itemTab = 1;
+        uint goldTab = 2;
 
-        typeTabObj[btnIdx] = transform.Find("bt_type_tank").gameObject;
-        typeTabObj[btnIdx1] = transform.Find("bt_type_item").gameObject;
+        typeTabObj[tankTab] = transform.Find("bt_type_tank").gameObject;
+        typeTabObj[itemTab] = transform.Find("bt_type_item").gameObject;
 
-        typeTabObj[btnIdx2] = transform.Find("bt_type_gold").gameObject;//新增金币状态
-        typeTabObj[btnIdx].GetComponent<Button>().onClick.AddListener(() =>
+        typeTabObj[goldTab] = transform.Find("bt_type_gold").gameObject;//新增金币状态
+        typeTabObj[tankTab].GetComponent<Button>().onClick.AddListener(() =>
         {
             onBtnShopItem(ShopTabType.ShopTabType_tank);
         });
-        typeTabObj[btnIdx1].GetComponent<Button>().onClick.AddListener(() =>
+        typeTabObj[itemTab].GetComponent<Button>().onClick.AddListener(() =>
         {
             onBtnShopItem(ShopTabType.ShopTabType_item);
         });
 
-        typeTabObj[btnIdx2].GetComponent<Button>().onClick.AddListener(() =>
+        typeTabObj[goldTab].GetComponent<Button>().onClick.AddListener(() =>
         {
             onBtnShopItem(ShopTabType.ShopTabType_gold);
         });
@@ -155,18 +155,18 @@ public class ShopPanelCtrl : MonoBehaviour
 
 
 
-        spriteNormal[btnIdx] = typeTabObj[btnIdx].GetComponent<Image>().sprite;
-        spriteNormal[btnIdx1] = typeTabObj[btnIdx1].GetComponent<Image>().sprite;
-        spriteNormal[btnIdx2] = typeTabObj[btnIdx2].GetComponent<Image>().sprite;//新增金币状态
+        spriteNormal[tankTab] = typeTabObj[tankTab].GetComponent<Image>().sprite;
+        spriteNormal[itemTab] = typeTabObj[itemTab].GetComponent<Image>().sprite;
+        spriteNormal[goldTab] = typeTabObj[goldTab].GetComponent<Image>().sprite;//新增金币状态
 
 
 
 
-        storeTypeObj[btnIdx] = transform.Find("bg_storeTank").gameObject;
+        storeTypeObj[tankTab] = transform.Find("bg_storeTank").gameObject;
 
-        storeTypeObj[btnIdx1] = transform.Find("bg_storeItem").gameObject;
+        storeTypeObj[itemTab] = transform.Find("bg_storeItem").gameObject;
 
-        storeTypeObj[btnIdx2] = transform.Find("bg_storeGold").gameObject;//新增金币状态
+        storeTypeObj[goldTab] = transform.Find("bg_storeGold").gameObject;//新增金币状态
 
 
 
@@ -446,8 +446,8 @@ public class ShopPanelCtrl : MonoBehaviour
         foreach (var item in tankInfoOjb)
         {
             TankDataInfo info = (TankDataInfo)item.Value;
-            bool isNone = listGroup.Exists(id => id == info.tankGroup);
-            if (!isNone)
+            bool isListed = listGroup.Exists(id => id == info.tankGroup);
+            if (!isListed)
             {
                 listGroup.Add(info.tankGroup);
             }
@@ -539,7 +539,7 @@ public class ShopPanelCtrl : MonoBehaviour
             // When owned tanks are hidden, idx counts only the tanks not owned. For example, with
             // tankIDList {11,12,13} where 12 is owned, idx 1 maps to 13. If no match is found,
             // tankID stays 0 and the cell is left untouched.
-            int tempIdx = 0;
+            int unownedIdx = 0;
             for (int i = 0; i < tankIDList.Count; i++)
             {
                 bool isOwner = ownerTankList.Exists(id => id == tankIDList[i]);
@@ -547,14 +547,14 @@ public class ShopPanelCtrl : MonoBehaviour
                 {
                     continue;
                 }
-                if (idx == tempIdx)
+                if (idx == unownedIdx)
                 {
                     tankID = tankIDList[i];
                     break;
                 }
                 else
                 {
-                    tempIdx++;
+                    unownedIdx++;
                 }
             }
         }
