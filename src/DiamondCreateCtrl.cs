@@ -51,8 +51,8 @@ public class DiamondCreateCtrl : MonoBehaviour {
         //第一次跳到一个随机的位置
 
         float _duration = UnityEngine.Random.Range(0.08f, 0.1f);
-        DG.Tweening.Tweener _tween1 = this.transform.DOLocalMove(dir, _duration);
-        _tween1.SetEase(DG.Tweening.Ease.Linear);
+        DG.Tweening.Tweener _hopTween = this.transform.DOLocalMove(dir, _duration);
+        _hopTween.SetEase(DG.Tweening.Ease.Linear);
         // Waits 0.5s past the first hop so the icon rests at its scattered spot before flying on.
         yield return new WaitForSeconds(_duration+0.5f);
 
@@ -63,11 +63,11 @@ public class DiamondCreateCtrl : MonoBehaviour {
         // 0.2 + 0.3 * 1 = 0.5s. An endPos at the origin divides by zero.
         _duration = 0.2f + 0.3f * (endPos - _startPos).magnitude / endPos.magnitude;
         DG.Tweening.ShortcutExtensions.DOKill(this.transform, false);
-        DG.Tweening.Tweener _tween2=this.transform.DOLocalMove(endPos,_duration);
-        _tween2.SetEase(DG.Tweening.Ease.Linear);
+        DG.Tweening.Tweener _flyTween=this.transform.DOLocalMove(endPos,_duration);
+        _flyTween.SetEase(DG.Tweening.Ease.Linear);
         // Each icon credits its own amount only when it lands, so a killed tween never credits or
         // reports.
-        _tween2.OnComplete(delegate()
+        _flyTween.OnComplete(delegate()
             {
                 //调用获得钻石或者金币的功能
                 KBEngine.Event.fireOut("eventDiamondIncrease", this.increaseNum);

@@ -88,8 +88,8 @@ public class FriendChatCtrl : ChatCtrlBase
     private void updateChatContent()
     {
         clearChatInfo();
-        List<friendDataInfo> arr = ChatManager.instance.getFriendInfo();
-        foreach (friendDataInfo info in arr)
+        List<friendDataInfo> friendList = ChatManager.instance.getFriendInfo();
+        foreach (friendDataInfo info in friendList)
         {
             if (info.friendID == friendID)
             {

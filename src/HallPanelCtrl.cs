@@ -478,17 +478,17 @@ public class HallPanelCtrl : MonoBehaviour
     /**
      * 进入桌子.
      */
-    public void onRealyJoinTable(string args1, string arg2)
+    public void onRealyJoinTable(string tableID, string password)
     {
-        // args1 carries the table id. An empty id means the input was cancelled or blank.
+        // tableID carries the table id as text. An empty id means the input was cancelled or blank.
         // int.Parse throws on any other non-numeric text.
-        if (args1.Length == 0)
+        if (tableID.Length == 0)
         {
             return;
         }
 
-        int id = int.Parse(args1);
-        KBEngine.Event.fireIn("joinTable", id, arg2);
+        int id = int.Parse(tableID);
+        KBEngine.Event.fireIn("joinTable", id, password);
         // The table panel is prepared right after the join request so it is ready when the server
         // confirms. A failed join leaves it loaded but hidden.
         StartCoroutine(afterMsgEnterTable());
@@ -538,17 +538,17 @@ public class HallPanelCtrl : MonoBehaviour
     /**
      * 搜索房间输入回调.
      */
-    public void onSearchInputOK(string args1, string args2)
+    public void onSearchInputOK(string args, string roomNumber)
     {
         // For a search, the typed number comes back as the second argument. The first is the empty
         // string passed as args.
-        if (args2.Length == 0)
+        if (roomNumber.Length == 0)
         {
             return;
         }
 
         int id;
-        if (!int.TryParse(args2, out id))
+        if (!int.TryParse(roomNumber, out id))
         {
             return;
         }
