@@ -82,7 +82,7 @@ public class ChatContentItem : MonoBehaviour
         if (position.x > chatWidth)
         {
             // Past the line width, the icon wraps to x = 0 on the next line, 28 units down.
-            position = new Vector2() { y = position.y - 28 };//0x1c
+            position = new Vector2() { y = position.y - 28 };
         }
         voiceImage.rectTransform.anchoredPosition = position;
     }
