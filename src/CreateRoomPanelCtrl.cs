@@ -87,12 +87,12 @@ public class CreateRoomPanelCtrl : MonoBehaviour
         {
             roomName = (string)jsonData["roomname"];
         }
-        string worldName = LocalUtil.getText("Room.Room", string.Empty);
+        string roomWord = LocalUtil.getText("Room.Room", string.Empty);
         // An empty name or the bare localized room word is replaced by the player name plus that
         // word.
-        if (roomName.Length == 0 || worldName.Equals(roomName))
+        if (roomName.Length == 0 || roomWord.Equals(roomName))
         {
-            roomName = KBEngineApp.app.player().getDefinedProperty("name").ToString() + worldName;
+            roomName = KBEngineApp.app.player().getDefinedProperty("name").ToString() + roomWord;
         }
         if (transform != null)
         {
@@ -158,10 +158,10 @@ public class CreateRoomPanelCtrl : MonoBehaviour
         }
         string tbPwd = transform.Find("bg_notice/input_pwd").GetComponent<InputField>().text;
         string tbName = transform.Find("bg_notice/room_name").GetComponent<InputField>().text.Trim();
-        string worldName = LocalUtil.getText("Room.Room", string.Empty);
-        if (tbName.Length == 0 || worldName.Equals(tbName))
+        string roomWord = LocalUtil.getText("Room.Room", string.Empty);
+        if (tbName.Length == 0 || roomWord.Equals(tbName))
         {
-            tbName = KBEngineApp.app.player().getDefinedProperty("name").ToString() + worldName;
+            tbName = KBEngineApp.app.player().getDefinedProperty("name").ToString() + roomWord;
         }
         // The name is checked for filtered words after defaulting, so a default name is checked as
         // well.
