@@ -299,8 +299,8 @@ public class HallPanelCtrl : MonoBehaviour
 
         bool canEnter = true;
         // The player's current score is checked against the table's range before anything is sent.
-        uint limit = (uint)(int)KBEngine.KBEngineApp.app.player().getDefinedProperty("score");
-        if (!(enterRommData.Value.isInRange(limit)))
+        uint playerScore = (uint)(int)KBEngine.KBEngineApp.app.player().getDefinedProperty("score");
+        if (!(enterRommData.Value.isInRange(playerScore)))
         {
             tPrompt = LocalUtil.getText("Hall.EnterTipScore");
             canEnter = false;
@@ -478,17 +478,17 @@ public class HallPanelCtrl : MonoBehaviour
     /**
      * 进入桌子.
      */
-    public void onRealyJoinTable(string args1, string arg2)
+    public void onRealyJoinTable(string tableID, string password)
     {
-        // args1 carries the table id. An empty id means the input was cancelled or blank.
+        // tableID carries the table id as text. An empty id means the input was cancelled or blank.
         // int.Parse throws on any other non-numeric text.
-        if (args1.Length == 0)
+        if (tableID.Length == 0)
         {
             return;
         }
 
-        int id = int.Parse(args1);
-        KBEngine.Event.fireIn("joinTable", id, arg2);
+        int id = int.Parse(tableID);
+        KBEngine.Event.fireIn("joinTable", id, password);
         // The table panel is prepared right after the join request so it is ready when the server
         // confirms. A failed join leaves it loaded but hidden.
         StartCoroutine(afterMsgEnterTable());
@@ -502,10 +502,10 @@ public class HallPanelCtrl : MonoBehaviour
     {
         if (createRoomObj == null)
         {
-            CreateRoomPanelCtrl friendCtrl = UIManager.instance.getPanelInTip<CreateRoomPanelCtrl>();
-            if (friendCtrl != null)
+            CreateRoomPanelCtrl createRoomCtrl = UIManager.instance.getPanelInTip<CreateRoomPanelCtrl>();
+            if (createRoomCtrl != null)
             {
-                createRoomObj = friendCtrl.gameObject;
+                createRoomObj = createRoomCtrl.gameObject;
             }
             else
             {
@@ -538,17 +538,17 @@ public class HallPanelCtrl : MonoBehaviour
     /**
      * 搜索房间输入回调.
      */
-    public void onSearchInputOK(string args1, string args2)
+    public void onSearchInputOK(string args, string roomNumber)
     {
         // For a search, the typed number comes back as the second argument. The first is the empty
         // string passed as args.
-        if (args2.Length == 0)
+        if (roomNumber.Length == 0)
         {
             return;
         }
 
         int id;
-        if (!int.TryParse(args2, out id))
+        if (!int.TryParse(roomNumber, out id))
         {
             return;
         }
@@ -647,7 +647,7 @@ public class HallPanelCtrl : MonoBehaviour
             roomInputCtrl.gameObject.SetActive(true);
         else
         {
-            GameObject panelTmp = GameObject.Instantiate(inputPerfab) as GameObject;
+            GameObject panelTmp = GameObject.Instantiate(inputPerfab);
             panelTmp.transform.SetParent(UIManager.instance.getTipUIRoot());
             panelTmp.transform.localPosition = Vector3.zero;
             panelTmp.transform.localScale = Vector3.one;

@@ -286,7 +286,7 @@ public class playerInfoItem : MonoBehaviour
 
 		if(tankID <= 0)
 		{
-			GameObject go = GameObject.Instantiate(randomTankObj) as GameObject;
+			GameObject go = GameObject.Instantiate(randomTankObj);
 			go.transform.name = randomTankObj.name;
 			go.transform.SetParent(tankTrans);
 			go.transform.localPosition = new Vector3(0, -60, -0.01f);
@@ -323,7 +323,7 @@ public class playerInfoItem : MonoBehaviour
 	{
 		List<roomInviteInfo> inviteList = RoomInfoMgr.Instance.inviteSeatInfo;
 		// Matched by seat position, not player id.
-		bool bInvitePlayer = inviteList.Exists((roomInviteInfo id)=>{return id.seatPos == curSeatID; });
+		bool bInvitePlayer = inviteList.Exists((roomInviteInfo invite)=>{return invite.seatPos == curSeatID; });
 		if(!bInvitePlayer)
 		{
 			if(!inviteObj.activeInHierarchy)
@@ -396,8 +396,7 @@ public class playerInfoItem : MonoBehaviour
 			uint seconds = inviteInfo.inviteTime+20 - serverTime;
 			if(inviteInfo.inviteTime+20 > serverTime)
 			{
-				string curCount = LocalUtil.getText("Room.Countdown", seconds);
-				txtCountDown.text = curCount;
+				txtCountDown.text = LocalUtil.getText("Room.Countdown", seconds);
 				bWait = true;
 			}
 			else
@@ -463,18 +462,18 @@ public class playerInfoItem : MonoBehaviour
 		inviteObj.SetActive(false);
 		txtCountDown.gameObject.SetActive(false);
 
-		Sprite spritePlayerNormal = null;
+		Sprite spriteEmptySeat = null;
 		RoomInfoPanelCtrl roomInfoPanel = UIManager.instance.getPanelInBase<RoomInfoPanelCtrl>();
 		if(roomInfoPanel != null)
 		{
-			spritePlayerNormal = roomInfoPanel.spritePlayerNull;
+			spriteEmptySeat = roomInfoPanel.spritePlayerNull;
 		}
 		Image bgImg = this.transform.FindChild("img_bg").GetComponent<Image>();
 		// The background resets only while it still shows the waiting sprite, so a seat already
 		// filled keeps its own background.
 		if(bgImg != null && bgImg.sprite != null && bgImg.sprite.name == spritePlayerWaitFriend.name)
 		{
-			bgImg.sprite = spritePlayerNormal;
+			bgImg.sprite = spriteEmptySeat;
 		}
 
 		SkeletonGraphic spineGraphic = inviteObj.transform.Find("anim_invite").GetComponent<SkeletonGraphic>();
@@ -494,11 +493,11 @@ public class playerInfoItem : MonoBehaviour
 		{
 			switch(state)
 			{
-			case 3:
+			case (int)playerState.playerState_Game:
 				return roomInfoPanel.spriteStateGameing;
-			case 4:
+			case (int)playerState.playerState_watch:
 				return roomInfoPanel.spriteStateWatch;
-			case 5:
+			case (int)playerState.playerState_perparing:
 				return roomInfoPanel.spriteStatePreparing;
 			default:
 				return bReady ? roomInfoPanel.spriteStateReady : null;
