@@ -20,7 +20,7 @@ public class LocalImage : MonoBehaviour
             return;
         }
         string fileName;
-        if((LanguageType)GlobalConfig.instance.Language == LanguageType.zh_CN)
+        if(GlobalConfig.instance.Language == LanguageType.zh_CN)
         {
             fileName = imgCN;
         }

@@ -14,7 +14,7 @@ public class LocalLable : MonoBehaviour
     //设置多语言文本
     void setLocalText()
     {
-        string str = (LanguageType)GlobalConfig.instance.Language == LanguageType.zh_CN ? lableCN : lableEN;
+        string str = GlobalConfig.instance.Language == LanguageType.zh_CN ? lableCN : lableEN;
         Text text = transform.GetComponent<Text>();
         if(text != null)
         {
