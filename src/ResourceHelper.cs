@@ -164,10 +164,10 @@ public class ResourceHelper : MonoBehaviour
         if (dictScoreSprite.Count == 0)
         {
             getScoreData();
-            foreach (ScoreDataInfo i in scoreSortData)
+            foreach (ScoreDataInfo info in scoreSortData)
             {
                 // Preloads every rank icon with no callback, just to fill the cache.
-                getScoreIcon(i.icon, null);
+                getScoreIcon(info.icon, null);
             }
         }
     }
@@ -282,10 +282,10 @@ public class ResourceHelper : MonoBehaviour
             }
             if (null != action)
             {
-                var tempo = Instantiate(dictTankObj[strTank]);
-                tempo.transform.name = strTank;
-                tempo.SetActive(true);
-                action(tempo);
+                var tankObj = Instantiate(dictTankObj[strTank]);
+                tankObj.transform.name = strTank;
+                tankObj.SetActive(true);
+                action(tankObj);
             }
 
         });
@@ -409,11 +409,11 @@ public class ResourceHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Not cached; each call loads again, and strScore is a full resource path.
+    /// Not cached; each call loads again, and path is a full resource path.
     /// </summary>
-    public void loadSpriteIcon(string strScore, Action<Sprite> action = null)
+    public void loadSpriteIcon(string path, Action<Sprite> action = null)
     {
-        ResourceLoader.loadResource(strScore, typeof(Sprite), (object go) =>
+        ResourceLoader.loadResource(path, typeof(Sprite), (object go) =>
         {
             if (null != action)
             {
@@ -434,26 +434,26 @@ public class ResourceHelper : MonoBehaviour
         if (dict.TryGetValue(camp, out temp))
         {
             CampDataInfo info = (CampDataInfo)temp;
-            string strScore = info.iconSmall;
-            if (dictCampSprite.ContainsKey(strScore))
+            string strCamp = info.iconSmall;
+            if (dictCampSprite.ContainsKey(strCamp))
             {
                 if (null != action)
                 {
-                    action(dictCampSprite[strScore]);
+                    action(dictCampSprite[strCamp]);
                 }
                 return;
             }
 
             // Camp icons live under Art/UI directly, not the Icons folder.
-            ResourceLoader.loadResource("Art/UI/" + strScore + ".png", typeof(Sprite), (object go) =>
+            ResourceLoader.loadResource("Art/UI/" + strCamp + ".png", typeof(Sprite), (object go) =>
             {
-                if (!dictCampSprite.ContainsKey(strScore))
+                if (!dictCampSprite.ContainsKey(strCamp))
                 {
-                    dictCampSprite.Add(strScore, go as Sprite);
+                    dictCampSprite.Add(strCamp, go as Sprite);
                 }
                 if (null != action)
                 {
-                    action(dictCampSprite[strScore]);
+                    action(dictCampSprite[strCamp]);
                 }
             });
         }
@@ -611,26 +611,26 @@ public class ResourceHelper : MonoBehaviour
         });
     }
 
-    public void getResIcon(string tankIcon, Action<Sprite> action)
+    public void getResIcon(string resIcon, Action<Sprite> action)
     {
-        if (dictResIconSprite.ContainsKey(tankIcon))
+        if (dictResIconSprite.ContainsKey(resIcon))
         {
             if (null != action)
             {
-                action(dictResIconSprite[tankIcon]);
+                action(dictResIconSprite[resIcon]);
             }
             return;
         }
 
-        ResourceLoader.loadResource("Art/UI/Icons/" + tankIcon + ".png", typeof(Sprite), (object go) =>
+        ResourceLoader.loadResource("Art/UI/Icons/" + resIcon + ".png", typeof(Sprite), (object go) =>
         {
-            if (!dictResIconSprite.ContainsKey(tankIcon))
+            if (!dictResIconSprite.ContainsKey(resIcon))
             {
-                dictResIconSprite.Add(tankIcon, go as Sprite);
+                dictResIconSprite.Add(resIcon, go as Sprite);
             }
             if (null != action)
             {
-                action(dictResIconSprite[tankIcon]);
+                action(dictResIconSprite[resIcon]);
             }
         });
     }
