@@ -185,12 +185,12 @@ public class ResourceManager : MonoBehaviour {
 
 			// References are released before bundles and before UnloadUnusedAssets, so freed
 			// assets can be collected in the same pass.
-			foreach (ResourceRef r in this.resources.Values) {
-				r.update ();
+			foreach (ResourceRef resRef in this.resources.Values) {
+				resRef.update ();
 			}
 
-			foreach (AssetBundleInfo v in this.assetBundles.Values) {
-				v.update ();
+			foreach (AssetBundleInfo bundleInfo in this.assetBundles.Values) {
+				bundleInfo.update ();
 			}
 
 			yield return Resources.UnloadUnusedAssets ();
@@ -202,10 +202,10 @@ public class ResourceManager : MonoBehaviour {
 	//释放资源
 	public void clear() {
 		
-		foreach (AssetBundleInfo v in this.assetBundles.Values) {
+		foreach (AssetBundleInfo bundleInfo in this.assetBundles.Values) {
 			// Bundles kept by WeightsMgr or not yet loaded stay. Cached resource entries are not
 			// touched.
-			v.unLoad ();
+			bundleInfo.unLoad ();
 		}
 	}
 
