@@ -221,9 +221,9 @@ public class ScrollListMgr : MonoBehaviour
 
 	public void setContainerSize(Vector2 size)
 	{
-        Vector2 s = GetComponent<RectTransform>().rect.size;
+        Vector2 containerSize = GetComponent<RectTransform>().rect.size;
 		// Width never shrinks below the current rect width. Height is taken as given.
-		int width =Mathf.Max((int)s.x, (int)size.x);
+		int width =Mathf.Max((int)containerSize.x, (int)size.x);
 		int height = (int)size.y;
 		transform.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
 	}
@@ -265,8 +265,8 @@ public class ScrollListMgr : MonoBehaviour
 		{
 			float offsety = offset.y + transform.GetComponent<RectTransform>().rect.height;
 			float viewHeight = GetComponent<RectTransform>().rect.height;
-			float d = offsety - viewHeight;
-			int index = (int)(d / (cellsSize.y + spacing.y));
+			float fromIndexY = offsety - viewHeight;
+			int index = (int)(fromIndexY / (cellsSize.y + spacing.y));
 			index = Mathf.Max(index, 0);
 			index = Mathf.Min(cellsCount - 1, index);
 			return index;
@@ -366,10 +366,10 @@ public class ScrollListMgr : MonoBehaviour
 	public virtual void updateCellAtIndex(int idx)
 	{
 		// The adapter receives a recycled cell or null, and must return a cell with a node.
-		var tmpCell = onDataSourceAdapterHandler(dequeueCell(), idx);
-		if (tmpCell == null) Debug.LogError("cell can not be NULL");
-		tmpCell.idx = idx;
-		RectTransform rt = tmpCell.node.GetComponent<RectTransform>();
+		var cell = onDataSourceAdapterHandler(dequeueCell(), idx);
+		if (cell == null) Debug.LogError("cell can not be NULL");
+		cell.idx = idx;
+		RectTransform rt = cell.node.GetComponent<RectTransform>();
         if (scrollRect.horizontal)
         {
             // The pivot must match the positions table: bottom-left when horizontal, top-left when
@@ -381,11 +381,11 @@ public class ScrollListMgr : MonoBehaviour
             rt.pivot = new Vector2(0, 1);
         }
         rt.sizeDelta = cellsSize;
-        tmpCell.node.transform.SetParent(transform, false);
-		tmpCell.node.transform.localScale = Vector3.one;
-		tmpCell.node.transform.localPosition = cellPositionFromIndex(idx);
-		tmpCell.node.SetActive(true);
-		insertSortableCell(tmpCell, idx);
+        cell.node.transform.SetParent(transform, false);
+		cell.node.transform.localScale = Vector3.one;
+		cell.node.transform.localPosition = cellPositionFromIndex(idx);
+		cell.node.SetActive(true);
+		insertSortableCell(cell, idx);
 		// Dictionary.Add throws on a duplicate, so callers build an index only when it is absent.
 		indices.Add(idx, 1);
 	}
