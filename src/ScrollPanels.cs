@@ -380,10 +380,10 @@ public class ScrollPanels : MonoBehaviour
 	{
 		canvasGroup.blocksRaycasts = isEnable;
 
-		ScrollRect[] scroll = panelContainers[index].GetComponentsInChildren<ScrollRect>(true);
-		foreach (ScrollRect s in scroll)
+		ScrollRect[] scrollRects = panelContainers[index].GetComponentsInChildren<ScrollRect>(true);
+		foreach (ScrollRect scrollRect in scrollRects)
 		{
-			s.enabled = isEnable;
+			scrollRect.enabled = isEnable;
 		}
 	}
 
@@ -469,8 +469,8 @@ public class ScrollPanels : MonoBehaviour
 	{
 		// For example x = -2700 and offset 1334: -2.02 rounds to -2, giving page 2. The clamp
 		// keeps the result within 0..panelCount-1.
-		var t = Mathf.Clamp(UIUtil.roundToInt(rectTrans.localPosition.x / panelOffset), 1 - panelCount, 0);
-		return Mathf.Abs(t);
+		var page = Mathf.Clamp(UIUtil.roundToInt(rectTrans.localPosition.x / panelOffset), 1 - panelCount, 0);
+		return Mathf.Abs(page);
 	}
 
 	public void move(int index)
