@@ -315,8 +315,7 @@ public class ResourceHelper : MonoBehaviour
         object temp;
         if (dict.TryGetValue(tank, out temp))
         {
-            TankDataInfo tankInfo = (TankDataInfo)temp;
-            return tankInfo;
+            return (TankDataInfo)temp;
         }
         return info;
     }

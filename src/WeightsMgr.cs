@@ -108,8 +108,7 @@ public class WeightsMgr:MonoBehaviour
 
     private string getPath()
     {
-        string path = Application.persistentDataPath + "/Weights.xml";
-        return path;
+        return Application.persistentDataPath + "/Weights.xml";
     }
 
     public void save()
