@@ -26,5 +26,5 @@ public class ScrollListCell
     /// <summary>
     /// Only idx is cleared; node keeps its pivot and anchors.
     /// </summary>
-    public void reset() { idx = -1; }
+    public void reset() { idx = ScrollListMgr.INVALID_INDEX; }
 }
