@@ -112,9 +112,9 @@ public class ScrollGridMgr : MonoBehaviour {
             return;
         }
 
-        int startIdx = 0, endIdx = 0;
-        startIdx = cellBeginRowFromOffset ( getContentOffset () );
-        endIdx = cellEndRowFromOffset ( getContentOffset () );
+        int startRow = 0, endRow = 0;
+        startRow = cellBeginRowFromOffset ( getContentOffset () );
+        endRow = cellEndRowFromOffset ( getContentOffset () );
 
         // Sorted order lets the scan stop at the first cell that is still visible.
         while (cellsUsed.Count > 0) {
@@ -122,7 +122,7 @@ public class ScrollGridMgr : MonoBehaviour {
             int row = cell.row;
             int idx = cell.idx;
 
-            if (row < startIdx) {
+            if (row < startRow) {
                 indices.Remove(idx);
                 cellsUsed.Remove(cell);
                 cellsFreed.Add(cell);
@@ -142,7 +142,7 @@ public class ScrollGridMgr : MonoBehaviour {
             int idx = cell.idx;
 
             // Trims, from the end, the rows past the visible range.
-            if (row > endIdx && row < _rows) {
+            if (row > endRow && row < _rows) {
                 indices.Remove(idx);
                 cellsUsed.RemoveAt(cellsUsed.Count-1);
                 cellsFreed.Add(cell);
@@ -156,7 +156,7 @@ public class ScrollGridMgr : MonoBehaviour {
         }
 
         // Fills only indices not already shown, so a scroll creates just the newly exposed cells.
-        for (int i = startIdx; i <= endIdx && i < _rows; ++i) {
+        for (int i = startRow; i <= endRow && i < _rows; ++i) {
             int firstIdx = cellFirstIndexFromRow(i);
             // Exclusive end. With 4 columns, row 2 covers idx 8 to 11, capped by cellsCount.
             int lastIdx = cols + firstIdx;
