@@ -2,7 +2,7 @@ using System.Linq;
 using Server;
 using Xunit;
 
-/// <summary>J32-J35, J37, J38, J41, J42: a practice battle against the AI tank, and a battle of two hosts.</summary>
+/// <summary>A practice battle against the AI tank, and a battle of two hosts.</summary>
 public class BattleTests
 {
     /// <summary>A returning player with tank 1 (Thunder) alone in his room, who starts a practice battle; on
@@ -106,7 +106,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J32_the_battle_loads_the_tanks_spawn_and_the_camera_introduces_them()
+    public void the_battle_loads_the_tanks_spawn_and_the_camera_introduces_them()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -120,7 +120,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J33_the_countdown_runs_the_turn_is_skipped_and_passes_to_the_other_side_a_shot_after_its_delay()
+    public void the_countdown_runs_the_turn_is_skipped_and_passes_to_the_other_side_a_shot_after_its_delay()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -140,7 +140,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J38_a_hit_cuts_a_crater_hurts_the_tank_and_shows_its_number()
+    public void a_hit_cuts_a_crater_hurts_the_tank_and_shows_its_number()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -159,7 +159,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J34_the_tank_follows_the_ground_spends_its_budget_and_falls_to_death_off_the_edge()
+    public void the_tank_follows_the_ground_spends_its_budget_and_falls_to_death_off_the_edge()
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);
@@ -196,7 +196,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J41_the_ai_tank_moves_towards_its_target_aims_and_fires_on_its_turn()
+    public void the_ai_tank_moves_towards_its_target_aims_and_fires_on_its_turn()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -211,7 +211,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J42_giving_up_loses_the_battle_shows_the_result_and_leads_back_to_the_hall()
+    public void giving_up_loses_the_battle_shows_the_result_and_leads_back_to_the_hall()
     {
         using var run = new GameRun();
         GameHost h = Practice(run);
@@ -238,7 +238,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J35_the_gun_keeps_its_limits_the_power_charges_and_the_other_host_sees_the_shot()
+    public void the_gun_keeps_its_limits_the_power_charges_and_the_other_host_sees_the_shot()
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);
@@ -262,7 +262,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void J37_the_wind_changes_each_turn_an_ai_room_ignores_it_and_a_wave_shot_flies_its_own_track()
+    public void the_wind_changes_each_turn_an_ai_room_ignores_it_and_a_wave_shot_flies_its_own_track()
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>J16 room invites, J17 friends, J18 text chat, J19 battle chat: two or more players on one server.
+/// <summary>Room invites, friends, text chat, battle chat: two or more players on one server.
 /// Players get the database ids 100000001, 100000002, ... in the order made, their codes too.</summary>
 public class FriendTests
 {
@@ -46,7 +46,7 @@ public class FriendTests
     }
 
     [Fact]
-    public void J17_add_by_code_reject_accept_see_online_state_and_score_and_delete()
+    public void add_by_code_reject_accept_see_online_state_and_score_and_delete()
     {
         using var run = new GameRun();
         Player(run, "ann", "Ann");
@@ -117,7 +117,7 @@ public class FriendTests
     }
 
     [Fact]
-    public void J18_hall_chat_with_cooldown_and_dirty_words_private_chat_with_tip_and_offline_notice()
+    public void hall_chat_with_cooldown_and_dirty_words_private_chat_with_tip_and_offline_notice()
     {
         using var run = new GameRun();
         var (ann, ben, carl) = FriendsAndCarl(run);
@@ -162,7 +162,7 @@ public class FriendTests
     }
 
     [Fact]
-    public void J16_invite_a_friend_to_the_room_who_rejects_then_accepts_and_J18_room_chat()
+    public void invite_a_friend_to_the_room_who_rejects_then_accepts_and_J18_room_chat()
     {
         using var run = new GameRun();
         var (ann, ben, carl) = FriendsAndCarl(run);
@@ -191,7 +191,7 @@ public class FriendTests
     }
 
     [Fact]
-    public void J16_an_invite_that_comes_under_the_task_reminder_counts_down_once_it_is_closed()
+    public void an_invite_that_comes_under_the_task_reminder_counts_down_once_it_is_closed()
     {
         using var run = new GameRun();
         Player(run, "ann", "Ann").data["friends"] = new List<object> { 100000002UL };
@@ -212,7 +212,7 @@ public class FriendTests
     }
 
     [Fact]
-    public void J19_battle_chat_to_the_team_and_to_all_and_the_watcher_and_J17_add_from_the_result_rows()
+    public void battle_chat_to_the_team_and_to_all_and_the_watcher_and_J17_add_from_the_result_rows()
     {
         using var run = new GameRun();
         var (ann, ben, carl) = FriendsAndCarl(run);

@@ -91,7 +91,7 @@ public sealed class GameHost : IDisposable
         while ((line = process.StandardOutput.ReadLine()) != null && line != "ok") sb.AppendLine(line);
         Assert.True(line != null, "the host ended: " + sb);
         Assert.False(sb.ToString().Contains("[exception]"), sb.ToString());
-        Assert.False(sb.ToString().Contains("获取资源包路径错误"), sb.ToString());   // J45: an asset the game asks for is missing
+        Assert.False(sb.ToString().Contains("获取资源包路径错误"), sb.ToString());   // an asset the game asks for is missing
         return sb.ToString();
     }
 

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>J43: the tutorial a new player goes through before the hall.</summary>
+/// <summary>The tutorial a new player goes through before the hall.</summary>
 public class GuideTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-/// <summary>The hall's jobs (issue 6): main panel, rank, daily tasks, win streak, level, feedback, gift codes.</summary>
+/// <summary>The hall: main panel, rank, daily tasks, win streak, level, feedback, gift codes.</summary>
 public class HallTests
 {
     /// <summary>A returning player in the hall, the daily task reminder closed.</summary>
@@ -44,7 +44,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J4_main_panel_shows_the_player_moves_between_pages_and_explains_counters()
+    public void main_panel_shows_the_player_moves_between_pages_and_explains_counters()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -94,7 +94,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J25_rank_lists_players_by_score_and_asks_at_most_once_a_minute()
+    public void rank_lists_players_by_score_and_asks_at_most_once_a_minute()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -132,7 +132,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J26_daily_tasks_remind_pay_a_finished_task_and_swap_once_a_day()
+    public void daily_tasks_remind_pay_a_finished_task_and_swap_once_a_day()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -176,7 +176,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J26_two_task_rewards_claimed_at_once_fly_their_own_diamonds()
+    public void two_task_rewards_claimed_at_once_fly_their_own_diamonds()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -196,7 +196,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J27_three_wins_open_the_last_chest_once()
+    public void three_wins_open_the_last_chest_once()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -218,7 +218,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J28_level_upgrade_shows_the_rewards_and_pays_them()
+    public void level_upgrade_shows_the_rewards_and_pays_them()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");
@@ -266,7 +266,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J29_naming_refuses_an_empty_name_a_colon_and_a_dirty_word()
+    public void naming_refuses_an_empty_name_a_colon_and_a_dirty_word()
     {
         // A name another player has: GuideTests.TakenNameKeepsTheNewPlayerOnTheNamingStep.
         using var run = new GameRun();
@@ -294,7 +294,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J30_feedback_needs_content_and_reaches_the_server()
+    public void feedback_needs_content_and_reaches_the_server()
     {
         using var run = new GameRun();
         run.Returning("dev1");
@@ -317,7 +317,7 @@ public class HallTests
     }
 
     [Fact]
-    public void J31_a_gift_code_pays_once()
+    public void a_gift_code_pays_once()
     {
         using var run = new GameRun();
         var a = run.Returning("dev1");

@@ -1,11 +1,11 @@
 using System.IO;
 using Xunit;
 
-/// <summary>J44 language, J45 resources.</summary>
+/// <summary>Language and resources.</summary>
 public class LanguageAndResourceTests
 {
     [Fact]
-    public void J44_the_language_option_picks_the_texts_and_images_of_login_message_box_and_hall()
+    public void the_language_option_picks_the_texts_and_images_of_login_message_box_and_hall()
     {
         using var run = new GameRun();
         run.Returning("cn").props["name"] = "小明";
@@ -25,7 +25,7 @@ public class LanguageAndResourceTests
     }
 
     [Fact]
-    public void J45_usage_weights_are_saved_to_the_data_folder_and_read_on_the_next_start()
+    public void usage_weights_are_saved_to_the_data_folder_and_read_on_the_next_start()
     {
         using var run = new GameRun();
         run.Returning("pad");

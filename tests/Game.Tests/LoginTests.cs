@@ -1,11 +1,11 @@
 using System.Threading;
 using Xunit;
 
-/// <summary>J1 log in, J2 session bookkeeping, J3 disconnect, kick and quit.</summary>
+/// <summary>Log in, session bookkeeping, disconnect, kick and quit.</summary>
 public class LoginTests
 {
     [Fact]
-    public void J1_returning_player_logs_in_with_account_and_as_tourist_and_a_wrong_password_offers_retry()
+    public void returning_player_logs_in_with_account_and_as_tourist_and_a_wrong_password_offers_retry()
     {
         using var run = new GameRun();
         Server.Account bob = run.server.Create("bob", "pw1");
@@ -42,7 +42,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void J1_a_published_start_logs_in_by_itself_through_quicksdk_as_the_channel_user()
+    public void a_published_start_logs_in_by_itself_through_quicksdk_as_the_channel_user()
     {
         using var run = new GameRun();
         run.Returning("phone");                                   // the device has played as a tourist
@@ -50,7 +50,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void J2_the_device_id_is_sent_after_login()
+    public void the_device_id_is_sent_after_login()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("tablet");
@@ -61,7 +61,7 @@ public class LoginTests
     }
 
     [Fact]
-    public void J3_a_second_login_kicks_the_first_a_lost_server_leads_back_to_login_and_escape_quits()
+    public void a_second_login_kicks_the_first_a_lost_server_leads_back_to_login_and_escape_quits()
     {
         using var run = new GameRun();
         run.server.Create("amy", "pw").props["hasFinishGuide"] = (byte)1;

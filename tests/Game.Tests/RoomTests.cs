@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Server;
 using Xunit;
 
-/// <summary>J5-J14: the room list, create, join, search, quick join, seats, settings, tank and camp, ready and
+/// <summary>The room list, create, join, search, quick join, seats, settings, tank and camp, ready and
 /// leave, practice against the AI.</summary>
 public class RoomTests
 {
@@ -62,7 +62,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J5_the_list_refreshes_by_itself_and_shows_the_six_newest_rooms()
+    public void the_list_refreshes_by_itself_and_shows_the_six_newest_rooms()
     {
         using var run = new GameRun();
         GameHost bob = Enter(run, "bob", "Bob");
@@ -86,7 +86,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J6_create_a_room_with_clamped_score_tiers_and_no_dirty_name()
+    public void create_a_room_with_clamped_score_tiers_and_no_dirty_name()
     {
         using var run = new GameRun();
         GameHost ann = Enter(run, "ann", "Ann");
@@ -114,7 +114,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J7_a_listed_room_refuses_a_score_out_of_range_or_a_full_room_and_asks_its_password()
+    public void a_listed_room_refuses_a_score_out_of_range_or_a_full_room_and_asks_its_password()
     {
         using var run = new GameRun();
         GameHost ann = Enter(run, "ann", "Ann", 1500);
@@ -165,7 +165,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J8_search_a_room_by_number()
+    public void search_a_room_by_number()
     {
         using var run = new GameRun();
         var (ann, bob) = Pair(run, "pw");                             // found, the password asked
@@ -189,7 +189,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J9_quick_join_takes_an_open_room_or_makes_one()
+    public void quick_join_takes_an_open_room_or_makes_one()
     {
         using var run = new GameRun();
         GameHost bob = Enter(run, "bob", "Bob");
@@ -203,7 +203,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J10_the_owner_closes_and_opens_seats_and_removes_a_player()
+    public void the_owner_closes_and_opens_seats_and_removes_a_player()
     {
         using var run = new GameRun();
         var (ann, bob) = Pair(run);
@@ -238,7 +238,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J11_the_owner_changes_the_settings_and_nobody_else_can()
+    public void the_owner_changes_the_settings_and_nobody_else_can()
     {
         using var run = new GameRun();
         var (ann, bob) = Pair(run, "pw");
@@ -276,7 +276,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J12_the_picker_allows_an_owned_tank_or_random_and_sets_tank_and_camp()
+    public void the_picker_allows_an_owned_tank_or_random_and_sets_tank_and_camp()
     {
         using var run = new GameRun();
         GameHost ann = Enter(run, "ann", "Ann", 0, new List<object> { new Dictionary<string, object> { { "tankDBID", 7UL }, { "tankID", 2u } } });
@@ -318,7 +318,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J13_others_ready_then_the_owner_starts_and_a_player_leaves()
+    public void others_ready_then_the_owner_starts_and_a_player_leaves()
     {
         using var run = new GameRun();
         var (ann, bob) = Pair(run);
@@ -341,7 +341,7 @@ public class RoomTests
     }
 
     [Fact]
-    public void J14_alone_in_a_room_the_owner_is_offered_practice_against_the_ai()
+    public void alone_in_a_room_the_owner_is_offered_practice_against_the_ai()
     {
         using var run = new GameRun();
         GameHost ann = Enter(run, "ann", "Ann");

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>J21 tanks, J22 battle items, J23 currency packs, J24 auto-buy: the shop page of the hall.</summary>
+/// <summary>Tanks, battle items, currency packs, auto-buy: the shop page of the hall.</summary>
 public class ShopTests
 {
     /// <summary>Logs in to the hall and opens the shop with one of its buttons.</summary>
@@ -14,7 +14,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J21_buys_a_tank_with_diamonds_hides_owned_ones_and_refuses_one_too_dear()
+    public void buys_a_tank_with_diamonds_hides_owned_ones_and_refuses_one_too_dear()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
@@ -48,7 +48,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J22_buys_items_pays_a_gold_shortfall_in_diamonds_refuses_a_full_pack_and_sells()
+    public void buys_items_pays_a_gold_shortfall_in_diamonds_refuses_a_full_pack_and_sells()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
@@ -86,7 +86,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J23_buys_a_gold_pack_with_diamonds_after_confirming()
+    public void buys_a_gold_pack_with_diamonds_after_confirming()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
@@ -115,7 +115,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void J24_auto_buy_is_kept_on_the_device_and_buys_again_what_a_battle_used()
+    public void auto_buy_is_kept_on_the_device_and_buys_again_what_a_battle_used()
     {
         using var run = new GameRun();
         Server.Account a = run.Returning("dev1");
@@ -159,6 +159,6 @@ public class ShopTests
         Assert.Equal(150UL, a.props["money"]);
         h.Do("click bt_shop");
         h.Wait(1);
-        Assert.Equal(3, h.Screen().Split("img_price_bg").Length - 1);                // of four tanks Thunder, his own, has no price (J21)
+        Assert.Equal(3, h.Screen().Split("img_price_bg").Length - 1);                // of four tanks Thunder, his own, has no price
     }
 }

@@ -3,7 +3,7 @@ using System.Linq;
 using Server;
 using Xunit;
 
-/// <summary>J36 skills, J39 items, J40 weather and pillars, J15 watching a battle.</summary>
+/// <summary>Skills, items, weather and pillars, watching a battle.</summary>
 public class SkillTests
 {
     /// <summary>A player in the hall with the pack given (slot -> item id), before he logs in.</summary>
@@ -108,7 +108,7 @@ public class SkillTests
     }
 
     [Fact]
-    public void J39_an_item_fires_its_skill_and_its_slot_empties_unless_items_are_off()
+    public void an_item_fires_its_skill_and_its_slot_empties_unless_items_are_off()
     {
         using var run = new GameRun();
         GameHost h = Practice(run, 2, "{\"1\":{\"item\":3},\"2\":{\"item\":4}}");  // Hornet; Stealth, Air Strike
@@ -130,7 +130,7 @@ public class SkillTests
     }
 
     [Fact]
-    public void J36_a_trigger_skill_fires_its_follow_up_states_double_the_shot_and_freeze_a_teleport_moves_the_tank()
+    public void a_trigger_skill_fires_its_follow_up_states_double_the_shot_and_freeze_a_teleport_moves_the_tank()
     {
         using var run = new GameRun();
         GameHost dan = Practice(run, 4, "{\"1\":{\"item\":1}}", 1, "dan");       // Falcon, with a Double Shot (no wind in practice)
@@ -178,7 +178,7 @@ public class SkillTests
     }
 
     [Fact]
-    public void J40_wind_snow_and_the_fire_and_wind_pillars_act_on_bullets()
+    public void wind_snow_and_the_fire_and_wind_pillars_act_on_bullets()
     {
         using var run = new GameRun();
         var (ann, bob) = Duel(run, 3);                                                // Ann in Mammoth: its heavy shell raises a fire pillar
@@ -243,7 +243,7 @@ public class SkillTests
     }
 
     [Fact]
-    public void J15_a_started_room_is_watched_the_watcher_sees_the_craters_and_is_counted_then_leaves()
+    public void a_started_room_is_watched_the_watcher_sees_the_craters_and_is_counted_then_leaves()
     {
         using var run = new GameRun();
         GameHost ann = Practice(run, 1);
